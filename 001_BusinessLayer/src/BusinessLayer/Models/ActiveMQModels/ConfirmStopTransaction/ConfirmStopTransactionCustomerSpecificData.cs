@@ -1,0 +1,11 @@
+namespace com.selvenex.services.mppa.businessLayer.Models.ActiveMQModels.ConfirmStopTransaction
+{
+    public class ConfirmStopTransactionCustomerSpecificData
+    {
+        public string fueling_card_id { get; set; }
+        public string password { get; set; }
+        public string pin { get; set; }
+        public string guid { get; set; }
+        public string pump_nr { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace com.selvenex.services.mppa.businessLayer.Models.SaferPayModels
+{
+    public class Amount
+    {
+        public string Value { get; set; }
+        public string CurrencyCode { get; set; }
+    }
+}

@@ -1,0 +1,3 @@
+namespace com.selvenex.services.mppa.businessLayer.CAT
+{
+}

@@ -1,0 +1,4 @@
+namespace com.selvenex.services.mppa.businessLayer.CAT.V080
+{
+
+}

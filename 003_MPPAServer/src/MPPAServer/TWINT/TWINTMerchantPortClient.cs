@@ -1,0 +1,460 @@
+namespace com.selvenex.services.mppa.core.TWINT {
+    using log4net;
+    using System.CodeDom.Compiler;
+    using System.Diagnostics;
+    using System.ServiceModel;
+    using System.ServiceModel.Channels;
+    using System.Threading.Tasks;
+
+
+    /// <summary>
+    /// A client proxy for communicating with the TWINT Merchant-Service.
+    /// Lets a merchant, e.g. a web shop, register orders with TWINT and
+    /// monitor and modify the state of payment initiated by such orders.
+    /// Also provides basic maintenance functions to supervise the status
+    /// of the connection between merchant and TWINT.
+    /// </summary>
+    [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class TWINTMerchantPortClient : ClientBase<TWINTMerchantPort>, TWINTMerchantPort {
+
+        private static readonly ILog _log = LogHandler.Instance.GetLogger();
+
+        /// <summary>
+        /// Factory method to create a new client proxy for talking to
+        /// TWINT
+        /// </summary>
+        /// <returns>a new client</returns>
+        public static TWINTMerchantPortClient CreateClient() {
+            BasicHttpsBinding httpsBinding = TwintIntegration.Instance.CreateBasicHttpsBinding();
+            EndpointAddress endpointAddress = new EndpointAddress(TwintIntegration.Instance.externalServicePath);
+            TWINTMerchantPortClient client = new TWINTMerchantPortClient(httpsBinding, endpointAddress);
+
+            TwintIntegration.Instance.ConfigureEndpoint(client.Endpoint);
+            return client;
+        }
+
+        [DebuggerStepThrough]
+        RequestCheckInResponse TWINTMerchantPort.RequestCheckIn(RequestCheckInRequest request) {
+            return base.Channel.RequestCheckIn(request);
+        }
+
+        /// <summary>
+        /// Request pairing with a customer. Can be used to request
+        /// the customer's unique pairing token and to determine
+        /// whether OC functions are available.
+        /// </summary>
+        public Task<RequestCheckInResponse> RequestCheckInAsync(RequestCheckInRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<RequestCheckInRequest>(request)}");
+            
+            var response = base.Channel.RequestCheckInAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<RequestCheckInResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        MonitorCheckInResponse TWINTMerchantPort.MonitorCheckIn(MonitorCheckInRequest request) {
+            return base.Channel.MonitorCheckIn(request);
+        }
+        
+        /// <summary>
+        /// Monitor the state of a ceck-in
+        /// </summary>
+        public Task<MonitorCheckInResponse> MonitorCheckInAsync(MonitorCheckInRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorCheckInRequest>(request)}");
+            
+            var response = base.Channel.MonitorCheckInAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<MonitorCheckInResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        CancelCheckInResponse TWINTMerchantPort.CancelCheckIn(CancelCheckInRequest request) {
+            return base.Channel.CancelCheckIn(request);
+        }
+        
+        /// <summary>
+        /// Cancels the request for pairing with a customer
+        /// </summary>
+        public Task<CancelCheckInResponse> CancelCheckInAsync(CancelCheckInRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelCheckInRequest>(request)}");
+            
+            var response = base.Channel.CancelCheckInAsync(request);
+
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<CancelCheckInResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        StartOrderResponse TWINTMerchantPort.StartOrder(StartOrderRequest request) {
+            return base.Channel.StartOrder(request);
+        }
+        
+        /// <summary>
+        /// Start an order with TWINT. Parameters are gathered by 
+        /// the merchant during check-out process and relayed to 
+        /// TWINT. Confirmation of checksum correctness is provided 
+        /// by TWINT.
+        /// </summary>
+        public Task<StartOrderResponse> StartOrderAsync(StartOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<StartOrderRequest>(request)}");
+            
+            var response = base.Channel.StartOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<StartOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        MonitorOrderResponse TWINTMerchantPort.MonitorOrder(MonitorOrderRequest request) {
+            return base.Channel.MonitorOrder(request);
+        }
+        
+        /// <summary>
+        /// Monitor the state of an order
+        /// </summary>
+        public Task<MonitorOrderResponse> MonitorOrderAsync(MonitorOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorOrderRequest>(request)}");
+            
+            var response = base.Channel.MonitorOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<MonitorOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        IsUofConnectionActiveResponse TWINTMerchantPort.IsUofConnectionActive(IsUofConnectionActiveRequest request) {
+            return base.Channel.IsUofConnectionActive(request);
+        }
+        
+        /// <summary>
+        /// Request whether OA or OC functions are currently permitted 
+        /// for a customer
+        /// </summary>
+        public Task<IsUofConnectionActiveResponse> IsUofConnectionActiveAsync(IsUofConnectionActiveRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<IsUofConnectionActiveRequest>(request)}");
+            
+            var response = base.Channel.IsUofConnectionActiveAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<IsUofConnectionActiveResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        ConfirmOrderResponse TWINTMerchantPort.ConfirmOrder(ConfirmOrderRequest request) {
+            return base.Channel.ConfirmOrder(request);
+        }
+        
+        /// <summary>
+        /// Confirm an offline-OA order
+        /// </summary>
+        public Task<ConfirmOrderResponse> ConfirmOrderAsync(ConfirmOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<ConfirmOrderRequest>(request)}");
+            
+            var response = base.Channel.ConfirmOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<ConfirmOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        CancelOrderResponse TWINTMerchantPort.CancelOrder(CancelOrderRequest request) {
+            return base.Channel.CancelOrder(request);
+        }
+
+        /// <summary>
+        /// Cancel an OA order
+        /// </summary>
+        public Task<CancelOrderResponse> CancelOrderAsync(CancelOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelOrderRequest>(request)}");
+            
+            var response = base.Channel.CancelOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<CancelOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        FindOrderResponse TWINTMerchantPort.FindOrder(FindOrderRequest request) {
+            return base.Channel.FindOrder(request);
+        }
+        
+        /// <summary>
+        /// Retrieves a list of order ids containing the given 
+        /// show ticket code
+        /// </summary>
+        public Task<FindOrderResponse> FindOrderAsync(FindOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<FindOrderRequest>(request)}");
+            
+            var response = base.Channel.FindOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<FindOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        EnrollCashRegisterResponse TWINTMerchantPort.EnrollCashRegister(EnrollCashRegisterRequest request) {
+            return base.Channel.EnrollCashRegister(request);
+        }
+        
+        /// <summary>
+        /// Register a cash-register
+        /// </summary>
+        public Task<EnrollCashRegisterResponse> EnrollCashRegisterAsync(EnrollCashRegisterRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<EnrollCashRegisterRequest>(request)}");
+            
+            var response = base.Channel.EnrollCashRegisterAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<EnrollCashRegisterResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        CheckSystemStatusResponse TWINTMerchantPort.CheckSystemStatus(CheckSystemStatusRequest request) {
+            return base.Channel.CheckSystemStatus(request);
+        }
+
+        /// <summary>
+        /// Verify operational status of the service
+        /// </summary>
+        public Task<CheckSystemStatusResponse> CheckSystemStatusAsync(CheckSystemStatusRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CheckSystemStatusRequest>(request)}");
+            
+            var response = base.Channel.CheckSystemStatusAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<CheckSystemStatusResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        GetCertificateValidityResponse TWINTMerchantPort.GetCertificateValidity(GetCertificateValidityRequest request) {
+            return base.Channel.GetCertificateValidity(request);
+        }
+        
+        /// <summary>
+        /// Retrieves the validity period of the currently active certificate
+        /// </summary>
+        public Task<GetCertificateValidityResponse> GetCertificateValidityAsync(GetCertificateValidityRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<GetCertificateValidityRequest>(request)}");
+            
+            var response = base.Channel.GetCertificateValidityAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<GetCertificateValidityResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        RenewCertificateResponse TWINTMerchantPort.RenewCertificate(RenewCertificateRequest request) {
+            return base.Channel.RenewCertificate(request);
+        }
+        
+        /// <summary>
+        /// Requests a new certificate from TWINT. CSR has 
+        /// to be provided by merchant. Received certificate 
+        /// has a duration of 10 years.
+        /// </summary>
+        public Task<RenewCertificateResponse> RenewCertificateAsync(RenewCertificateRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<RenewCertificateRequest>(request)}");
+            
+            var response = base.Channel.RenewCertificateAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<RenewCertificateResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+
+        [DebuggerStepThrough]
+        GetOrderResponse TWINTMerchantPort.GetOrder(GetOrderRequest request) {
+            return base.Channel.GetOrder(request);
+        }
+
+        /// <summary>
+        /// Retrieves order-data of a given order
+        /// </summary>
+        public Task<GetOrderResponse> GetOrderAsync(GetOrderRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<GetOrderRequest>(request)}");
+            
+            var response = base.Channel.GetOrderAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<GetOrderResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        StartOrderAndUofRegistrationResponse TWINTMerchantPort.StartOrderAndUofRegistration(StartOrderAndUofRegistrationRequest request) {
+            return base.Channel.StartOrderAndUofRegistration(request);
+        }
+
+        /// <summary>
+        /// Start OC order and request OA-functions for a customer
+        /// </summary>
+        public Task<StartOrderAndUofRegistrationResponse> StartOrderAndUofRegistrationAsync(StartOrderAndUofRegistrationRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<StartOrderAndUofRegistrationRequest>(request)}");
+            
+            var response = base.Channel.StartOrderAndUofRegistrationAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<StartOrderAndUofRegistrationResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        MonitorOrderAndUofRegistrationResponse TWINTMerchantPort.MonitorOrderAndUofRegistration(MonitorOrderAndUofRegistrationRequest request) {
+            return base.Channel.MonitorOrderAndUofRegistration(request);
+        }
+        
+        /// <summary>
+        /// Monitor the state of a combined order and OA registration
+        /// </summary>
+        public Task<MonitorOrderAndUofRegistrationResponse> MonitorOrderAndUofRegistrationAsync(MonitorOrderAndUofRegistrationRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorOrderAndUofRegistrationRequest>(request)}");
+            
+            var response = base.Channel.MonitorOrderAndUofRegistrationAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<MonitorOrderAndUofRegistrationResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        ConfirmOrderAndUofRegistrationResponse TWINTMerchantPort.ConfirmOrderAndUofRegistration(ConfirmOrderAndUofRegistrationRequest request) {
+            return base.Channel.ConfirmOrderAndUofRegistration(request);
+        }
+        
+        /// <summary>
+        /// Confirm an offline combined OC order and OA pairing
+        /// </summary>
+        public Task<ConfirmOrderAndUofRegistrationResponse> ConfirmOrderAndUofRegistrationAsync(ConfirmOrderAndUofRegistrationRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<ConfirmOrderAndUofRegistrationRequest>(request)}");
+            
+            var response = base.Channel.ConfirmOrderAndUofRegistrationAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<ConfirmOrderAndUofRegistrationResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+        
+        [DebuggerStepThrough]
+        CancelOrderAndUofRegistrationResponse TWINTMerchantPort.CancelOrderAndUofRegistration(CancelOrderAndUofRegistrationRequest request) {
+            return base.Channel.CancelOrderAndUofRegistration(request);
+        }
+        
+        /// <summary>
+        /// Cancel an OC order and OA registration
+        /// </summary>
+        public Task<CancelOrderAndUofRegistrationResponse> CancelOrderAndUofRegistrationAsync(CancelOrderAndUofRegistrationRequest request) {
+            TwintIntegration.Instance.addCertificate();
+
+            _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelOrderAndUofRegistrationRequest>(request)}");
+            
+            var response = base.Channel.CancelOrderAndUofRegistrationAsync(request);
+
+            if (response != null && response.Result != null)
+            {
+                _log.Debug($"TWINT-Response-XML: {TwintIntegration.Serialize<CancelOrderAndUofRegistrationResponse>(response.Result)}");
+            }
+
+            return response;
+        }
+    }
+}

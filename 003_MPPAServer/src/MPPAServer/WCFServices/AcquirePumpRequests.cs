@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using com.selvenex.services.mppa.core.Assets;
+
+namespace com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers
+{
+    public class AcquirePumpRequests
+    {
+        private static List<RequestModelAcquirePump> _acqRequestList = new List<RequestModelAcquirePump>();
+        private static object _objectLock = new object();
+
+        public static bool RemoveElement(string cardAcceptorId, string workstationId, string pumpNumber)
+        {
+            lock (_objectLock)
+            {
+                try
+                {
+                    var request = _acqRequestList.Where(r =>
+                                                         r.CardAcceptorId == cardAcceptorId
+                                                         && r.WorkstationId == workstationId
+                                                         && r.PumpNumber == pumpNumber)
+                                                     .SingleOrDefault();
+                    if (request != null)
+                    {
+                        _acqRequestList.Remove(request);
+
+                        return true;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Socket.Error(e.ToString());
+                    return false;
+                }
+
+                return false;
+            }
+        }
+
+        public static bool RemoveElement(RequestModelAcquirePump request)
+        {
+            lock (_objectLock)
+            {
+                return _acqRequestList.Remove(request);
+            }
+        }
+
+        public static bool AddElement(RequestModelAcquirePump request)
+        {
+            lock (_objectLock)
+            {
+                if (!_acqRequestList.Any(r => r.CardAcceptorId == request.CardAcceptorId
+                                           && r.WorkstationId == request.WorkstationId
+                                           && r.PumpNumber == request.PumpNumber))
+                {
+                    _acqRequestList.Add(request);
+
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        public static void SetResult(string cardAcceptorId, string workStationId, string pumpNumber, ResponseStatus result)
+        {
+            lock (_objectLock)
+            {
+                var request = _acqRequestList.Where(r => r.CardAcceptorId == cardAcceptorId
+                                           && r.WorkstationId == workStationId
+                                           && r.PumpNumber == pumpNumber)
+                                      .SingleOrDefault();
+
+                if (request != null)
+                {
+                    request.TaskCompletitionSource.SetResult(result);
+                }
+            }
+        }
+    }
+}

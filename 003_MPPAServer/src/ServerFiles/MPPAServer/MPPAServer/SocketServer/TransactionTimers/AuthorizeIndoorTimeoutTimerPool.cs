@@ -1,0 +1,51 @@
+using System.Collections.Concurrent;
+
+namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
+{
+    public static  class AuthorizeIndoorTimeoutTimerPool
+    {
+        public static ConcurrentDictionary<string, AuthorizeIndoorTimeoutTimer> _timerPool =
+            new ConcurrentDictionary<string, AuthorizeIndoorTimeoutTimer>();
+
+        public static void AddElement(string userID, int timeout)
+        {
+
+            AuthorizeIndoorTimeoutTimer profilingTimer = new AuthorizeIndoorTimeoutTimer(userID);
+
+            if (_timerPool.TryAdd(userID, profilingTimer))
+            {
+                profilingTimer.Start(timeout);
+            }
+            else
+            {
+                Assets.Log.Socket.Debug($"There aready is an existing timer in the pool for transaction of User: {userID}");
+                profilingTimer.Update(timeout);
+            }
+        }
+
+        public static void UpdateTimer(string userID, int timeout)
+        {
+            AuthorizeIndoorTimeoutTimer profilingTimer;
+            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            {
+                profilingTimer.Update(timeout);
+            }
+            else
+                Assets.Log.Socket.Debug($"No timer could be found in the pool for transaction  of User: {userID}");
+        }
+
+        public static bool RemoveElement(string userID)
+        {
+            AuthorizeIndoorTimeoutTimer profilingTimer;
+            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            {
+                profilingTimer.Stop();
+                return _timerPool.TryRemove(userID, out profilingTimer);
+
+            }
+
+            return false;
+
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System.Collections.Concurrent;
+using com.selvenex.services.mppa.core.Assets;
+
+namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
+{
+    public class CeWAuthorizeCardTimeoutTimerPool
+    {
+        public static ConcurrentDictionary<string, CeWAuthorizeCardTimeoutTimer> _timerPool = new ConcurrentDictionary<string, CeWAuthorizeCardTimeoutTimer>();
+
+        public static void AddElement(string userID, int timeout)
+        {
+            CeWAuthorizeCardTimeoutTimer autProcessTimeoutTimer = new CeWAuthorizeCardTimeoutTimer(userID);
+
+            if (_timerPool.TryAdd(userID, autProcessTimeoutTimer))
+            {
+                autProcessTimeoutTimer.Start(timeout);
+            }
+            else
+            {
+                Log.Socket.Debug(string.Format("There aready is an existing timer in the pool for transaction of User: {0}", userID));
+                if (_timerPool.TryGetValue(userID, out autProcessTimeoutTimer))
+                {
+                    autProcessTimeoutTimer.Update(timeout);
+                }
+            }
+        }
+
+        public static void UpdateTimer(string userID, int timeout)
+        {
+            CeWAuthorizeCardTimeoutTimer autProcessTimeoutTimer;
+            bool result = _timerPool.TryGetValue(userID, out autProcessTimeoutTimer);
+
+            if (result)
+            {
+                autProcessTimeoutTimer.Update(timeout);
+            }
+            else
+            {
+                Log.Socket.Debug(string.Format("No timer could be found in the pool for transaction  of User: {0}", userID));
+            }
+        }
+
+        public static bool RemoveElement(string userID)
+        {
+            CeWAuthorizeCardTimeoutTimer autProcessTimeoutTimer;
+            bool result = _timerPool.TryGetValue(userID, out autProcessTimeoutTimer);
+
+            if (result)
+            {
+                autProcessTimeoutTimer.Stop();
+                return _timerPool.TryRemove(userID, out autProcessTimeoutTimer);
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}
