@@ -1,4 +1,4 @@
-using com.selvenex.services.mppa.businessLayer.Assets.Log;
+using com.selvenex.services.mppa.businessLayer.Assets;
 using com.selvenex.services.mppa.businessLayer.Models;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
 using com.selvenex.services.mppa.datamodel;

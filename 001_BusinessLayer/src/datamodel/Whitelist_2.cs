@@ -475,6 +475,21 @@ public enum WhitelistEntryProcessing {
 
     /// <remarks/>
     SetOnlyLimits,
+    
+    /// <remarks/>
+    set,
+    
+    /// <remarks/>
+    SET,
+    
+    /// <remarks/>
+    Delete,
+    
+    /// <remarks/>
+    delete,
+    
+    /// <remarks/>
+    DELETE,
 }
 
 /// <remarks/>
@@ -581,6 +596,27 @@ public enum WhitelistEntryMediaType {
     
     /// <remarks/>
     C,
+    
+    /// <remarks/>
+    A,
+    
+    /// <remarks/>
+    B,
+    
+    /// <remarks/>
+    D,
+    
+    /// <remarks/>
+    E,
+    
+    /// <remarks/>
+    F,
+    
+    /// <remarks/>
+    I,
+    
+    /// <remarks/>
+    J,
 }
 
 /// <remarks/>
@@ -590,40 +626,60 @@ public enum WhitelistEntryMediaType {
 public enum WhitelistEntryPinMethodID {
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("0")]
+    Item0,
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("21")]
     Item21,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("22")]
     Item22,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("23")]
     Item23,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("24")]
     Item24,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("25")]
     Item25,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("26")]
     Item26,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("27")]
     Item27,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("28")]
     Item28,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("136")]
     Item136,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("137")]
     Item137,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("138")]
     Item138,
     
     /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("141")]
     Item141,
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlEnumAttribute("144")]
+    Item144,
 }
 
 /// <remarks/>
@@ -634,6 +690,9 @@ public enum WhitelistEntryVirtualMediaReqd {
     
     /// <remarks/>
     N,
+    
+    /// <remarks/>
+    Y,
 }
 
 /// <remarks/>
@@ -644,6 +703,9 @@ public enum WhitelistEntryWithdrawMedia {
     
     /// <remarks/>
     N,
+    
+    /// <remarks/>
+    Y,
 }
 
 /// <remarks/>
@@ -657,6 +719,33 @@ public enum WhitelistEntryLimitType {
 
     /// <remarks/>
     Card,
+
+    /// <remarks/>
+    Prepay,
+
+    /// <remarks/>
+    SingleFill,
+
+    /// <remarks/>
+    Hours,
+
+    /// <remarks/>
+    Days,
+
+    /// <remarks/>
+    Weeks,
+
+    /// <remarks/>
+    Months,
+
+    /// <remarks/>
+    Quarters,
+
+    /// <remarks/>
+    HalfYears,
+
+    /// <remarks/>
+    Years,
 }
 
 #pragma warning restore 1591

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using static com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
+using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
 
 namespace com.selvenex.services.mppa.core.WCFServices
 {

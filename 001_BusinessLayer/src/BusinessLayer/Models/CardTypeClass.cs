@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
 using com.selvenex.services.mppa.datamodel.UnitOfWork;
 using Newtonsoft.Json.Linq;
-using com.selvenex.services.mppa.businessLayer.Assets.Log;
+using com.selvenex.services.mppa.businessLayer.Assets;
 
 namespace com.selvenex.services.mppa.businessLayer.Models
 {

@@ -65,6 +65,8 @@ namespace com.selvenex.services.mppa.datamodel
         public string ElectricalOperatorIds { get; set; }
         public string MerchantLogo { get; set; }
         public string TwintServiceAgentID { get; set; }
+        public Nullable<int> WEATInterval { get; set; }
+        public Nullable<decimal> TwintPreAmount { get; set; }
     
         public virtual ICollection<CardImportHistory> CardImportHistories { get; set; }
         public virtual ICollection<Card> Cards { get; set; }

@@ -2,6 +2,7 @@ namespace com.selvenex.services.mppa.datamodel
 {
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
+    using System.Linq;
     
     public partial class MPPAEntities : DbContext
     {
@@ -12,7 +13,37 @@ namespace com.selvenex.services.mppa.datamodel
     
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
-            throw new UnintentionalCodeFirstException();
+            // The mapping of the database-first model (its .edmx is missing): only what EF's conventions do not find.
+            Database.SetInitializer<MPPAEntities>(null);
+            modelBuilder.Conventions.Remove<System.Data.Entity.ModelConfiguration.Conventions.PrimaryKeyNameForeignKeyDiscoveryConvention>();
+            modelBuilder.Properties<System.Guid>().Where(p => p.Name == "Guid").Configure(p => p.IsKey());
+            modelBuilder.Entity<AspNetUserLogin>().HasKey(l => new { l.LoginProvider, l.ProviderKey, l.UserId });
+            modelBuilder.Entity<StationView>().HasKey(v => v.StationGuid);
+            modelBuilder.Entity<sysdiagram>().HasKey(d => d.diagram_id);
+            modelBuilder.Entity<AspNetUser>().HasMany(u => u.AspNetRoles).WithMany(r => r.AspNetUsers)
+                .Map(m => m.ToTable("AspNetUserRoles").MapLeftKey("UserId").MapRightKey("RoleId"));
+            modelBuilder.Entity<AspNetUserClaim>().HasOptional(x => x.AspNetUser).WithMany(u => u.AspNetUserClaims).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<AspNetUserLogin>().HasRequired(x => x.AspNetUser).WithMany(u => u.AspNetUserLogins).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<AspNetUsers_Cards>().HasOptional(x => x.AspNetUser).WithMany(u => u.AspNetUsers_Cards).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<FavoriteStation>().HasOptional(x => x.AspNetUser).WithMany(u => u.FavoriteStations).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<PaymentTransaction>().HasOptional(x => x.AspNetUser).WithMany(u => u.PaymentTransactions).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<Session>().HasOptional(x => x.AspNetUser).WithMany(u => u.Sessions).HasForeignKey(x => x.UserGuid);
+            modelBuilder.Entity<Transaction>().HasOptional(x => x.AspNetUser).WithMany(u => u.Transactions).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<TransactionActiveStatu>().HasOptional(x => x.AspNetUser).WithMany(u => u.TransactionActiveStatus).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<TransactionCompletedStatu>().HasOptional(x => x.AspNetUser).WithMany(u => u.TransactionCompletedStatus).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<TransactionNotFinalizedStatu>().HasOptional(x => x.AspNetUser).WithMany(u => u.TransactionNotFinalizedStatus).HasForeignKey(x => x.UserId);
+            modelBuilder.Entity<RolePermission>().HasOptional(x => x.AspNetRole).WithMany(r => r.RolePermissions).HasForeignKey(x => x.RoleGuid);
+            modelBuilder.Entity<Card>().HasOptional(x => x.CardSystemType).WithMany(t => t.Cards).HasForeignKey(x => x.CardSystemTypesID);
+            modelBuilder.Entity<CardLayout>().HasRequired(x => x.CardType).WithMany(t => t.CardLayouts).HasForeignKey(x => x.CardTypesGuid);
+            modelBuilder.Entity<CardLayoutSetting>().HasOptional(x => x.CardLayout).WithMany(l => l.CardLayoutSettings).HasForeignKey(x => x.CardLayoutsGuid);
+            modelBuilder.Entity<ChargePointConnector>().HasOptional(x => x.ChargingPoint).WithMany(c => c.ChargePointConnectors).HasForeignKey(x => x.ChargePointGuid);
+            modelBuilder.Entity<ChargePointConnector>().HasOptional(x => x.Connector).WithMany(c => c.ChargePointConnectors).HasForeignKey(x => x.ConnectorsGuid);
+            modelBuilder.Entity<ChargingPoint>().HasOptional(x => x.OperatingTime).WithMany(o => o.ChargingPoints).HasForeignKey(x => x.OpeningTimesGuid);
+            modelBuilder.Entity<ChargingPointChargingFacility>().HasOptional(x => x.ChargingFacility).WithMany(c => c.ChargingPointChargingFacilities).HasForeignKey(x => x.ChargingFacilitiesGuid);
+            modelBuilder.Entity<ExceptionalClosingOperatingTime>().HasOptional(x => x.OperatingTime).WithMany(o => o.ExceptionalClosingOperatingTimes).HasForeignKey(x => x.OperatingTimesGuid);
+            modelBuilder.Entity<ExceptionalOpeningOperatingTime>().HasOptional(x => x.OperatingTime).WithMany(o => o.ExceptionalOpeningOperatingTimes).HasForeignKey(x => x.OperatingTimesGuid);
+            modelBuilder.Entity<RegularHoursOperatingTime>().HasOptional(x => x.OperatingTime).WithMany(o => o.RegularHoursOperatingTimes).HasForeignKey(x => x.OperatingTimesGuid);
+            modelBuilder.Entity<RegularHoursOperatingTime>().HasOptional(x => x.RegularHour).WithMany(r => r.RegularHoursOperatingTimes).HasForeignKey(x => x.RegularHoursGuid);
         }
     
         public virtual DbSet<ArticleStationMapping> ArticleStationMappings { get; set; }
@@ -89,5 +120,9 @@ namespace com.selvenex.services.mppa.datamodel
         public virtual DbSet<ElectricalTransactionsView> ElectricalTransactionsViews { get; set; }
         public virtual DbSet<MixedTransactionsView> MixedTransactionsViews { get; set; }
         public virtual DbSet<TransactionView> TransactionViews { get; set; }
+        public virtual DbSet<WEATPaymentSettlement> WEATPaymentSettlements { get; set; }
+        public virtual DbSet<TWINTConfirmOrder> TWINTConfirmOrders { get; set; }
+        public virtual DbSet<StationView> StationViews { get; set; }
+        public virtual DbSet<StationViewApp> StationViewApps { get; set; }
     }
 }

@@ -17,6 +17,8 @@ namespace com.selvenex.services.mppa.datamodel
         public string UnitMeasure { get; set; }
         public Nullable<long> AdditionalProductCode { get; set; }
         public string AdditionalProductInfo { get; set; }
+        public string WEATProductCode { get; set; }
+        public string WEATProductInfo { get; set; }
     
         public virtual ICollection<ProductPumpLink> ProductPumpLinks { get; set; }
         public virtual ICollection<VehicleProductMapping> VehicleProductMappings { get; set; }

@@ -43,6 +43,7 @@ namespace com.selvenex.services.mppa.datamodel
         public bool UpdateSiteInfo { get; set; }
         public string TwintStationQRCode { get; set; }
         public string MerchantID { get; set; }
+        public string WEATStationID { get; set; }
 
         public virtual ICollection<ArticleStationMapping> ArticleStationMappings { get; set; }
         public virtual ICollection<ChargingPoint> ChargingPoints { get; set; }

@@ -22,6 +22,7 @@ namespace com.selvenex.services.mppa.datamodel
         public string EnviromentInUse { get; set; }
         public Nullable<bool> IxdeVikAccess { get; set; }
         public Nullable<bool> SendPingMessage { get; set; }
+        public string FleetNetTID { get; set; }
     
         public virtual ICollection<HuthPump> HuthPumps { get; set; }
         public virtual ICollection<Pump> Pumps { get; set; }

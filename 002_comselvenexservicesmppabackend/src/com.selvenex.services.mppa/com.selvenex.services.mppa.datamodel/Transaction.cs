@@ -62,6 +62,19 @@ namespace com.selvenex.services.mppa.datamodel
         public string EncryptedPIN { get; set; }
         public string Odometer { get; set; }
         public string CardId { get; set; }
+        public string FleetNetTID { get; set; }
+        public decimal AuthorizedAmount { get; set; }
+        public string WEATSessionID { get; set; }
+        public bool WEATFiscalReceipt { get; set; }
+        public Nullable<bool> WEATPaymentSettlement { get; set; }
+        public string WEATProductCode { get; set; }
+        public string WEATApplicationLabel { get; set; }
+        public string WEATCardNumber { get; set; }
+        public string WEATReceiptNumber { get; set; }
+        public string WEATTerminalId { get; set; }
+        public string WEATTraceNr { get; set; }
+        public string WEATWalletId { get; set; }
+        public string WEATWalletName { get; set; }
     
         public virtual AspNetUser AspNetUser { get; set; }
         public virtual Card Card { get; set; }

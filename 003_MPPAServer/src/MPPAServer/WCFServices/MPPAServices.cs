@@ -2,24 +2,14 @@ using com.selvenex.services.mppa.businessLayer;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.businessLayer.Models.Enums;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
-using com.selvenex.services.mppa.businessLayer.Models.Models.ActiveMQModels.CloseSession;
-using com.selvenex.services.mppa.businessLayer.Models.Models.ActiveMQModels.CloseSession.TSDP;
-using com.selvenex.services.mppa.businessLayer.Models.Models.ActiveMQModels.PumpAsignation.Items;
 using com.selvenex.services.mppa.businessLayer.Models.SaferPay.SecureCardData;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.Assets.ActiveMQ;
-using com.selvenex.services.mppa.core.RabbitMQTTActions;
 using com.selvenex.services.mppa.core.SocketServer;
-using com.selvenex.services.mppa.core.SocketServer.MessageTypes.POIClasses;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
-using com.selvenex.services.mppa.core.SocketServer.TSDPsERP;
-using com.selvenex.services.mppa.core.SocketServer.TSDPsERP.TSDPMessageTypes.POISessionClasses;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
-using com.selvenex.services.mppa.core.WCFServices.ERPHelpers;
-using com.selvenex.services.mppa.core.WCFServices.HomeBayHelpers;
 using com.selvenex.services.mppa.datamodel;
-using FleetNetModels;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using System;
@@ -27,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web.Http.ModelBinding;
 
 namespace com.selvenex.services.mppa.core.WCFServices
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels;
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.core.Assets.Log;
-using com.selvenex.services.mppa.core.models;
 using com.selvenex.services.mppa.core.SocketServer;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedMessages;

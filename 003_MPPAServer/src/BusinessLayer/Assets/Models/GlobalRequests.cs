@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
 using System.Web;
-using com.selvenex.services.mppa.core.Assets.APIdatalayer;
 using com.selvenex.services.mppa.datamodel;
 using Newtonsoft.Json;
 using com.selvenex.services.mppa.businessLayer.Models;
-using com.selvenex.services.mppa.businessLayer.Models.Paylane;
 
 namespace com.selvenex.services.mppa.core.Assets
 {

@@ -1,7 +1,6 @@
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.FleetNetHandler;
 using com.selvenex.services.mppa.core.Sockets;
-using com.selvenex.services.mppa.core.Sockets.ClientMessages;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceMessages;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;

@@ -14,7 +14,6 @@ namespace com.selvenex.services.mppa.core.WCFServices
     using System.Data.Entity;
     using System.Linq;
     using System.Security.Policy;
-    using static com.selvenex.services.mppa.businessLayer.Models.BusinessLogic.ReservePumpModel;
 
     #endregion Using
 

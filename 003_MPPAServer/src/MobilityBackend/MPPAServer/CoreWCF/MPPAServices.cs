@@ -1,14 +1,9 @@
-using com.selvenex.mppa.utils;
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.core.Assets.Models;
-using com.selvenex.services.mppa.core.lib.SocketServer.GlobalObjects;
-using com.selvenex.services.mppa.core.lib.Socket.SocketServer.Packets;
 using com.selvenex.services.mppa.core.SocketServer;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
-using com.selvenex.services.mppa.core.WCFServices.models;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -19,8 +14,6 @@ using com.selvenex.services.mppa.datamodel;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Threading.Tasks;
-using IPCostWebEmailCommunication;
-using com.selvenex.mppa.mqTransactionMobileProcessor;
 using com.selvenex.services.mppa.core.TWINT;
 
 namespace com.selvenex.services.mppa.core.WCFServices

@@ -4,7 +4,6 @@ using com.selvenex.services.mppa.businessLayer.Models.SaferPayModels;
 using com.selvenex.services.mppa.businessLayer.SaferPay.SecureCardData;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.datamodel;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using System;
 using System.Globalization;

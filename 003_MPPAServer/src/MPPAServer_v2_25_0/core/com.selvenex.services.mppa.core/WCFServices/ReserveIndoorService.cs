@@ -1,4 +1,3 @@
-using com.selvenex.services.mppa.businessLayer.Assets;
 using com.selvenex.services.mppa.core.SocketServer;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.datamodel;
@@ -7,7 +6,7 @@ using System;
 using System.Data.Entity;
 using System.Linq;
 using System.Security.Cryptography;
-using static com.selvenex.services.mppa.core.SocketServer.SmaPool;
+using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.Assets;
 

@@ -10,7 +10,6 @@ using com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedMessa
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.CommonMessages;
-using com.selvenex.services.mppa.businessLayer.Interface;
 
 using System.ServiceModel;
 

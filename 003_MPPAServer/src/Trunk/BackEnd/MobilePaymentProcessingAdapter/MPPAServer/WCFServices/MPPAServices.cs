@@ -9,7 +9,6 @@ namespace com.selvenex.services.mppa.core.WCFServices
     using SocketServer.Helpers;
     using SocketServer.MessageTypes.CardServiceMessages;
     using businessLayer;
-    using businessLayer.EntityClass;
     using businessLayer.Models.BusinessLogic;
     using com.selvenex.services.mppa.datamodel;
     using datamodel;

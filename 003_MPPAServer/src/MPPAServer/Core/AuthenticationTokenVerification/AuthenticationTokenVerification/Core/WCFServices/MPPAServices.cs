@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
 using com.selvenex.services.mppa.core.SocketServer;
 using Newtonsoft;
-using BusinessLayer;
 using Newtonsoft.Json.Linq;
 using System.Data.Entity.Infrastructure;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
@@ -18,7 +17,6 @@ using com.selvenex.services.mppa.businessLayer.Models;
 using com.selvenex.services.mppa.businessLayer;
 using System.Net.Http;
 using com.selvenex.services.mppa.api.SaferPay;
-using com.selvenex.services.mppa.core.NotificationCenter;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 

@@ -1,0 +1,10 @@
+namespace com.selvenex.services.mppa.datamodel
+{
+    using System;
+    using System.Collections.Generic;
+    
+    public partial class VIN
+    {
+        public System.Guid Guid { get; set; }
+    }
+}
