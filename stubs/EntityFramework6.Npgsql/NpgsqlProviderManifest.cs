@@ -3,7 +3,7 @@
 // store schema definition (used only by design-time tools) are not provided.
 //   bool <-> Boolean, int2 <-> Int16 (Byte is stored as int2), int4 <-> Int32, int8 <-> Int64, numeric <-> Decimal,
 //   float4 <-> Single, float8 <-> Double, text / varchar(n) <-> String, uuid <-> Guid,
-//   timestamp (without time zone) / date <-> DateTime, timestamptz <-> DateTimeOffset, interval <-> TimeSpan, bytea <-> byte[].
+//   timestamp (without time zone) / date <-> DateTime, interval <-> TimeSpan, bytea <-> byte[]. (DateTimeOffset is not used.)
 using System;
 using System.Data.Entity.Core;
 using System.Data.Entity.Core.Common;
@@ -56,11 +56,6 @@ namespace Npgsql
     <Type Name=""date"" PrimitiveTypeKind=""DateTime"">
       <FacetDescriptions>
         <Precision DefaultValue=""0"" Constant=""true"" />
-      </FacetDescriptions>
-    </Type>
-    <Type Name=""timestamptz"" PrimitiveTypeKind=""DateTimeOffset"">
-      <FacetDescriptions>
-        <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
       </FacetDescriptions>
     </Type>
     <Type Name=""interval"" PrimitiveTypeKind=""Time"">
@@ -116,8 +111,6 @@ namespace Npgsql
                 case "timestamp":
                 case "date":
                     return TypeUsage.CreateDateTimeTypeUsage(edm, null);
-                case "timestamptz":
-                    return TypeUsage.CreateDateTimeOffsetTypeUsage(edm, null);
                 case "interval":
                     return TypeUsage.CreateTimeTypeUsage(edm, null);
                 default:
@@ -147,7 +140,6 @@ namespace Npgsql
                 case PrimitiveTypeKind.Guid: return Default("uuid");
                 case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(Store("bytea"), false);
                 case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(Store("timestamp"), null);
-                case PrimitiveTypeKind.DateTimeOffset: return TypeUsage.CreateDateTimeOffsetTypeUsage(Store("timestamptz"), null);
                 case PrimitiveTypeKind.Time: return TypeUsage.CreateTimeTypeUsage(Store("interval"), null);
                 case PrimitiveTypeKind.Decimal:
                     Facet scale;

@@ -75,7 +75,6 @@ namespace Npgsql
                 case PrimitiveTypeKind.String: return NpgsqlDbType.Text;
                 case PrimitiveTypeKind.Guid: return NpgsqlDbType.Uuid;
                 case PrimitiveTypeKind.DateTime: return NpgsqlDbType.Timestamp;
-                case PrimitiveTypeKind.DateTimeOffset: return NpgsqlDbType.TimestampTz;
                 case PrimitiveTypeKind.Time: return NpgsqlDbType.Interval;
                 case PrimitiveTypeKind.Binary: return NpgsqlDbType.Bytea;
                 default:

@@ -119,7 +119,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     }
 
                     message = XmlTools.SerializeToXML<CardServiceResponse>(csr);
-                    var result = new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                    new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
                     activeTransaction.Status = TransactionStatusEnum.WAITING_FOR_RECEIPT.ToString();
                     atc.SaveMobileRequestId(activeTransaction);
                     CardAuthorizationRequests.RemoveElement(request);
@@ -199,7 +199,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     Station station = stationClass.GetStation(activeTransaction.CardAcceptorID, activeTransaction.WorkstationID);
                     activeTransaction.MobileAuthRequestID = IdGenerator.GetNewRequestIdByMandatorGuid(station.MandatorGuid.ToString());
                     message = XmlTools.SerializeToXML<CardServiceResponse>(csr);
-                    var result = new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                    new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
                     activeTransaction.Status = TransactionStatusEnum.WAITING_FOR_RECEIPT.ToString();
                     atc.SaveMobileRequestId(activeTransaction);
                     NoUserIndoorRequest.RemoveElement(request);

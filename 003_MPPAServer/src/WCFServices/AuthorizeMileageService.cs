@@ -1,6 +1,8 @@
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.SocketServer;
+using SmaPool = com.selvenex.services.mppa.core.SocketServer.SmaPool;
+using TransactionTimers = com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.datamodel;
 using System;
 using System.Data.Entity;

@@ -23,4 +23,25 @@ namespace com.selvenex.services.mppa.businessLayer.Models
         public List<ChargingPointModel> ChargingPoints { get; set; }
         public string ChargingPointLogo { get; set; }
     }
+
+    public class StationModel
+    {
+        public Guid Guid { get; set; }
+        public string CardAcceptorID { get; set; }
+        public string VATNumber { get; set; }
+        public string Name { get; set; }
+        public string Street1 { get; set; }
+        public string Street2 { get; set; }
+        public string Town { get; set; }
+        public string Country { get; set; }
+        public string PostCode { get; set; }
+        public string Phone { get; set; }
+        public string Fax { get; set; }
+        public string Email { get; set; }
+        public Decimal? GPSLat { get; set; }
+        public Decimal? GPSLong { get; set; }
+        public Guid MandatorGuid { get; set; }
+        public string PopId { get; set; }
+        public List<TerminalModel> Terminals { get; set; }
+    }
 }

@@ -6,7 +6,8 @@ namespace com.selvenex.services.mppa.businessLayer.Models.SaferPayModels
     {
         MANUAL,
         RANDOM,
-        RANDOM_UNIQUE
+        RANDOM_UNIQUE,
+        UPPERCASE
     }
 
     #endregion

@@ -32,6 +32,7 @@ namespace com.selvenex.services.mppa.datamodel
         public string CeWTransactionID { get; set; }
         public string CeWVehicleID { get; set; }
         public string CeWFuelType { get; set; }
+        public bool CeWConfirmStopSent { get; set; }
     
         public virtual AspNetUser AspNetUser { get; set; }
         public virtual Transaction Transaction { get; set; }

@@ -19,6 +19,14 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
         private static readonly ILog _log = LogHandler.Instance.GetLogger();
 
+        public TWINTMerchantPortClient(string endpointConfigurationName) : 
+                base(endpointConfigurationName) {
+        }
+
+        public TWINTMerchantPortClient(Binding binding, EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+
         /// <summary>
         /// Factory method to create a new client proxy for talking to
         /// TWINT
@@ -48,7 +56,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<RequestCheckInRequest>(request)}");
             
-            var response = base.Channel.RequestCheckInAsync(request);
+            var response = Task.FromResult(base.Channel.RequestCheckIn(request));
 
             if (response != null && response.Result != null)
             {
@@ -56,6 +64,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<RequestCheckInResponse> RequestCheckInAsync(RequestHeaderType RequestHeaderElement, RequestCheckInRequestType RequestCheckInRequestElement) {
+            RequestCheckInRequest inValue = new RequestCheckInRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.RequestCheckInRequestElement = RequestCheckInRequestElement;
+            return this.RequestCheckInAsync(inValue);
         }
 
         [DebuggerStepThrough]
@@ -71,7 +86,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorCheckInRequest>(request)}");
             
-            var response = base.Channel.MonitorCheckInAsync(request);
+            var response = Task.FromResult(base.Channel.MonitorCheckIn(request));
 
             if (response != null && response.Result != null)
             {
@@ -79,6 +94,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<MonitorCheckInResponse> MonitorCheckInAsync(RequestHeaderType RequestHeaderElement, MonitorCheckInRequestType MonitorCheckInRequestElement) {
+            MonitorCheckInRequest inValue = new MonitorCheckInRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.MonitorCheckInRequestElement = MonitorCheckInRequestElement;
+            return this.MonitorCheckInAsync(inValue);
         }
         
         [DebuggerStepThrough]
@@ -94,7 +116,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelCheckInRequest>(request)}");
             
-            var response = base.Channel.CancelCheckInAsync(request);
+            var response = Task.FromResult(base.Channel.CancelCheckIn(request));
 
 
             if (response != null && response.Result != null)
@@ -103,6 +125,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<CancelCheckInResponse> CancelCheckInAsync(RequestHeaderType RequestHeaderElement, CancelCheckInRequestType CancelCheckInRequestElement) {
+            CancelCheckInRequest inValue = new CancelCheckInRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.CancelCheckInRequestElement = CancelCheckInRequestElement;
+            return this.CancelCheckInAsync(inValue);
         }
         
         [DebuggerStepThrough]
@@ -121,7 +150,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<StartOrderRequest>(request)}");
             
-            var response = base.Channel.StartOrderAsync(request);
+            var response = Task.FromResult(base.Channel.StartOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -129,6 +158,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<StartOrderResponse> StartOrderAsync(RequestHeaderType RequestHeaderElement, StartOrderRequestType StartOrderRequestElement) {
+            StartOrderRequest inValue = new StartOrderRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.StartOrderRequestElement = StartOrderRequestElement;
+            return this.StartOrderAsync(inValue);
         }
         
         [DebuggerStepThrough]
@@ -144,7 +180,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorOrderRequest>(request)}");
             
-            var response = base.Channel.MonitorOrderAsync(request);
+            var response = Task.FromResult(base.Channel.MonitorOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -152,6 +188,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<MonitorOrderResponse> MonitorOrderAsync(RequestHeaderType RequestHeaderElement, MonitorOrderRequestType MonitorOrderRequestElement) {
+            MonitorOrderRequest inValue = new MonitorOrderRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.MonitorOrderRequestElement = MonitorOrderRequestElement;
+            return this.MonitorOrderAsync(inValue);
         }
 
         [DebuggerStepThrough]
@@ -168,7 +211,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<IsUofConnectionActiveRequest>(request)}");
             
-            var response = base.Channel.IsUofConnectionActiveAsync(request);
+            var response = Task.FromResult(base.Channel.IsUofConnectionActive(request));
 
             if (response != null && response.Result != null)
             {
@@ -191,7 +234,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<ConfirmOrderRequest>(request)}");
             
-            var response = base.Channel.ConfirmOrderAsync(request);
+            var response = Task.FromResult(base.Channel.ConfirmOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -199,6 +242,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<ConfirmOrderResponse> ConfirmOrderAsync(RequestHeaderType RequestHeaderElement, ConfirmOrderRequestType ConfirmOrderRequestElement) {
+            ConfirmOrderRequest inValue = new ConfirmOrderRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.ConfirmOrderRequestElement = ConfirmOrderRequestElement;
+            return this.ConfirmOrderAsync(inValue);
         }
         
         [DebuggerStepThrough]
@@ -214,7 +264,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelOrderRequest>(request)}");
             
-            var response = base.Channel.CancelOrderAsync(request);
+            var response = Task.FromResult(base.Channel.CancelOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -222,6 +272,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<CancelOrderResponse> CancelOrderAsync(RequestHeaderType RequestHeaderElement, CancelOrderRequestType CancelOrderRequestElement) {
+            CancelOrderRequest inValue = new CancelOrderRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.CancelOrderRequestElement = CancelOrderRequestElement;
+            return this.CancelOrderAsync(inValue);
         }
 
         [DebuggerStepThrough]
@@ -238,7 +295,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<FindOrderRequest>(request)}");
             
-            var response = base.Channel.FindOrderAsync(request);
+            var response = Task.FromResult(base.Channel.FindOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -261,7 +318,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<EnrollCashRegisterRequest>(request)}");
             
-            var response = base.Channel.EnrollCashRegisterAsync(request);
+            var response = Task.FromResult(base.Channel.EnrollCashRegister(request));
 
             if (response != null && response.Result != null)
             {
@@ -269,6 +326,13 @@ namespace com.selvenex.services.mppa.core.TWINT {
             }
 
             return response;
+        }
+
+        public Task<EnrollCashRegisterResponse> EnrollCashRegisterAsync(RequestHeaderType RequestHeaderElement, EnrollCashRegisterRequestType EnrollCashRegisterRequestElement) {
+            EnrollCashRegisterRequest inValue = new EnrollCashRegisterRequest();
+            inValue.RequestHeaderElement = RequestHeaderElement;
+            inValue.EnrollCashRegisterRequestElement = EnrollCashRegisterRequestElement;
+            return this.EnrollCashRegisterAsync(inValue);
         }
         
         [DebuggerStepThrough]
@@ -284,7 +348,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CheckSystemStatusRequest>(request)}");
             
-            var response = base.Channel.CheckSystemStatusAsync(request);
+            var response = Task.FromResult(base.Channel.CheckSystemStatus(request));
 
             if (response != null && response.Result != null)
             {
@@ -307,7 +371,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<GetCertificateValidityRequest>(request)}");
             
-            var response = base.Channel.GetCertificateValidityAsync(request);
+            var response = Task.FromResult(base.Channel.GetCertificateValidity(request));
 
             if (response != null && response.Result != null)
             {
@@ -332,7 +396,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<RenewCertificateRequest>(request)}");
             
-            var response = base.Channel.RenewCertificateAsync(request);
+            var response = Task.FromResult(base.Channel.RenewCertificate(request));
 
             if (response != null && response.Result != null)
             {
@@ -355,7 +419,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<GetOrderRequest>(request)}");
             
-            var response = base.Channel.GetOrderAsync(request);
+            var response = Task.FromResult(base.Channel.GetOrder(request));
 
             if (response != null && response.Result != null)
             {
@@ -378,7 +442,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<StartOrderAndUofRegistrationRequest>(request)}");
             
-            var response = base.Channel.StartOrderAndUofRegistrationAsync(request);
+            var response = Task.FromResult(base.Channel.StartOrderAndUofRegistration(request));
 
             if (response != null && response.Result != null)
             {
@@ -401,7 +465,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<MonitorOrderAndUofRegistrationRequest>(request)}");
             
-            var response = base.Channel.MonitorOrderAndUofRegistrationAsync(request);
+            var response = Task.FromResult(base.Channel.MonitorOrderAndUofRegistration(request));
 
             if (response != null && response.Result != null)
             {
@@ -424,7 +488,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<ConfirmOrderAndUofRegistrationRequest>(request)}");
             
-            var response = base.Channel.ConfirmOrderAndUofRegistrationAsync(request);
+            var response = Task.FromResult(base.Channel.ConfirmOrderAndUofRegistration(request));
 
             if (response != null && response.Result != null)
             {
@@ -447,7 +511,7 @@ namespace com.selvenex.services.mppa.core.TWINT {
 
             _log.Debug($"TWINT-Request-XML: {TwintIntegration.Serialize<CancelOrderAndUofRegistrationRequest>(request)}");
             
-            var response = base.Channel.CancelOrderAndUofRegistrationAsync(request);
+            var response = Task.FromResult(base.Channel.CancelOrderAndUofRegistration(request));
 
             if (response != null && response.Result != null)
             {

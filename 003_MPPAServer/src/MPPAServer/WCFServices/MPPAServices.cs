@@ -1,6 +1,5 @@
 using com.selvenex.services.mppa.businessLayer;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
-using com.selvenex.services.mppa.businessLayer.Models.Enums;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
 using com.selvenex.services.mppa.businessLayer.Models.SaferPay.SecureCardData;
 using com.selvenex.services.mppa.core.Assets;

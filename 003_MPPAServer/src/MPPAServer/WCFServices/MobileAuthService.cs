@@ -6,6 +6,7 @@ using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.SocketServer;
+using SmaPool = com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedMessages;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;

@@ -65,7 +65,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.Helpers
             computerStore.Open(OpenFlags.ReadWrite);
 
             // Get the Certificate Collection
-            collection = computerStore.Certificates;
+            collection = new X509Certificate2Collection(computerStore.Certificates);
 
             // Loop on each certificate
             foreach (var item in collection)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Net.Sockets;
 using com.selvenex.services.mppa.datamodel;
-using Spring.Transaction;
 using com.selvenex.services.mppa.businessLayer;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;

@@ -2,7 +2,6 @@ using com.selvenex.services.mppa.core.Assets;
 using System;
 using System.Net.Sockets;
 using com.selvenex.services.mppa.datamodel;
-using Spring.Transaction;
 using System.Net.Security;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using System.Security.Cryptography.X509Certificates;

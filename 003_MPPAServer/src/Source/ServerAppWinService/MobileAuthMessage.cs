@@ -16,7 +16,6 @@ using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.datamodel;
 using log4net;
-using Microsoft.Owin.Security;
 using Console = System.Console;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.WCFServices;

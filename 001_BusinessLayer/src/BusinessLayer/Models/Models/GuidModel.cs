@@ -76,6 +76,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
         public string CurrencyCode { get; set; }
         public string APIusernameBlik { get; set; }
         public string APIpasswordBlik { get; set; }
+        public bool IsPaymentPage { get; set; }
     }
 
     public class MandatorPathModel

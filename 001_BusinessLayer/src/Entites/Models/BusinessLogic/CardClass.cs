@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using com.selvenex.services.mppa.businessLayer.Assets;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
-using com.selvenex.services.mppa.businessLayer.Models.Models.BusinessModels;
 using com.selvenex.services.mppa.datamodel;
 using com.selvenex.services.mppa.datamodel.UnitOfWork;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using com.selvenex.services.mppa.businessLayer.Assets;
 using com.selvenex.services.mppa.businessLayer.Models.Models;
-using com.selvenex.services.mppa.businessLayer.Models.Models.WebApiModels;
 using com.selvenex.services.mppa.datamodel;
 using com.selvenex.services.mppa.datamodel.UnitOfWork;
 

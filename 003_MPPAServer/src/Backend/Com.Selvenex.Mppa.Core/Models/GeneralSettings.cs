@@ -36,6 +36,7 @@ namespace com.selvenex.services.mppa.core.Assets
         private static string _OCHPListImportTime;
         private static string _UpdateChargePointTimer;
         private static bool _DoOCHPEndpointUpload;
+        private static string _OCHPTimer;
 
 
         private static string _authenticationDatabaseName = "";
@@ -346,6 +347,11 @@ namespace com.selvenex.services.mppa.core.Assets
             get { return _DoOCHPEndpointUpload; }
             set { _DoOCHPEndpointUpload = value; }
         }
+        public static string OCHPTimer
+        {
+            get { return _OCHPTimer; }
+            set { _OCHPTimer = value; }
+        }
 
         #region CeWSettings
 
@@ -512,6 +518,7 @@ namespace com.selvenex.services.mppa.core.Assets
         }
         #endregion
 
+        public static string HuthWebSocketUri { get; set; }
         #region WEATSettings
 
         public static string WEATWebSocketUri

@@ -1,7 +1,5 @@
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.core.Sockets.Helpers;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
-using com.selvenex.services.mppa.core.Sockets.MessageTypes.Exceptions;
 using System;
 using System.Net.Sockets;
 using System.Xml.Linq;

@@ -1,9 +1,7 @@
 using System;
 using System.Net.Sockets;
-using com.selvenex.services.mppa.businessLayer.Host;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
-using Microsoft.Owin.Security.OAuth;
 using com.selvenex.services.mppa.core.WCFServices;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.datamodel;

@@ -11,15 +11,11 @@ using System.Net.Sockets;
 using com.selvenex.services.mppa.core.FleetNetHandler;
 using System.Globalization;
 using com.selvenex.services.mppa.businessLayer.Models.BlikPayment;
-using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages.Packet.Fields;
 using System.Security.Policy;
 using System.Net.Http;
 using System.Net;
-using static com.selvenex.services.mppa.businessLayer.Models.CarEWalletDTO.CarEWalletModels;
 using com.selvenex.services.mppa.core.Assets;
 using RestSharp;
-using com.selvenex.services.mppa.businessLayer.Models.PaymentDTO;
-using com.selvenex.services.mppa.core.Sockets.MessageTypes.TransactionMessages;
 using Newtonsoft.Json;
 
 namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceMessages
@@ -30,6 +26,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
         {
             CardServiceRequest = cardServiceRequest;
 
+        }
+
+        public override void HandleResponseOperation(Socket socket)
+        {
         }
         #region CEW
         public string GetToken()

@@ -1,7 +1,5 @@
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
-using com.selvenex.services.mppa.core.Tlv;
-using com.selvenex.services.mppa.core.Tlv.Profiles;
 using com.selvenex.services.mppa.datamodel;
 using System.Data.Entity;
 

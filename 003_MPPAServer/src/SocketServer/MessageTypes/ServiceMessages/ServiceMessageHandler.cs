@@ -1,5 +1,4 @@
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.core.SocketServer.Models;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.ServiceMessages;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.datamodel;

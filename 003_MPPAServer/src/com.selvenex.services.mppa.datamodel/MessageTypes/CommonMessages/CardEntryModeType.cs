@@ -11,45 +11,14 @@ using System.Xml.Serialization;
 namespace com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages
 {
 [Serializable()]
-[DebuggerStepThrough()]
-[DesignerCategory("code")]
 [XmlType(Namespace = "http://www.nrf-arts.org/IXRetail/namespace")]
 [GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
-public class CardEntryModeType {
+public enum CardEntryModeType {
 
-    private string inStringField;
+    MPPA,
 
-    private string cardCircuitField;
-  
-    private CardEntryModeEnum valueField;
+    Mobile,
 
-    public string InString {
-        get {
-            return this.inStringField;
-        }
-        set {
-            this.inStringField = value;
-        }
-    }
-
-    [XmlIgnore()]
-    public string CardCircuit {
-        get {
-            return this.cardCircuitField;
-        }
-        set {
-            this.cardCircuitField = value;
-        }
-    }
-
-    [XmlIgnore()]
-    public CardEntryModeEnum Value {
-        get {
-            return this.valueField;
-        }
-        set {
-            this.valueField = value;
-        }
-    }
+    WEAT,
 }
 }

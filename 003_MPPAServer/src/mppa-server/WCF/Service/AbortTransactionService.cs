@@ -115,7 +115,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             Log.Socket.Debug(string.Format("An abort transaction operation was initiated for machine with cardAcceptorID = {0}, workstationID = {1}, PumpNumber = {2} and userId = {3}. ", cardAcceptorID, workstationID, pumpNumber, userId));
 
             int pumpNumberInt = 0;
-            SocketServer.SmaPool.ResponseStatus responseStatus = new SocketServer.SmaPool.ResponseStatus() { Status = SocketServer.SmaPool.ResponseStatusEnum.failure };
+            ResponseStatus responseStatus = new ResponseStatus() { Status = SocketServer.SmaPool.ResponseStatusEnum.failure };
 
             if (int.TryParse(pumpNumber, out pumpNumberInt))
             {
@@ -128,7 +128,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         if (user == null)
                         {
                             Log.Socket.Debug(string.Format("User with Id {0} was not found.", userId));
-                            SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                            AbortTransactionRequests.SetResult(userId, responseStatus);
                             return;
                         }
                         
@@ -139,7 +139,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         {
                             Log.Socket.Debug(string.Format("[{0}] User with Id {1} has no card assigned.", SocketServer.SmaPool.ServerErrorCodes.UserHasNoCard.ToString(), userId));
                             responseStatus.Code = 1001.ToString();
-                            SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                            AbortTransactionRequests.SetResult(userId, responseStatus);
                             return;
                         }
 
@@ -156,7 +156,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal is not logged in.", SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer.ToString()));
                                     responseStatus.Code = 1011.ToString();
-                                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                                    AbortTransactionRequests.SetResult(userId, responseStatus);
                                     return;
                                 }
 
@@ -181,7 +181,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                         disconnectTerminal.LogoffTerminal();
                                         Log.Socket.Debug(string.Format("[{0}] There was an error when sending the AbortTransaction message to client: ", SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA.ToString()) + ex);
                                         responseStatus.Code = 1005.ToString();
-                                        SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                                        AbortTransactionRequests.SetResult(userId, responseStatus);
                                     }
                                 }
                                 //Site mobile application is not found in SMA pool
@@ -189,21 +189,21 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the SMA was not found in SMA pool", SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
                                     responseStatus.Code = 1013.ToString();
-                                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                                    AbortTransactionRequests.SetResult(userId, responseStatus);
                                 }
                             }
                             else
                             {
                                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the pump {1} does not exist at this terminal.", SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer.ToString(), pumpNumberInt));
                                 responseStatus.Code = 1010.ToString();
-                                SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                                AbortTransactionRequests.SetResult(userId, responseStatus);
                             }
                         }
                         else //Terminal not found
                         {
                             Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal does not exist in database.", SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound.ToString()));
                             responseStatus.Code = 1003.ToString();
-                            SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                            AbortTransactionRequests.SetResult(userId, responseStatus);
                         }
                     }
                 }
@@ -211,14 +211,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     Log.Socket.Debug(string.Format("[{0}] An error has ocurred and the action could not be finalized: ", SocketServer.SmaPool.ServerErrorCodes.ReservePumpError.ToString()) + ex);
                     responseStatus.Code = 1006.ToString();
-                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                    AbortTransactionRequests.SetResult(userId, responseStatus);
                 }
             }
             else
             {
                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the parameter pump number ({1}) could not be parsed to Int32.", SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError.ToString(), pumpNumber));
                 responseStatus.Code = 1007.ToString();
-                SocketServer.SmaPool.AbortTransactionRequests.SetResult(userId, responseStatus);
+                AbortTransactionRequests.SetResult(userId, responseStatus);
             }
         }
 
@@ -234,7 +234,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             Log.Socket.Debug(string.Format("An abort transaction operation was initiated for machine with cardAcceptorID = {0}, workstationID = {1}, PumpNumber = {2}. ", cardAcceptorID, workstationID, pumpNumber));
 
             int pumpNumberInt = 0;
-            SocketServer.SmaPool.ResponseStatus responseStatus = new SocketServer.SmaPool.ResponseStatus() { Status = SocketServer.SmaPool.ResponseStatusEnum.failure };
+            ResponseStatus responseStatus = new ResponseStatus() { Status = SocketServer.SmaPool.ResponseStatusEnum.failure };
 
             if (int.TryParse(pumpNumber, out pumpNumberInt))
             {
@@ -255,7 +255,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal is not logged in.", SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer.ToString()));
                                     responseStatus.Code = 1011.ToString();
-                                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                                    AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                     return;
                                 }
 
@@ -280,7 +280,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                         disconnectTerminal.LogoffTerminal();
                                         Log.Socket.Debug(string.Format("[{0}] There was an error when sending the AbortTransaction message to client: ", SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA.ToString()) + ex);
                                         responseStatus.Code = 1005.ToString();
-                                        SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                                        AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                     }
                                 }
                                 //Site mobile application is not found in SMA pool
@@ -288,21 +288,21 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the SMA was not found in SMA pool", SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
                                     responseStatus.Code = 1013.ToString();
-                                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                                    AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                 }
                             }
                             else
                             {
                                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the pump {1} does not exist at this terminal.", SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer.ToString(), pumpNumberInt));
                                 responseStatus.Code = 1010.ToString();
-                                SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                                AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                             }
                         }
                         else //Terminal not found
                         {
                             Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal does not exist in database.", SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound.ToString()));
                             responseStatus.Code = 1003.ToString();
-                            SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                            AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                         }
                     }
                 }
@@ -310,14 +310,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     Log.Socket.Debug(string.Format("[{0}] An error has ocurred and the action could not be finalized: ", SocketServer.SmaPool.ServerErrorCodes.ReservePumpError.ToString()) + ex);
                     responseStatus.Code = 1006.ToString();
-                    SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                    AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                 }
             }
             else
             {
                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the parameter pump number ({1}) could not be parsed to Int32.", SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError.ToString(), pumpNumber));
                 responseStatus.Code = 1007.ToString();
-                SocketServer.SmaPool.AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
+                AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
             }
         }
     }

@@ -160,14 +160,14 @@ namespace com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels
 
         public WEATAuthorisationDetailsModel AuthorisationDetails { get; set; }
 
-        public WEATCardValuesModel CardsValues { get; set; }
+        public WEATCardValuesModel CardValues { get; set; }
 
         public WEATTotalAmountModel TotalAmount { get; set; }
     }
 
     public class WEATGoodsGroupRestrictionsModel
     {
-        public List<string> allowedGoodGroupCode { get; set; }
+        public List<string> allowedGoodsGroupCode { get; set; }
     }
 
     public class WEATAuthorisationDetailsModel
@@ -223,7 +223,9 @@ namespace com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels
 
         public string overallResult { get; set; }
 
-        public WEATReservePumpResponseContentModel content { get; set; }
+        public string actionCode { get; set; }
+
+        public WEATReservePumpResponseContentModel Content { get; set; }
     }
 
     public class WEATReservePumpResponseContentModel
@@ -339,7 +341,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels
 
         public List<string> availableGoodsGroupCodes { get; set; }
 
-        public string Mode { get; set; }
+        public string mode { get; set; }
     }
 
     public class WEATSiteInformationFuelProductsRequestModel

@@ -118,7 +118,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models.BusinessLogic
                 returnUrl.Fail = rootUrl + "fail";
                 returnUrl.Abort = rootUrl + "abort";
 
-                Notification notification = new Notification();
+                SaferPayModels.Notification notification = new SaferPayModels.Notification();
                 notification.NotifyUrl = rootUrl + "notify";
 
                 PaymentInitializeRequest paymentInitRequest = new PaymentInitializeRequest();
@@ -374,7 +374,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models.BusinessLogic
                             {
                                 #region CreateTransaction
 
-                                Transaction trans = new Transaction();
+                                datamodel.Transaction trans = new datamodel.Transaction();
                                 trans.Guid = Guid.NewGuid();
                                 trans.ErrorDescription = "errorCodes." + responseObj.ErrorName;
                                 trans.UserId = activeTransaction.UserId;
@@ -984,7 +984,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models.BusinessLogic
                 Alias aliasUpdate = new Alias();
                 aliasUpdate.Id = AliasId;
                 aliasUpdate.Lifetime = cardAliasModel.Lifetime;
-                Card card = new Card();
+                SaferPayModels.Card card = new SaferPayModels.Card();
                 card.ExpMonth = ExpMonth;
                 card.ExpYear = ExpYear;
                 PaymentMeans payment = new PaymentMeans();

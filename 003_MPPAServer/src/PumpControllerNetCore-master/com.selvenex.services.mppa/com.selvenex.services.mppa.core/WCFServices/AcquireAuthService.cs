@@ -5,11 +5,11 @@ using System.Data.Entity;
 using com.selvenex.services.mppa.datamodel;
 
 using com.selvenex.services.mppa.core.SocketServer;
+using SmaPool = com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedMessages;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.core.SocketServer.MessageTypes.CommonMessages;
 
 using System.ServiceModel;
 

@@ -1,7 +1,7 @@
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.SocketServer;
-using com.selvenex.services.mppa.core.SocketServer.MessageTypes.CommonMessages;
+using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
 using com.selvenex.services.mppa.datamodel;

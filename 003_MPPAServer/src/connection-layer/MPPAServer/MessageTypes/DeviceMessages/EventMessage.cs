@@ -5,14 +5,9 @@ using com.selvenex.services.mppa.datamodel;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using System.Data.Entity.Validation;
 using com.selvenex.services.mppa.core.Assets;
-using com.selvenex.services.mppa.businessLayer.Common;
-using com.selvenex.services.mppa.businessLayer.Services.BasicLayer;
-using com.selvenex.services.mppa.businessLayer.Interfaces;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
-using static com.selvenex.services.mppa.businessLayer.Common.BusinessLogicCommon;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
-using com.selvenex.services.mppa.businessLayer.Models.ValueObjects;
 
 namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.DeviceMessages
 {

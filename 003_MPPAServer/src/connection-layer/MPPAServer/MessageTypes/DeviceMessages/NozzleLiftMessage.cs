@@ -1,4 +1,3 @@
-using com.selvenex.services.mppa.businessLayer.Common;
 using com.selvenex.services.mppa.businessLayer.Models;
 using com.selvenex.services.mppa.businessLayer.Models.BusinessLogic;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;

@@ -18,7 +18,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace com.selvenex.services.mppa.core.Assets
+namespace com.selvenex.services.mppa.core.Assets.WEAT
 {
     public class WEATWebSocket
     {

@@ -85,7 +85,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             tender.Authorization.TimeStamp = DateTime.UtcNow;
                             csr.Tender = tender;
 
-                            var res = new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                            new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
 
 
                             {
@@ -216,7 +216,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             tender.Authorization.TimeStamp = DateTime.UtcNow;
                             csr.Tender = tender;
 
-                            var res = new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                            new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
 
                             {
                                 abortTransactionService.AbortTransactionThirdParty(TransactionGuid);

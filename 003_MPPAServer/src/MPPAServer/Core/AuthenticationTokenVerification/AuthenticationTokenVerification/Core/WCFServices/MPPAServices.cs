@@ -47,7 +47,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 }
                 var acqReservePumpService = new ReservePumpService();
                 acqReservePumpService.InitiateSMARequest(station.CardAcceptorID, thePump.Terminal.WorkstationID,
-                    pumpID.ToString(), Correlation_ID, true);
+                    pumpID.ToString(), Correlation_ID, true, null);
 
                 Task<ResponseStatus> taskResult = request.TaskCompletitionSource.Task;
                 await Task.WhenAny(taskResult,

@@ -12,7 +12,8 @@ using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.WCFServices;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
-using com.selvenex.services.mppa.core.WCFServices.DataContracts.SmaServiceHost;
+using ClientRequestsHelper = com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
+using ResponseStatus = com.selvenex.services.mppa.core.WCFServices.ResponseStatus;
 using com.selvenex.services.mppa.datamodel;
 using Newtonsoft.Json;
 using RestSharp;
@@ -33,6 +34,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
         public CardFinancialAdviceMessage(CardServiceRequest cardServiceRequest)
         {
             CardServiceRequest = cardServiceRequest;
+        }
+
+        public override void HandleResponseOperation(Socket socket)
+        {
         }
 
         public override CardServiceResponse CreateResponse()

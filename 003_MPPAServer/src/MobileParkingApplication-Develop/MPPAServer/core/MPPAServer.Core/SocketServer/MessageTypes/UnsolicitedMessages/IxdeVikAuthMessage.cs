@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Net.Sockets;
 using com.selvenex.services.mppa.core.Sockets;
+using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.SocketServer.SmaPool;
 using com.selvenex.services.mppa.datamodel;
@@ -19,6 +20,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
         public IxdeVikAuthMessage(UnsolicitedResponse unsolicitedResponse)
         {
             this.UnsolicitedResponse = unsolicitedResponse;
+        }
+
+        public override void HandleResponseOperation(Socket socket)
+        {
         }
 
         public string GenerateRequest(Terminal terminal, Guid cardGuid)

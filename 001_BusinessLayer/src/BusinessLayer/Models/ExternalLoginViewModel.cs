@@ -1,0 +1,6 @@
+namespace com.selvenex.services.mppa.businessLayer.Models
+{
+    public class ExternalLoginViewModel
+    {
+    }
+}
