@@ -924,6 +924,7 @@ CREATE TABLE "TransactionNotFinalizedStatus" (
     "CeWTransactionID" text,
     "CeWVehicleID" text,
     "CeWFuelType" text,
+    "CeWConfirmStopSent" boolean NOT NULL,
     PRIMARY KEY ("Guid")
 );
 CREATE TABLE "TransactionViews" (

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Configuration;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Threading.Tasks;
+
+namespace com.selvenex.services.mppa.core.WCFServices
+{
+    /// <summary>
+    /// Service behavior (App.config: behaviorExtensions "taskResult") for Mono's WCF, which does not await the Task&lt;T&gt; operations
+    /// of IMPPAServices: each such operation answers with the result of its awaited Task, typed T, as .NET's WCF does.
+    /// </summary>
+    public class TaskResultBehavior : BehaviorExtensionElement, IServiceBehavior
+    {
+        public override Type BehaviorType => typeof(TaskResultBehavior);
+
+        protected override object CreateBehavior() => new TaskResultBehavior();
+
+        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (var operation in serviceDescription.Endpoints.SelectMany(e => e.Contract.Operations))
+            {
+                var returnValue = operation.Messages.Count > 1 ? operation.Messages[1].Body.ReturnValue : null;
+                if (returnValue != null && ResultType(returnValue.Type) != null)
+                    returnValue.Type = ResultType(returnValue.Type);
+            }
+        }
+
+        public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
+        {
+        }
+
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (var operation in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(c => c.Endpoints).SelectMany(e => e.DispatchRuntime.Operations))
+                operation.Invoker = new TaskResultInvoker(operation.Invoker);
+        }
+
+        private static Type ResultType(Type type) =>
+            type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>) ? type.GetGenericArguments()[0] : null;
+
+        private class TaskResultInvoker : IOperationInvoker
+        {
+            private readonly IOperationInvoker _invoker;
+
+            public TaskResultInvoker(IOperationInvoker invoker)
+            {
+                _invoker = invoker;
+            }
+
+            public bool IsSynchronous => true;
+
+            public object[] AllocateInputs() => _invoker.AllocateInputs();
+
+            public object Invoke(object instance, object[] inputs, out object[] outputs)
+            {
+                var result = _invoker.Invoke(instance, inputs, out outputs);
+                var task = result as Task;
+                if (task == null || ResultType(task.GetType()) == null)
+                    return result;
+                return task.GetType().GetProperty("Result").GetValue(task);
+            }
+
+            public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) => throw new NotSupportedException();
+
+            public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result) => throw new NotSupportedException();
+        }
+    }
+}
