@@ -9,6 +9,7 @@ using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure.Interception;
 using NpgsqlTypes;
 
 namespace Npgsql
@@ -16,6 +17,12 @@ namespace Npgsql
     public sealed class NpgsqlServices : DbProviderServices
     {
         private static readonly NpgsqlServices instance = new NpgsqlServices();
+
+        private NpgsqlServices()
+        {
+            // the program's queries need several open results on one connection (NpgsqlBufferingInterceptor)
+            DbInterception.Add(new NpgsqlBufferingInterceptor());
+        }
 
         // EF6 looks the provider up through this static member.
         public static NpgsqlServices Instance

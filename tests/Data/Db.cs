@@ -1,0 +1,45 @@
+using System.Linq;
+using com.selvenex.services.mppa.datamodel;
+using Xunit;
+
+namespace MPPA.Tests.Data
+{
+    // All tests on the database run one after another in this collection.
+    [CollectionDefinition("db", DisableParallelization = true)]
+    public class DbCollection
+    {
+    }
+
+    // Empties the tables the data tests use and writes rows, each through a fresh MPPAEntities.
+    public static class Db
+    {
+        private static readonly string[] Tables =
+        {
+            "Stations", "Terminals", "Pumps", "ProductPumpLinks", "Products", "SettingsForAdmins", "ChargingPoints",
+            "ArticleStationMappings", "ServiceStationMappings", "AspNetUsers", "AspNetRoles", "AspNetUserRoles",
+            "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "Transactions", "Mandators", "Countries",
+            "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
+            "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions"
+        };
+
+        public static void Reset()
+        {
+            using (var db = new MPPAEntities())
+            {
+                db.Database.ExecuteSqlCommand("TRUNCATE " + string.Join(", ", Tables.Select(t => "\"" + t + "\"")) + " RESTART IDENTITY");
+            }
+        }
+
+        public static void Add(params object[] rows)
+        {
+            using (var db = new MPPAEntities())
+            {
+                foreach (var row in rows)
+                {
+                    db.Set(row.GetType()).Add(row);
+                }
+                db.SaveChanges();
+            }
+        }
+    }
+}
