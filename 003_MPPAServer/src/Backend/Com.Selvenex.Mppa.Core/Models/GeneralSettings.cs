@@ -36,7 +36,6 @@ namespace com.selvenex.services.mppa.core.Assets
         private static string _OCHPListImportTime;
         private static string _UpdateChargePointTimer;
         private static bool _DoOCHPEndpointUpload;
-        private static string _OCHPTimer;
 
 
         private static string _authenticationDatabaseName = "";
@@ -346,11 +345,6 @@ namespace com.selvenex.services.mppa.core.Assets
         {
             get { return _DoOCHPEndpointUpload; }
             set { _DoOCHPEndpointUpload = value; }
-        }
-        public static string OCHPTimer
-        {
-            get { return _OCHPTimer; }
-            set { _OCHPTimer = value; }
         }
 
         #region CeWSettings
