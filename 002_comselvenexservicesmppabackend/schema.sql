@@ -1,5 +1,6 @@
 -- PostgreSQL schema of MPPAEntities: one table per entity set and the AspNetUserRoles link table, as mapped in MPPAEntities.OnModelCreating.
 -- Applied by scripts/setup-db.sh.
+-- Decimal columns are plain numeric: the precisions of the original database went with its .edmx (prices have three decimals, coordinates more).
 CREATE TABLE "ArticleStationMappings" (
     "Guid" uuid NOT NULL,
     "ArticleName" text,
@@ -88,7 +89,7 @@ CREATE TABLE "Cards" (
     "IsActive" boolean NOT NULL,
     "RequestMileage" boolean NOT NULL,
     "RequestPIN" boolean NOT NULL,
-    "Mileage" numeric(18,2),
+    "Mileage" numeric,
     "IMEIGuid" uuid,
     "VINGuid" uuid,
     "CardCustomerNumber" text,
@@ -137,7 +138,7 @@ CREATE TABLE "CardLayouts" (
     "CardCustomer" text,
     "CardNumber" text,
     "HostGuid" uuid,
-    "PreAuthAmount" numeric(18,2),
+    "PreAuthAmount" numeric,
     "CurrencyValue" text,
     "CurrencyCode" text,
     PRIMARY KEY ("Guid")
@@ -188,7 +189,7 @@ CREATE TABLE "ChargingPoints" (
     "StationGuid" uuid NOT NULL,
     "Status" text,
     "OpeningTimesGuid" uuid,
-    "maximumPower" numeric(18,2),
+    "maximumPower" numeric,
     "ProviderName" text,
     "AuthenticationModes" text,
     "PaymentOptions" text,
@@ -256,7 +257,7 @@ CREATE TABLE "ElectricalTransactionsViews" (
     "MandatorGuid" uuid,
     "UserMandator" uuid,
     "Article" text,
-    "Quantity" numeric(18,2),
+    "Quantity" numeric,
     "Status" text,
     PRIMARY KEY ("Guid")
 );
@@ -336,9 +337,9 @@ CREATE TABLE "HuthPumps" (
     "HoseNo" integer,
     "CommGroupNo" integer,
     "Text" text,
-    "Amount" numeric(18,2),
-    "Quantity" numeric(18,2),
-    "UnitPrice" numeric(18,2),
+    "Amount" numeric,
+    "Quantity" numeric,
+    "UnitPrice" numeric,
     "Unit" text,
     "TerminalGuid" uuid,
     PRIMARY KEY ("Guid")
@@ -346,12 +347,12 @@ CREATE TABLE "HuthPumps" (
 CREATE TABLE "IMEIs" (
     "Guid" uuid NOT NULL,
     "IMEIID" text,
-    "GPSLat" numeric(18,2),
-    "GPSLong" numeric(18,2),
-    "Mileage" numeric(18,2),
-    "TankVolume" numeric(18,2),
+    "GPSLat" numeric,
+    "GPSLong" numeric,
+    "Mileage" numeric,
+    "TankVolume" numeric,
     "Timestamp" timestamp,
-    "OperatingHours" numeric(18,2),
+    "OperatingHours" numeric,
     PRIMARY KEY ("Guid")
 );
 CREATE TABLE "Languages" (
@@ -391,7 +392,7 @@ CREATE TABLE "Mandators" (
     "ShortName" text,
     "APIurl" text,
     "CustomerId" text,
-    "Amount" numeric(18,2),
+    "Amount" numeric,
     "APIusername" text,
     "APIpassword" text,
     "CurrencyCode" text,
@@ -404,19 +405,19 @@ CREATE TABLE "Mandators" (
     "ApplicationName" text,
     "MandatorLogo" text,
     "ThirdPartyCurrency" text,
-    "TaxPercentage" numeric(18,2),
+    "TaxPercentage" numeric,
     "IsStationsImport" boolean,
     "HubjectContractId" text,
     "SupportEmails" text,
     "ReserveStationDistance" integer,
-    "DecreasingAmount" numeric(18,2),
+    "DecreasingAmount" numeric,
     "AssignUsersTimer" text,
     "MandatorCurrency" text,
     "ElectricalOperatorIds" text,
     "MerchantLogo" text,
     "TwintServiceAgentID" text,
     "WEATInterval" integer,
-    "TwintPreAmount" numeric(18,2),
+    "TwintPreAmount" numeric,
     PRIMARY KEY ("Guid")
 );
 CREATE TABLE "MandatorFunctions" (
@@ -438,7 +439,7 @@ CREATE TABLE "MixedTransactionsViews" (
     "StartDateTime" timestamp,
     "Name" text,
     "StationGuid" uuid,
-    "TotalAmount" numeric(18,2),
+    "TotalAmount" numeric,
     "Currency" text,
     "PumpNumber" integer,
     "Customer" text,
@@ -448,7 +449,7 @@ CREATE TABLE "MixedTransactionsViews" (
     "IsPSP" boolean,
     "UserMandator" uuid,
     "ProductCode" text,
-    "Quantity" numeric(18,2),
+    "Quantity" numeric,
     "Environment" text,
     "Status" text,
     "ActionCode" text,
@@ -538,7 +539,7 @@ CREATE TABLE "PaymentTransactions" (
     "Guid" uuid NOT NULL,
     "TerminalId" text,
     "Token" text,
-    "Amount" numeric(18,2),
+    "Amount" numeric,
     "CurrencyCode" text,
     "ExpirationDate" timestamp,
     "RedirectUrl" text,
@@ -563,7 +564,7 @@ CREATE TABLE "Permissions" (
 CREATE TABLE "Products" (
     "Guid" uuid NOT NULL,
     "ProductCode" text,
-    "UnitPrice" numeric(18,2),
+    "UnitPrice" numeric,
     "UnitMeasure" text,
     "AdditionalProductCode" bigint,
     "AdditionalProductInfo" text,
@@ -691,8 +692,8 @@ CREATE TABLE "Stations" (
     "Phone" text,
     "Fax" text,
     "Email" text,
-    "GPSLat" numeric(18,2),
-    "GPSLong" numeric(18,2),
+    "GPSLat" numeric,
+    "GPSLong" numeric,
     "MandatorGuid" uuid NOT NULL,
     "TerminalID" text,
     "StationType" text,
@@ -759,11 +760,11 @@ CREATE TABLE "Transactions" (
     "UserId" text,
     "CardGuid" uuid,
     "PumpNumber" integer,
-    "TotalAmount" numeric(18,2),
+    "TotalAmount" numeric,
     "Currency" text,
     "ProductCode" text,
     "ProductUnitMeasure" text,
-    "ProductUnitPrice" numeric(18,2),
+    "ProductUnitPrice" numeric,
     "ProductVATAmount" text,
     "StartDateTime" timestamp,
     "EndDateTime" timestamp,
@@ -793,7 +794,7 @@ CREATE TABLE "Transactions" (
     "OCHPContractId" text,
     "OCHPDirectId" text,
     "OCHPCdrGuid" uuid,
-    "ConsumedEnergy" numeric(18,2),
+    "ConsumedEnergy" numeric,
     "ChargingPointGuid" uuid,
     "TWINTOrderId" text,
     "TWINTPairingId" text,
@@ -804,7 +805,7 @@ CREATE TABLE "Transactions" (
     "Odometer" text,
     "CardId" text,
     "FleetNetTID" text,
-    "AuthorizedAmount" numeric(18,2) NOT NULL,
+    "AuthorizedAmount" numeric NOT NULL,
     "WEATSessionID" text,
     "WEATFiscalReceipt" boolean NOT NULL,
     "WEATPaymentSettlement" boolean,
@@ -866,7 +867,7 @@ CREATE TABLE "TransactionActiveStatus" (
     "WEATGroupCode" text,
     "WEATFiscalReceipt" boolean NOT NULL,
     "IsPostPayment" boolean,
-    "AuthorizedAmount" numeric(18,2) NOT NULL,
+    "AuthorizedAmount" numeric NOT NULL,
     PRIMARY KEY ("Guid")
 );
 CREATE TABLE "TransactionCompletedStatus" (
@@ -937,7 +938,7 @@ CREATE TABLE "TWINTConfirmOrders" (
     "CashRegisterId" text,
     "MerchantId" text,
     "OrderId" text,
-    "Amount" numeric(18,2),
+    "Amount" numeric,
     "TerminalGuid" uuid NOT NULL,
     PRIMARY KEY ("Guid")
 );
@@ -951,7 +952,7 @@ CREATE TABLE "UniquePrices" (
     "UserId" text,
     "ArticleCode" text,
     "Type" text,
-    "Value" numeric(18,2) NOT NULL,
+    "Value" numeric NOT NULL,
     "Number" integer NOT NULL,
     PRIMARY KEY ("Guid")
 );

@@ -142,16 +142,27 @@ namespace MPPA.Tests.Service
 
         public ServiceResponse Request(ServiceRequest request)
         {
-            var body = Encoding.UTF8.GetBytes(XmlTools.SerializeToXML(request));
+            Send(request);
+            return Receive<ServiceResponse>();
+        }
+
+        // Sends one message: a request of the site, or its answer to a request the server started
+        public void Send<T>(T message)
+        {
+            var body = Encoding.UTF8.GetBytes(XmlTools.SerializeToXML(message));
             var length = BitConverter.GetBytes(body.Length);
             XmlTools.ConvertToHostOrder(length);
             Ssl.Write(length, 0, length.Length);
             Ssl.Write(body, 0, body.Length);
             Ssl.Flush();
+        }
 
+        // Reads the next message from the server: the answer to a request, or a request the server started
+        public T Receive<T>()
+        {
             var header = Read(4);
             XmlTools.ConvertToHostOrder(header);
-            return XmlTools.DeserializeToObject<ServiceResponse>(Encoding.UTF8.GetString(Read(BitConverter.ToInt32(header, 0))));
+            return XmlTools.DeserializeToObject<T>(Encoding.UTF8.GetString(Read(BitConverter.ToInt32(header, 0))));
         }
 
         // True when the server has closed the connection (the read ends, or fails on the reset)

@@ -147,13 +147,13 @@ namespace MPPA.Tests.Service
             Assert.Equal("false", status.Value);
         }
 
-        private static string Member(XElement result, string name)
+        internal static string Member(XElement result, string name)
         {
             return result.Elements().Single(e => e.Name.LocalName == name).Value;
         }
 
         // Posts a SOAP 1.1 request to the service's basicHttpBinding endpoint and returns the operation's result element
-        private static XElement Soap(string operation, string parameters)
+        internal static XElement Soap(string operation, string parameters)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8733/MPPAServices");
             request.Method = "POST";

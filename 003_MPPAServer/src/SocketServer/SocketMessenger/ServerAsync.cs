@@ -93,8 +93,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.SocketMessenger
             }
             finally
             {
-                ssl.Dispose();
-                client.Close();
+                // a logged-in site's socket stays with the SMA pool, which shuts it down at the site's next login or logoff
+                if (SmaPool.SiteMobileApplicationPoolSSL.Get(client.Client) == null)
+                {
+                    ssl.Dispose();
+                    client.Close();
+                }
             }
         }
 

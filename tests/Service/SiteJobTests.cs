@@ -1,0 +1,229 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
+using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
+using com.selvenex.services.mppa.datamodel;
+using MPPA.Tests.Data;
+using Xunit;
+
+namespace MPPA.Tests.Service
+{
+    // The jobs the running service does with a logged-in site: the site's information, and the mobile app's pump reservation and abort it passes on.
+    [Collection("db")]
+    public class SiteJobTests : IClassFixture<ServiceFixture>
+    {
+        private const string CardAcceptorId = "CA1";
+        private const string WorkstationId = "01";
+
+        private static readonly X509Certificate2 SiteCertificate = ServiceFixture.ClientCertificate("Site " + WorkstationId);
+
+        private readonly Mandator mandator = new Mandator { Guid = Guid.NewGuid(), Name = "Mandator", HBInterval = 5, CountryGuid = Guid.NewGuid(), LastMessageRequestID = 41 };
+        private readonly AspNetUser user;
+        private readonly Card card;
+
+        // A mandator, its station (site information updates it) with one terminal holding the site's certificate: pump 1 with product 95,
+        // pump 3 with product 98; a user of the mandator with a card and a mobile session
+        public SiteJobTests(ServiceFixture service)
+        {
+            Db.Reset();
+            using (var db = new MPPAEntities())
+            {
+                db.Database.ExecuteSqlCommand("TRUNCATE \"StationViews\", \"StationViewApps\"");
+            }
+
+            var terminal = new Terminal { Guid = Guid.NewGuid(), WorkstationID = WorkstationId, CertificateThumbprint = ServiceFixture.Thumbprint(SiteCertificate) };
+            terminal.Pumps.Add(Pump(1, "95", 1.85m));
+            terminal.Pumps.Add(Pump(3, "98", 1.99m));
+            var station = new Station { Guid = Guid.NewGuid(), CardAcceptorID = CardAcceptorId, Name = "Alpha", MandatorGuid = mandator.Guid, UpdateSiteInfo = true };
+            station.Terminals.Add(terminal);
+            user = new AspNetUser { Id = Guid.NewGuid().ToString(), UserName = "driver", MandatorGuid = mandator.Guid };
+            card = new Card { Guid = Guid.NewGuid(), MandatorGuid = mandator.Guid };
+
+            Db.Add(mandator, station, user, card,
+                new AspNetUsers_Cards { Guid = Guid.NewGuid(), UserId = user.Id, CardGuid = card.Guid, IsDefault = true },
+                new Session { Guid = Guid.NewGuid(), UserGuid = user.Id, DeviceIMEI = "IMEI1", AID = "A0000001", IsPSP = false, CreationTime = DateTime.UtcNow, ExpirationTime = DateTime.UtcNow.AddHours(1) },
+                new StationView { StationGuid = station.Guid, StationStatus = "offline", StationInfo = "{\"IsLoggedIn\":\"false\",\"Pmp\":[]}", Products = "" },
+                new StationViewApp { Guid = station.Guid, StationStatus = "offline", Products = "" });
+        }
+
+        private static Pump Pump(int number, string productCode, decimal price)
+        {
+            var pump = new Pump { Guid = Guid.NewGuid(), PumpNumber = number };
+            pump.ProductPumpLinks.Add(new ProductPumpLink { Guid = Guid.NewGuid(), Sequence = 1, Product = new Product { Guid = Guid.NewGuid(), ProductCode = productCode, UnitPrice = price, UnitMeasure = "LTR", AdditionalProductCode = long.Parse(productCode), AdditionalProductInfo = "Fuel" + productCode } });
+            return pump;
+        }
+
+        private static ServiceRequest Request(ServiceRequestType type, string requestId)
+        {
+            return new ServiceRequest
+            {
+                RequestType = type,
+                RequestID = requestId,
+                WorkstationID = WorkstationId,
+                CardAcceptorID = CardAcceptorId,
+                POSData = new ServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow }
+            };
+        }
+
+        private static SiteConnection LoggedInSite()
+        {
+            var site = new SiteConnection(SiteCertificate);
+            Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
+            return site;
+        }
+
+        private static SiteProductType Product(string pump, string identifier, string code, decimal price, string info)
+        {
+            return new SiteProductType { PumpNumber = pump, PumpIdentifier = identifier, ProductCode = code, UnitPrice = price, UnitMeasure = "LTR", AdditionalProductCode = code, AdditionalProductInfo = info };
+        }
+
+        [Fact]
+        public void SiteInformation_updates_the_station_and_replaces_the_terminals_pumps_and_products()
+        {
+            var request = Request(ServiceRequestType.SiteInformation, "2");
+            request.SiteInformation = new ServiceRequestSiteInformation
+            {
+                Name = "Alpha Nord",
+                VatNumber = "CHE-123",
+                Enviroment = new ServiceRequestSiteInformationEnviroment { EnviromentInUse = "Production" },
+                Location = new ServiceRequestSiteInformationLocation
+                {
+                    Address = new ServiceRequestSiteInformationLocationAddress { Street1 = "Hauptstrasse 1", Town = "Zürich", PostCode = "8000", Country = "CH", GPSLat = "47,3769", GPSLong = "8.5417" }
+                },
+                PumpProducts = new[]
+                {
+                    Product("1", "P1", "95", 1.89m, "Super95"),
+                    Product("1", null, "10", 1.79m, "Diesel"),
+                    Product("2", "P2", "10", 1.79m, "Diesel")
+                }
+            };
+
+            using (var site = LoggedInSite())
+            {
+                var response = site.Request(request);
+
+                Assert.Equal(ServiceRequestType.SiteInformation, response.RequestType);
+                Assert.Equal("2", response.RequestID);
+                Assert.Equal(RequestResultType.Success, response.OverallResult);
+                Assert.NotNull(response.Terminal);
+            }
+
+            using (var db = new MPPAEntities())
+            {
+                var station = db.Stations.Single();
+                Assert.Equal(new object[] { "Alpha Nord", "CHE-123", "Hauptstrasse 1", null, "Zürich", "8000", "CH", 47.3769m, 8.5417m, null },
+                    new object[] { station.Name, station.VatNumber, station.Street1, station.Street2, station.Town, station.PostCode, station.Country, station.GPSLat, station.GPSLong, station.StationType });
+                Assert.Equal("Production", db.Terminals.Single().EnviromentInUse);
+
+                // pump 3 and product 98 are gone; pump 2 is new; each pump's products in the site's order
+                var pumps = db.Pumps.OrderBy(p => p.PumpNumber).ToList();
+                Assert.Equal(new[] { "1:P1", "2:P2" }, pumps.Select(p => p.PumpNumber + ":" + p.PumpIdentifier));
+                Assert.Equal(new[] { "95@1", "10@2" }, pumps[0].ProductPumpLinks.OrderBy(l => l.Sequence).Select(l => l.Product.ProductCode + "@" + l.Sequence));
+                Assert.Equal(new[] { "10@1" }, pumps[1].ProductPumpLinks.Select(l => l.Product.ProductCode + "@" + l.Sequence));
+                Assert.Equal(new[] { "10 1.79 LTR 10 Diesel", "95 1.89 LTR 95 Super95" },
+                    db.Products.OrderBy(p => p.ProductCode).ToList().Select(p => string.Join(" ", p.ProductCode, p.UnitPrice, p.UnitMeasure, p.AdditionalProductCode, p.AdditionalProductInfo)));
+            }
+        }
+
+        private Task<XElement> ReservePump(int pump)
+        {
+            return Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
+                + "</workstationID><pumpID>" + pump + "</pumpID><preAuthAmount>50</preAuthAmount><cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>"));
+        }
+
+        private static string Status(XElement result)
+        {
+            return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
+        }
+
+        private static TransactionActiveStatu ActiveTransaction()
+        {
+            using (var db = new MPPAEntities())
+            {
+                return db.TransactionActiveStatus.SingleOrDefault();
+            }
+        }
+
+        [Fact]
+        public void ReservePump_from_the_mobile_app_is_refused_while_the_site_is_logged_off_and_reserves_the_pump_through_the_logged_in_site()
+        {
+            Assert.Equal("failure 1011", Status(ReservePump(1).Result));
+            Assert.Null(ActiveTransaction());
+
+            using (var site = LoggedInSite())
+            {
+                var reservation = ReservePump(1);
+
+                var request = site.Receive<UnsolicitedRequest>();
+                Assert.Equal(UnsolicitedRequestType.ReservePump, request.RequestType);
+                Assert.Equal(new[] { CardAcceptorId, WorkstationId, "42", "1", "" },
+                    new[] { request.CardAcceptorID, request.WorkstationID, request.RequestID, request.POSData.PumpNumber, request.Terminal.TerminalID });
+                var waiting = ActiveTransaction();
+                Assert.Equal("WAITING_FOR_RESERVEPUMP_RESPONSE", waiting.Status);
+                Assert.Equal(new object[] { user.Id, card.Guid, 42, 1, "A0000001", "CEW-T", "CEW-V", "CEW-F" },
+                    new object[] { waiting.UserId, waiting.CardGuid, waiting.ReservePumpRequestID, waiting.PumpNumber, waiting.AID, waiting.CeWTransactionID, waiting.CeWVehicleID, waiting.CeWFuelType });
+
+                site.Send(new UnsolicitedResponse
+                {
+                    RequestType = UnsolicitedRequestType.ReservePump,
+                    RequestID = request.RequestID,
+                    CardAcceptorID = CardAcceptorId,
+                    WorkstationID = WorkstationId,
+                    OverallResult = RequestResultType.Success,
+                    POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow, ActionCode = "000" }
+                });
+
+                var result = reservation.Result;
+                Assert.Equal("success 000", Status(result));
+                Assert.Equal("false", SiteSocketTests.Member(result, "IsPostPayment"));
+                var reserved = ActiveTransaction();
+                Assert.Equal("PUMP_RESERVED", reserved.Status);
+                Assert.NotNull(reserved.ReservePumpResponseTime);
+                // a card without PIN or mileage: the server now waits for the site's MobileAuth (stopped here, it would abort after its timeout)
+                Assert.True(ServiceFixture.Eventually(() => OPTReservePumpTimeoutTimerPool._timerPool.ContainsKey(user.Id)));
+                OPTReservePumpTimeoutTimerPool.RemoveElement(user.Id);
+            }
+        }
+
+        [Fact]
+        public void AbortTransaction_from_the_mobile_app_asks_the_site_to_abort_and_ends_the_reservation()
+        {
+            Db.Add(new TransactionActiveStatu
+            {
+                Guid = Guid.NewGuid(), UserId = user.Id, CardGuid = card.Guid, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId, PumpNumber = 1,
+                ReservePumpRequestID = 7, Status = "PUMP_RESERVED", ReservePumpRequestTime = DateTime.UtcNow
+            });
+
+            using (var site = LoggedInSite())
+            {
+                var abort = Task.Run(() => SiteSocketTests.Soap("AbortTransaction", "<userID>" + user.Id + "</userID><cardAcceptorID>" + CardAcceptorId
+                    + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>"));
+
+                var request = site.Receive<UnsolicitedRequest>();
+                Assert.Equal(UnsolicitedRequestType.AbortRequest, request.RequestType);
+                Assert.Equal(new[] { CardAcceptorId, WorkstationId, "42", "7", "1" },
+                    new[] { request.CardAcceptorID, request.WorkstationID, request.RequestID, request.ReferenceNumber, request.POSData.PumpNumber });
+                var aborting = ActiveTransaction();
+                Assert.Equal("ABORTED", aborting.Status);
+                Assert.Equal(42, aborting.AbortRequestID);
+
+                site.Send(new UnsolicitedResponse
+                {
+                    RequestType = UnsolicitedRequestType.AbortRequest,
+                    RequestID = request.RequestID,
+                    CardAcceptorID = CardAcceptorId,
+                    WorkstationID = WorkstationId,
+                    OverallResult = RequestResultType.Success,
+                    POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow }
+                });
+
+                Assert.Equal("success 000", Status(abort.Result));
+                // the server answers the app before it deletes the row
+                Assert.True(ServiceFixture.Eventually(() => ActiveTransaction() == null));
+            }
+        }
+    }
+}
