@@ -17,7 +17,7 @@ namespace MPPA.Tests.Data
         {
             "Stations", "Terminals", "Pumps", "ProductPumpLinks", "Products", "SettingsForAdmins", "ChargingPoints",
             "ArticleStationMappings", "ServiceStationMappings", "AspNetUsers", "AspNetRoles", "AspNetUserRoles",
-            "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "Transactions", "Mandators", "Countries",
+            "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "TransactionCompletedStatus", "Transactions", "Mandators", "Countries",
             "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
             "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions"
         };

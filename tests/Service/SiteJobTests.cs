@@ -11,7 +11,8 @@ using Xunit;
 
 namespace MPPA.Tests.Service
 {
-    // The jobs the running service does with a logged-in site: the site's information, and the mobile app's pump reservation and abort it passes on.
+    // The jobs the running service does with a logged-in site: the site's information, the mobile app's pump reservation and abort it passes on,
+    // and the device events the site sends for a started transaction (trigger pull, receipt).
     [Collection("db")]
     public class SiteJobTests : IClassFixture<ServiceFixture>
     {
@@ -223,6 +224,92 @@ namespace MPPA.Tests.Service
                 Assert.Equal("success 000", Status(abort.Result));
                 // the server answers the app before it deletes the row
                 Assert.True(ServiceFixture.Eventually(() => ActiveTransaction() == null));
+            }
+        }
+
+        // The row MobileAuth leaves for pump 1 (request 43): the transaction started
+        private TransactionActiveStatu StartedTransaction(Guid transactionGuid, string status)
+        {
+            return new TransactionActiveStatu
+            {
+                Guid = Guid.NewGuid(), UserId = user.Id, CardGuid = card.Guid, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId, PumpNumber = 1,
+                ReservePumpRequestID = 42, MobileAuthRequestID = 43, TransactionGuid = transactionGuid, Status = status, ReservePumpRequestTime = DateTime.UtcNow
+            };
+        }
+
+        private static DeviceRequest Device(DeviceRequestType type, string requestId, string referenceNumber)
+        {
+            return new DeviceRequest { RequestType = type, RequestID = requestId, ReferenceNumber = referenceNumber, WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId };
+        }
+
+        private static DeviceResponse Answer(SiteConnection site, DeviceRequest request)
+        {
+            site.Send(request);
+            var response = site.Receive<DeviceResponse>();
+            Assert.Equal(new object[] { request.RequestType, request.RequestID, WorkstationId, CardAcceptorId },
+                new object[] { response.RequestType, response.RequestID, response.WorkstationID, response.CardAcceptorID });
+            return response;
+        }
+
+        [Fact]
+        public void TriggerPull_from_the_site_marks_the_started_transaction_and_is_refused_for_an_unknown_reference()
+        {
+            Db.Add(StartedTransaction(Guid.NewGuid(), "STARTED"));
+
+            using (var site = LoggedInSite())
+            {
+                var pull = Device(DeviceRequestType.Event, "5", "43");
+                pull.Event = new DeviceRequestEvent { EventType = EventTypes.TriggerPull };
+                var response = Answer(site, pull);
+                Assert.Equal(RequestResultType.Success, response.OverallResult);
+                Assert.Null(response.Event);
+                var pulled = ActiveTransaction();
+                Assert.Equal("TRIGGER_PULLED", pulled.Status);
+                Assert.True(pulled.TriggerPullRequestTime <= pulled.TriggerPullResponseTime);
+                Assert.Equal(pulled.TriggerPullResponseTime, pulled.LastMessageTime);
+
+                pull = Device(DeviceRequestType.Event, "6", "44");
+                pull.Event = new DeviceRequestEvent { EventType = EventTypes.TriggerPull };
+                response = Answer(site, pull);
+                Assert.Equal(RequestResultType.Failure, response.OverallResult);
+                Assert.Equal(new[] { null, "The ReferenceNumber could not associated with any message within currently active transactions." },
+                    new[] { response.Event.EventActionCode, response.Event.EventActionCodeText });
+            }
+        }
+
+        [Fact]
+        public void Output_from_the_site_stores_the_receipt_and_copies_the_transaction_to_the_completed_ones()
+        {
+            var transaction = new Transaction { Guid = Guid.NewGuid(), UserId = user.Id, MobileAuthRequestID = 43, Status = "SUCCEEDED" };
+            Db.Add(transaction, StartedTransaction(transaction.Guid, "COMPLETED"));
+
+            using (var site = LoggedInSite())
+            {
+                var receipt = Device(DeviceRequestType.Output, "7", "43");
+                receipt.Output = new[] { new DeviceRequestOutput { OutDeviceTarget = "Printer", TextLine = new[] { new DeviceRequestOutputTextLine { Value = "Alpha" }, new DeviceRequestOutputTextLine { Value = "Total 50.00" } } } };
+                var response = Answer(site, receipt);
+                Assert.Equal(RequestResultType.Success, response.OverallResult);
+                Assert.Null(response.Output);
+
+                using (var db = new MPPAEntities())
+                {
+                    Assert.Equal("Alpha\nTotal 50.00\n", db.Transactions.Single().Receipt);
+                    var active = db.TransactionActiveStatus.Single();
+                    Assert.Equal("RECEIPT_RECEIVED", active.Status);
+                    Assert.True(active.OutputRequestTime <= active.OutputResponseTime);
+                    var completed = db.TransactionCompletedStatus.Single();
+                    Assert.NotEqual(active.Guid, completed.Guid);
+                    Assert.Equal(new object[] { "RECEIPT_RECEIVED", 42, 43, 1, CardAcceptorId, WorkstationId, user.Id, transaction.Guid, active.OutputResponseTime, null },
+                        new object[] { completed.Status, completed.ReservePumpRequestID, completed.MobileAuthRequestID, completed.PumpNumber, completed.CardAcceptorID, completed.WorkstationID, completed.UserId, completed.TransactionGuid, completed.OutputResponseTime, completed.ExternalCustomer });
+                }
+
+                // an unknown reference: refused, the answer names the request's output device
+                receipt.RequestID = "8";
+                receipt.ReferenceNumber = "99";
+                response = Answer(site, receipt);
+                Assert.Equal(RequestResultType.Failure, response.OverallResult);
+                Assert.Equal(new[] { "Printer", null, "The ReferenceNumber could not associated with any message within currently active transactions." },
+                    new[] { response.Output[0].OutDeviceTarget, response.Output[0].OutActionCode, response.Output[0].OutActionCodeText });
             }
         }
     }
