@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.datamodel;
+using MPPA.Stubs.SaferPay;
 using MPPA.Tests.Data;
 using Xunit;
 
@@ -310,6 +311,113 @@ namespace MPPA.Tests.Service
                 Assert.Equal(RequestResultType.Failure, response.OverallResult);
                 Assert.Equal(new[] { "Printer", null, "The ReferenceNumber could not associated with any message within currently active transactions." },
                     new[] { response.Output[0].OutDeviceTarget, response.Output[0].OutActionCode, response.Output[0].OutActionCodeText });
+            }
+        }
+
+        [Fact]
+        public void AuthorizCard_from_the_mobile_app_pays_online_at_SaferPay_with_the_users_alias_and_the_site_starts_the_transaction()
+        {
+            // the user pays online (PSP session) with the card SaferPay keeps behind the user's default alias; the mandator's SaferPay account
+            using (var db = new MPPAEntities())
+            {
+                var account = db.Mandators.Single();
+                account.APIurl = "http://127.0.0.1:8801/";
+                account.APIusername = "API_245294";
+                account.APIpassword = "secret";
+                account.CustomerId = "245294";
+                account.CurrencyCode = "CHF";
+                account.Amount = 100m;
+                db.Sessions.Single().IsPSP = true;
+                db.Stations.Single().TerminalID = "17729842";
+                db.CardAlias.Add(new CardAlia { Guid = Guid.NewGuid(), AliasId = "ALIAS1", Lifetime = 1000, PaymentMethod = "VISA", MaskedNumber = "xxxxxxxxxxxx0004", UserId = user.Id, MandatorGuid = mandator.Guid, IsDefault = true });
+                db.SaveChanges();
+            }
+            var saferPay = new SaferPayServer(8801);
+            saferPay.AddCard("ALIAS1", new SaferPayServer.CardData { PaymentMethod = "VISA", MaskedNumber = "xxxxxxxxxxxx0004", ExpMonth = 12, ExpYear = 2030, HolderName = "Driver", CountryCode = "CH" });
+            saferPay.Start();
+            try
+            {
+                using (var site = LoggedInSite())
+                {
+                    // the reservation initialises the payment of the pre-authorised 50 with the alias
+                    var reservation = ReservePump(1);
+                    var reserve = site.Receive<UnsolicitedRequest>();
+                    Assert.Equal("17729842", reserve.Terminal.TerminalID);
+                    site.Send(new UnsolicitedResponse
+                    {
+                        RequestType = UnsolicitedRequestType.ReservePump, RequestID = reserve.RequestID, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId,
+                        OverallResult = RequestResultType.Success, POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow, ActionCode = "000" }
+                    });
+                    var reserved = reservation.Result;
+                    Assert.Equal("success 000", Status(reserved));
+                    SaferPayServer.Request initialize;
+                    Assert.True(saferPay.Requests.TryDequeue(out initialize));
+                    Assert.Equal("Payment/v1/Transaction/Initialize", initialize.Path);
+                    Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("API_245294:secret")), initialize.Authorization);
+                    Assert.Equal(new[] { "1.20", "245294", "17729842", "5000", "CHF", "True", "ALIAS1", "http://127.0.0.1:8733/success" },
+                        new[] { "RequestHeader.SpecVersion", "RequestHeader.CustomerId", "TerminalId", "Payment.Amount.Value", "Payment.Amount.CurrencyCode", "Payment.Options.PreAuth", "PaymentMeans.Alias.Id", "ReturnUrls.Success" }
+                            .Select(path => initialize.Body.SelectToken(path).ToString()));
+                    var token = SiteSocketTests.Member(reserved, "Token");
+                    Assert.Equal("http://127.0.0.1:8801/vt2/api/redirect/" + token, SiteSocketTests.Member(reserved, "RedirectUrl"));
+                    var active = ActiveTransaction();
+                    using (var db = new MPPAEntities())
+                    {
+                        var initialized = db.PaymentTransactions.Single();
+                        Assert.Equal(new object[] { "INITIALIZED", token, "17729842", user.Id, active.Guid, null },
+                            new object[] { initialized.TransactionStatus, initialized.Token, initialized.TerminalId, initialized.UserId, initialized.TransactionActiveGuid, initialized.Amount });
+                    }
+
+                    // the app authorises its card: SaferPay authorises the payment, the site gets the amount and the card's means
+                    var authorization = Task.Run(() => SiteSocketTests.Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>"));
+                    var mobileAuth = site.Receive<UnsolicitedRequest>();
+                    SaferPayServer.Request authorize;
+                    Assert.True(saferPay.Requests.TryDequeue(out authorize));
+                    Assert.Equal("Payment/v1/Transaction/Authorize", authorize.Path);
+                    Assert.Equal(token, (string)authorize.Body["Token"]);
+                    Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Null, authorize.Body["RegisterAlias"].Type);
+                    PaymentTransaction payment;
+                    using (var db = new MPPAEntities())
+                    {
+                        payment = db.PaymentTransactions.Single();
+                    }
+                    Assert.Equal(new object[] { "AUTHORIZED", 50.00m, "CHF", "VISA", "xxxxxxxxxxxx0004", (string)initialize.Body.SelectToken("Payment.OrderId") },
+                        new object[] { payment.TransactionStatus, payment.Amount, payment.CurrencyCode, payment.PaymentMeans, payment.MaskedNumber, payment.OrderId });
+                    Assert.Equal(25, payment.TransactionId.Length);
+
+                    Assert.Equal(UnsolicitedRequestType.MobileAuth, mobileAuth.RequestType);
+                    Assert.Equal(new[] { CardAcceptorId, WorkstationId, "43", reserve.RequestID, "1", "17729842", payment.TransactionId },
+                        new[] { mobileAuth.CardAcceptorID, mobileAuth.WorkstationID, mobileAuth.RequestID, mobileAuth.ReferenceNumber, mobileAuth.POSData.PumpNumber, mobileAuth.Terminal.TerminalID, mobileAuth.Terminal.STAN });
+                    Assert.Equal(new object[] { 50.00m, CurrencyCode.CHF, payment.AcquirerReference, payment.ApprovalCode },
+                        new object[] { mobileAuth.Tender.TotalAmount.Value, mobileAuth.Tender.TotalAmount.Currency, mobileAuth.Tender.Authorization.AcquirerID, mobileAuth.Tender.Authorization.ApprovalCode });
+                    Assert.Equal(new object[] { "xxxxxxxxxxxx0004", CardEntryModeType.Mobile, null },
+                        new object[] { mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardEntryMode, mobileAuth.CardValues[0].CardCircuit });
+                    var waiting = ActiveTransaction();
+                    Assert.Equal(new object[] { "WAITING_FOR_MOBILEAUTH_RESPONSE", 43, 50.00m, "xxxxxxxxxxxx0004", "-1" },
+                        new object[] { waiting.Status, waiting.MobileAuthRequestID, waiting.AuthorizedAmount, waiting.CardId, waiting.Odometer });
+
+                    site.Send(new UnsolicitedResponse
+                    {
+                        RequestType = UnsolicitedRequestType.MobileAuth, RequestID = mobileAuth.RequestID, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId,
+                        OverallResult = RequestResultType.Success, POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow }
+                    });
+
+                    Assert.Equal("success 000", Status(authorization.Result));
+                    Assert.True(saferPay.Requests.IsEmpty);
+                    var started = ActiveTransaction();
+                    Assert.Equal("STARTED", started.Status);
+                    using (var db = new MPPAEntities())
+                    {
+                        var transaction = db.Transactions.Single();
+                        Assert.Equal(new object[] { started.TransactionGuid, 43, 1, "IN_PROGRESS", user.Id, "A0000001", 50.00m, "xxxxxxxxxxxx0004", "CEW-T", db.Terminals.Single().Guid },
+                            new object[] { transaction.Guid, transaction.MobileAuthRequestID, transaction.PumpNumber, transaction.Status, transaction.UserId, transaction.AID, transaction.AuthorizedAmount, transaction.CardId, transaction.CeWTransactionID, transaction.TerminalGuid });
+                        // the server now waits for the site's card financial advice (stopped here, it would time out)
+                        Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
+                    }
+                }
+            }
+            finally
+            {
+                saferPay.Stop();
             }
         }
     }

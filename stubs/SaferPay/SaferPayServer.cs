@@ -1,0 +1,325 @@
+// A stand-in for the SaferPay JSON API (Six Payment Services), which cannot be had here, answering only the requests this
+// program sends (PaymentClass): Payment/v1/Transaction/Initialize and Payment/v1/Transaction/Authorize, on 127.0.0.1 at the
+// port given to the constructor (the mandator's APIurl names it). It keeps a card store, as SaferPay's secure card data does:
+// AddCard puts a card behind an alias (there is no payment page where a payer could enter one).
+// Initialize takes the amount, currency, order and the alias of the card, gives a token and a redirect address;
+// Authorize takes the token and authorises the payment of the alias's card (status AUTHORIZED, a new transaction id).
+// A request it cannot satisfy gets SaferPay's error answer: HTTP 400 VALIDATION_FAILED for a missing field, HTTP 402 with
+// Behavior and ErrorName for an unknown alias or token, a payment without card, or a token authorised before.
+// Every request needs a Basic authorization header (any user name and password); the requests received are kept in Requests.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace MPPA.Stubs.SaferPay
+{
+    public sealed class SaferPayServer
+    {
+        public sealed class Request
+        {
+            public string Path { get; set; }
+            public string Authorization { get; set; }
+            public JObject Body { get; set; }
+        }
+
+        public sealed class CardData
+        {
+            public string PaymentMethod { get; set; }
+            public string MaskedNumber { get; set; }
+            public int ExpMonth { get; set; }
+            public int ExpYear { get; set; }
+            public string HolderName { get; set; }
+            public string CountryCode { get; set; }
+        }
+
+        private sealed class Payment
+        {
+            public string Value;
+            public string CurrencyCode;
+            public string OrderId;
+            public string AliasId;
+            public bool Authorized;
+        }
+
+        private sealed class Failure : Exception
+        {
+            public readonly int Status;
+            public readonly string Behavior;
+            public readonly string ErrorName;
+
+            public Failure(int status, string behavior, string errorName, string message) : base(message)
+            {
+                Status = status;
+                Behavior = behavior;
+                ErrorName = errorName;
+            }
+        }
+
+        private readonly HttpListener listener = new HttpListener();
+        private readonly string baseAddress;
+        private readonly ConcurrentDictionary<string, CardData> cards = new ConcurrentDictionary<string, CardData>();
+        private readonly ConcurrentDictionary<string, Payment> payments = new ConcurrentDictionary<string, Payment>();
+        private readonly Random random = new Random();
+        private Thread thread;
+
+        public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
+
+        public SaferPayServer(int port)
+        {
+            baseAddress = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(baseAddress);
+        }
+
+        public void AddCard(string aliasId, CardData card)
+        {
+            cards[aliasId] = card;
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            thread = new Thread(Serve) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Close();
+            thread.Join();
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (HttpListenerException)
+                {
+                    return;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
+                try
+                {
+                    Answer(context);
+                }
+                catch (HttpListenerException)
+                {
+                    // the client has gone
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            var path = context.Request.Url.AbsolutePath.TrimStart('/');
+            var authorization = context.Request.Headers["Authorization"];
+            JObject body = null;
+            JObject answer;
+            int status = 200;
+            try
+            {
+                string text;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    text = reader.ReadToEnd();
+                }
+                try
+                {
+                    body = JObject.Parse(text);
+                }
+                catch (JsonException)
+                {
+                    throw new Failure(400, "ABORT", "VALIDATION_FAILED", "The request body is no JSON object.");
+                }
+                Requests.Enqueue(new Request { Path = path, Authorization = authorization, Body = body });
+                if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.Ordinal))
+                {
+                    throw new Failure(401, "ABORT", "AUTHENTICATION_FAILED", "Basic authentication is required.");
+                }
+                if (path == "Payment/v1/Transaction/Initialize")
+                {
+                    answer = Initialize(body);
+                }
+                else if (path == "Payment/v1/Transaction/Authorize")
+                {
+                    answer = Authorize(body);
+                }
+                else
+                {
+                    throw new Failure(404, "ABORT", "NOT_FOUND", "No such service: " + path);
+                }
+            }
+            catch (Failure failure)
+            {
+                status = failure.Status;
+                answer = new JObject
+                {
+                    ["ResponseHeader"] = ResponseHeader(body),
+                    ["Behavior"] = failure.Behavior,
+                    ["ErrorName"] = failure.ErrorName,
+                    ["ErrorMessage"] = failure.Message
+                };
+            }
+
+            var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        // SaferPay's JSON names are matched without regard to case, as the program writes some in camel case
+        private static JToken Field(JToken parent, params string[] names)
+        {
+            foreach (var name in names)
+            {
+                parent = (parent as JObject)?.GetValue(name, StringComparison.OrdinalIgnoreCase);
+            }
+            return parent;
+        }
+
+        private static string Required(JToken parent, params string[] names)
+        {
+            var value = (string)Field(parent, names);
+            if (string.IsNullOrEmpty(value))
+            {
+                throw new Failure(400, "ABORT", "VALIDATION_FAILED", string.Join(".", names) + " is missing.");
+            }
+            return value;
+        }
+
+        private static JObject ResponseHeader(JObject request)
+        {
+            return new JObject
+            {
+                ["SpecVersion"] = (string)Field(request, "RequestHeader", "SpecVersion"),
+                ["RequestId"] = (string)Field(request, "RequestHeader", "RequestId")
+            };
+        }
+
+        private string Digits(int count)
+        {
+            var text = new StringBuilder();
+            lock (random)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    text.Append((char)('0' + random.Next(10)));
+                }
+            }
+            return text.ToString();
+        }
+
+        private JObject Initialize(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            Required(request, "TerminalId");
+            var payment = new Payment
+            {
+                Value = Required(request, "Payment", "Amount", "Value"),
+                CurrencyCode = Required(request, "Payment", "Amount", "CurrencyCode"),
+                OrderId = (string)Field(request, "Payment", "OrderId"),
+                AliasId = (string)Field(request, "PaymentMeans", "Alias", "Id")
+            };
+            if (!ulong.TryParse(payment.Value, out _))
+            {
+                throw new Failure(400, "ABORT", "VALIDATION_FAILED", "Payment.Amount.Value must be the amount in minor units.");
+            }
+            if (payment.AliasId != null && !cards.ContainsKey(payment.AliasId))
+            {
+                throw new Failure(402, "ABORT", "ALIAS_INVALID", "The alias is unknown.");
+            }
+
+            var token = Guid.NewGuid().ToString("N");
+            payments[token] = payment;
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["Token"] = token,
+                ["Expiration"] = DateTime.UtcNow.AddMinutes(30),
+                ["RedirectRequired"] = payment.AliasId == null,
+                ["Redirect"] = new JObject
+                {
+                    ["RedirectUrl"] = baseAddress + "vt2/api/redirect/" + token,
+                    ["PaymentMeansRequired"] = payment.AliasId == null
+                }
+            };
+        }
+
+        private JObject Authorize(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            var token = Required(request, "Token");
+            Payment payment;
+            if (!payments.TryGetValue(token, out payment))
+            {
+                throw new Failure(402, "ABORT", "TOKEN_INVALID", "The token is unknown or expired.");
+            }
+            CardData card;
+            lock (payment)
+            {
+                if (payment.AliasId == null || !cards.TryGetValue(payment.AliasId, out card))
+                {
+                    throw new Failure(402, "RETRY_LATER", "TRANSACTION_NOT_STARTED", "The payer has not entered the card data yet.");
+                }
+                if (payment.Authorized)
+                {
+                    throw new Failure(402, "ABORT", "TRANSACTION_IN_WRONG_STATE", "The transaction is authorized already.");
+                }
+                payment.Authorized = true;
+            }
+
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["Transaction"] = new JObject
+                {
+                    ["Type"] = "PAYMENT",
+                    ["Status"] = "AUTHORIZED",
+                    ["Id"] = Guid.NewGuid().ToString("N").ToUpperInvariant().Substring(0, 25),
+                    ["Date"] = DateTime.UtcNow,
+                    ["Amount"] = new JObject { ["Value"] = payment.Value, ["CurrencyCode"] = payment.CurrencyCode },
+                    ["OrderId"] = payment.OrderId,
+                    ["AcquirerName"] = card.PaymentMethod + " Saferpay Test",
+                    ["AcquirerReference"] = Digits(10),
+                    ["SixTransactionReference"] = "0:0:3:" + Guid.NewGuid().ToString("N"),
+                    ["ApprovalCode"] = Digits(6)
+                },
+                ["PaymentMeans"] = new JObject
+                {
+                    ["Brand"] = new JObject { ["PaymentMethod"] = card.PaymentMethod, ["Name"] = card.PaymentMethod },
+                    ["DisplayText"] = card.MaskedNumber,
+                    ["Card"] = new JObject
+                    {
+                        ["MaskedNumber"] = card.MaskedNumber,
+                        ["ExpYear"] = card.ExpYear,
+                        ["ExpMonth"] = card.ExpMonth,
+                        ["HolderName"] = card.HolderName,
+                        ["CountryCode"] = card.CountryCode
+                    }
+                }
+            };
+        }
+    }
+}
