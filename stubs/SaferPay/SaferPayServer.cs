@@ -1,11 +1,14 @@
 // A stand-in for the SaferPay JSON API (Six Payment Services), which cannot be had here, answering only the requests this
-// program sends (PaymentClass): Payment/v1/Transaction/Initialize and Payment/v1/Transaction/Authorize, on 127.0.0.1 at the
+// program sends (PaymentClass): Payment/v1/Transaction/Initialize, Authorize and Capture, on 127.0.0.1 at the
 // port given to the constructor (the mandator's APIurl names it). It keeps a card store, as SaferPay's secure card data does:
 // AddCard puts a card behind an alias (there is no payment page where a payer could enter one).
 // Initialize takes the amount, currency, order and the alias of the card, gives a token and a redirect address;
 // Authorize takes the token and authorises the payment of the alias's card (status AUTHORIZED, a new transaction id).
+// Capture takes the TransactionReference's TransactionId of an authorised payment and an amount up to the authorised one
+// (the whole amount when it has none) and captures it: status CAPTURED, a capture id.
 // A request it cannot satisfy gets SaferPay's error answer: HTTP 400 VALIDATION_FAILED for a missing field, HTTP 402 with
-// Behavior and ErrorName for an unknown alias or token, a payment without card, or a token authorised before.
+// Behavior and ErrorName for an unknown alias, token or transaction, a payment without card, a token authorised before,
+// a transaction captured before or an amount above the authorised one.
 // Every request needs a Basic authorization header (any user name and password); the requests received are kept in Requests.
 using System;
 using System.Collections.Concurrent;
@@ -45,6 +48,7 @@ namespace MPPA.Stubs.SaferPay
             public string OrderId;
             public string AliasId;
             public bool Authorized;
+            public bool Captured;
         }
 
         private sealed class Failure : Exception
@@ -65,6 +69,7 @@ namespace MPPA.Stubs.SaferPay
         private readonly string baseAddress;
         private readonly ConcurrentDictionary<string, CardData> cards = new ConcurrentDictionary<string, CardData>();
         private readonly ConcurrentDictionary<string, Payment> payments = new ConcurrentDictionary<string, Payment>();
+        private readonly ConcurrentDictionary<string, Payment> transactions = new ConcurrentDictionary<string, Payment>();
         private readonly Random random = new Random();
         private Thread thread;
 
@@ -163,6 +168,10 @@ namespace MPPA.Stubs.SaferPay
                 else if (path == "Payment/v1/Transaction/Authorize")
                 {
                     answer = Authorize(body);
+                }
+                else if (path == "Payment/v1/Transaction/Capture")
+                {
+                    answer = Capture(body);
                 }
                 else
                 {
@@ -289,6 +298,8 @@ namespace MPPA.Stubs.SaferPay
                 }
                 payment.Authorized = true;
             }
+            var transactionId = Guid.NewGuid().ToString("N").ToUpperInvariant().Substring(0, 25);
+            transactions[transactionId] = payment;
 
             return new JObject
             {
@@ -297,7 +308,7 @@ namespace MPPA.Stubs.SaferPay
                 {
                     ["Type"] = "PAYMENT",
                     ["Status"] = "AUTHORIZED",
-                    ["Id"] = Guid.NewGuid().ToString("N").ToUpperInvariant().Substring(0, 25),
+                    ["Id"] = transactionId,
                     ["Date"] = DateTime.UtcNow,
                     ["Amount"] = new JObject { ["Value"] = payment.Value, ["CurrencyCode"] = payment.CurrencyCode },
                     ["OrderId"] = payment.OrderId,
@@ -319,6 +330,43 @@ namespace MPPA.Stubs.SaferPay
                         ["CountryCode"] = card.CountryCode
                     }
                 }
+            };
+        }
+
+        private JObject Capture(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            var transactionId = Required(request, "TransactionReference", "TransactionId");
+            var value = (string)Field(request, "Amount", "Value");
+            ulong captured = 0;
+            if (value != null && !ulong.TryParse(value, out captured))
+            {
+                throw new Failure(400, "ABORT", "VALIDATION_FAILED", "Amount.Value must be the amount in minor units.");
+            }
+            Payment payment;
+            if (!transactions.TryGetValue(transactionId, out payment))
+            {
+                throw new Failure(402, "ABORT", "TRANSACTION_NOT_FOUND", "The transaction is unknown.");
+            }
+            lock (payment)
+            {
+                if (payment.Captured)
+                {
+                    throw new Failure(402, "ABORT", "TRANSACTION_ALREADY_CAPTURED", "The transaction is captured already.");
+                }
+                if (value != null && captured > ulong.Parse(payment.Value))
+                {
+                    throw new Failure(402, "ABORT", "AMOUNT_INVALID", "The amount is above the authorized amount.");
+                }
+                payment.Captured = true;
+            }
+
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["CaptureId"] = transactionId + "_c",
+                ["Status"] = "CAPTURED",
+                ["Date"] = DateTime.UtcNow
             };
         }
     }

@@ -130,10 +130,12 @@ namespace MPPA.Tests.Service
             }
         }
 
-        private Task<XElement> ReservePump(int pump)
+        // carEWallet: the app passes the reservation's Car eWallet transaction, vehicle and fuel type
+        private Task<XElement> ReservePump(int pump, bool carEWallet = true)
         {
             return Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
-                + "</workstationID><pumpID>" + pump + "</pumpID><preAuthAmount>50</preAuthAmount><cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>"));
+                + "</workstationID><pumpID>" + pump + "</pumpID><preAuthAmount>50</preAuthAmount>"
+                + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
         }
 
         private static string Status(XElement result)
@@ -314,10 +316,10 @@ namespace MPPA.Tests.Service
             }
         }
 
-        [Fact]
-        public void AuthorizCard_from_the_mobile_app_pays_online_at_SaferPay_with_the_users_alias_and_the_site_starts_the_transaction()
+        // The user pays online (PSP session) with the card SaferPay keeps behind the user's default alias; the mandator's SaferPay account
+        // at the started SaferPay stand-in (the caller stops it)
+        private SaferPayServer SaferPayAccount()
         {
-            // the user pays online (PSP session) with the card SaferPay keeps behind the user's default alias; the mandator's SaferPay account
             using (var db = new MPPAEntities())
             {
                 var account = db.Mandators.Single();
@@ -335,6 +337,28 @@ namespace MPPA.Tests.Service
             var saferPay = new SaferPayServer(8801);
             saferPay.AddCard("ALIAS1", new SaferPayServer.CardData { PaymentMethod = "VISA", MaskedNumber = "xxxxxxxxxxxx0004", ExpMonth = 12, ExpYear = 2030, HolderName = "Driver", CountryCode = "CH" });
             saferPay.Start();
+            return saferPay;
+        }
+
+        private Task<XElement> AuthorizCard()
+        {
+            return Task.Run(() => SiteSocketTests.Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>"));
+        }
+
+        // The site's success answer to a request the server started
+        private static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
+        {
+            site.Send(new UnsolicitedResponse
+            {
+                RequestType = request.RequestType, RequestID = request.RequestID, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId,
+                OverallResult = RequestResultType.Success, POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow, ActionCode = actionCode }
+            });
+        }
+
+        [Fact]
+        public void AuthorizCard_from_the_mobile_app_pays_online_at_SaferPay_with_the_users_alias_and_the_site_starts_the_transaction()
+        {
+            var saferPay = SaferPayAccount();
             try
             {
                 using (var site = LoggedInSite())
@@ -343,11 +367,7 @@ namespace MPPA.Tests.Service
                     var reservation = ReservePump(1);
                     var reserve = site.Receive<UnsolicitedRequest>();
                     Assert.Equal("17729842", reserve.Terminal.TerminalID);
-                    site.Send(new UnsolicitedResponse
-                    {
-                        RequestType = UnsolicitedRequestType.ReservePump, RequestID = reserve.RequestID, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId,
-                        OverallResult = RequestResultType.Success, POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow, ActionCode = "000" }
-                    });
+                    Grant(site, reserve, "000");
                     var reserved = reservation.Result;
                     Assert.Equal("success 000", Status(reserved));
                     SaferPayServer.Request initialize;
@@ -368,7 +388,7 @@ namespace MPPA.Tests.Service
                     }
 
                     // the app authorises its card: SaferPay authorises the payment, the site gets the amount and the card's means
-                    var authorization = Task.Run(() => SiteSocketTests.Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>"));
+                    var authorization = AuthorizCard();
                     var mobileAuth = site.Receive<UnsolicitedRequest>();
                     SaferPayServer.Request authorize;
                     Assert.True(saferPay.Requests.TryDequeue(out authorize));
@@ -395,11 +415,7 @@ namespace MPPA.Tests.Service
                     Assert.Equal(new object[] { "WAITING_FOR_MOBILEAUTH_RESPONSE", 43, 50.00m, "xxxxxxxxxxxx0004", "-1" },
                         new object[] { waiting.Status, waiting.MobileAuthRequestID, waiting.AuthorizedAmount, waiting.CardId, waiting.Odometer });
 
-                    site.Send(new UnsolicitedResponse
-                    {
-                        RequestType = UnsolicitedRequestType.MobileAuth, RequestID = mobileAuth.RequestID, CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId,
-                        OverallResult = RequestResultType.Success, POSData = new UnsolicitedResponsePOSData { POSTimeStamp = DateTime.UtcNow }
-                    });
+                    Grant(site, mobileAuth, null);
 
                     Assert.Equal("success 000", Status(authorization.Result));
                     Assert.True(saferPay.Requests.IsEmpty);
@@ -411,6 +427,76 @@ namespace MPPA.Tests.Service
                         Assert.Equal(new object[] { started.TransactionGuid, 43, 1, "IN_PROGRESS", user.Id, "A0000001", 50.00m, "xxxxxxxxxxxx0004", "CEW-T", db.Terminals.Single().Guid },
                             new object[] { transaction.Guid, transaction.MobileAuthRequestID, transaction.PumpNumber, transaction.Status, transaction.UserId, transaction.AID, transaction.AuthorizedAmount, transaction.CardId, transaction.CeWTransactionID, transaction.TerminalGuid });
                         // the server now waits for the site's card financial advice (stopped here, it would time out)
+                        Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
+                    }
+                }
+            }
+            finally
+            {
+                saferPay.Stop();
+            }
+        }
+
+        [Fact]
+        public void CardFinancialAdvice_from_the_site_captures_the_final_amount_at_SaferPay_and_completes_the_transaction()
+        {
+            var saferPay = SaferPayAccount();
+            try
+            {
+                using (var site = LoggedInSite())
+                {
+                    // the transaction started as in the AuthorizCard job, without Car eWallet
+                    var reservation = ReservePump(1, false);
+                    Grant(site, site.Receive<UnsolicitedRequest>(), "000");
+                    Assert.Equal("success 000", Status(reservation.Result));
+                    var authorization = AuthorizCard();
+                    Grant(site, site.Receive<UnsolicitedRequest>(), null);
+                    Assert.Equal("success 000", Status(authorization.Result));
+                    PaymentTransaction authorized;
+                    using (var db = new MPPAEntities())
+                    {
+                        authorized = db.PaymentTransactions.Single();
+                    }
+                    while (saferPay.Requests.TryDequeue(out _))
+                    {
+                    }
+
+                    // fuelling ended at 42.37 of the pre-authorised 50
+                    site.Send(new CardServiceRequest
+                    {
+                        RequestType = CardRequestType.CardFinancialAdvice, RequestID = "9", ReferenceNumber = "43", WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                        POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, PumpNumber = "1" },
+                        TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.CHF, Value = 42.37m },
+                        SaleItem = new[] { new SaleItemType { ProductCode = "95", Amount = 42.37m, UnitMeasure = "LTR", UnitPrice = 1.85m, Quantity = 22.9m, VATAmount = 3.03m, AdditionalProductCode = "95", AdditionalProductInfo = "Fuel95" } }
+                    });
+                    var response = site.Receive<CardServiceResponse>();
+                    Assert.Equal(new object[] { CardRequestType.CardFinancialAdvice, "9", WorkstationId, CardAcceptorId, RequestResultType.Success, null },
+                        new object[] { response.RequestType, response.RequestID, response.WorkstationID, response.CardAcceptorID, response.OverallResult, response.Tender });
+                    Assert.Equal(new string[] { null, null, null }, new[] { response.Terminal.TerminalID, response.Terminal.TerminalBatch, response.Terminal.STAN });
+
+                    SaferPayServer.Request capture;
+                    Assert.True(saferPay.Requests.TryDequeue(out capture));
+                    Assert.True(saferPay.Requests.IsEmpty);
+                    Assert.Equal("Payment/v1/Transaction/Capture", capture.Path);
+                    Assert.Equal(new[] { "1.20", "245294", authorized.TransactionId, "4237", "CHF" },
+                        new[] { "RequestHeader.SpecVersion", "RequestHeader.CustomerId", "TransactionReference.TransactionId", "Amount.Value", "Amount.CurrencyCode" }
+                            .Select(path => capture.Body.SelectToken(path).ToString()));
+
+                    using (var db = new MPPAEntities())
+                    {
+                        var transaction = db.Transactions.Single();
+                        Assert.Equal(new object[] { "SUCCEEDED", 42.37m, "CHF", "95", "LTR", 1.85m, "3.03", "Fuel95", 50.00m },
+                            new object[] { transaction.Status, transaction.TotalAmount, transaction.Currency, transaction.ProductCode, transaction.ProductUnitMeasure, transaction.ProductUnitPrice, transaction.ProductVATAmount, transaction.ProductName, transaction.AuthorizedAmount });
+                        Assert.NotNull(transaction.EndDateTime);
+                        // the payment is captured: it now holds the capture's id and the captured amount
+                        var payment = db.PaymentTransactions.Single();
+                        Assert.Equal(new object[] { "CAPTURED", authorized.TransactionId + "_c", 42.37m, transaction.Guid, "CHF" },
+                            new object[] { payment.TransactionStatus, payment.TransactionId, payment.Amount, payment.TransactionGuid, payment.CurrencyCode });
+                        var completed = db.TransactionActiveStatus.Single();
+                        Assert.Equal("COMPLETED", completed.Status);
+                        Assert.True(completed.CardFinancialAdviceRequestTime <= completed.CardFinancialAdviceResponseTime);
+                        Assert.Equal(completed.CardFinancialAdviceResponseTime, completed.LastMessageTime);
+                        // the server now waits for the site's receipt (stopped here, it would time out)
                         Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
                     }
                 }
