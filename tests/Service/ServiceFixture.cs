@@ -43,6 +43,9 @@ namespace MPPA.Tests.Service
         {
             Invoke("OnStop", null);
             ((IDisposable)service).Dispose();
+            // the sites the service held end with its process: the next class starts with an empty pool
+            var pool = (System.Collections.IEnumerable)PoolType.GetField("_smaPool", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (pool) pool.GetType().GetMethod("Clear").Invoke(pool, null);
         }
 
         private void Invoke(string method, object[] args)
