@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.datamodel;
+using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
 using MPPA.Tests.Data;
 using Xunit;
@@ -504,6 +505,89 @@ namespace MPPA.Tests.Service
             finally
             {
                 saferPay.Stop();
+            }
+        }
+
+        private static CardServiceRequest BlikPayment(string requestId, string code, decimal amount)
+        {
+            return new CardServiceRequest
+            {
+                RequestType = CardRequestType.CardTransaction, RequestID = requestId, WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, TransactionMatchCode = code },
+                TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.PLN, Value = amount }
+            };
+        }
+
+        [Fact]
+        public void CardTransaction_with_a_Blik_code_from_the_site_pays_at_PayLane_and_is_refused_for_a_code_PayLane_refuses()
+        {
+            using (var db = new MPPAEntities())
+            {
+                var account = db.Mandators.Single();
+                account.APIusernameBlik = "blik-user";
+                account.APIpasswordBlik = "blik-secret";
+                db.SaveChanges();
+            }
+            var payLane = new PayLaneServer(8807);
+            payLane.Start();
+            try
+            {
+                using (var site = LoggedInSite())
+                {
+                    // the site's Blik code: PayLane makes the sale, the server records it as a finished Blik transaction
+                    site.Send(BlikPayment("11", "123456", 25.50m));
+                    var response = site.Receive<CardServiceResponse>();
+                    Assert.Equal(new object[] { CardRequestType.CardTransaction, "11", WorkstationId, CardAcceptorId, RequestResultType.Success, null, null },
+                        new object[] { response.RequestType, response.RequestID, response.WorkstationID, response.CardAcceptorID, response.OverallResult, response.Terminal, response.Tender });
+
+                    PayLaneServer.Request sale;
+                    Assert.True(payLane.Requests.TryDequeue(out sale));
+                    Assert.Equal("blik/sale", sale.Path);
+                    Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("blik-user:blik-secret")), sale.Authorization);
+                    Assert.Equal(new object[] { 25.50m, "PLN", "123456", "MPPA", "mppa@localhost" },
+                        new object[] { (decimal)sale.Body.SelectToken("sale.amount"), (string)sale.Body.SelectToken("sale.currency"), (string)sale.Body["code"], (string)sale.Body.SelectToken("customer.name"), (string)sale.Body.SelectToken("customer.email") });
+                    // the customer's ip is the site's end point
+                    Assert.StartsWith("127.0.0.1:", (string)sale.Body.SelectToken("customer.ip"));
+                    Assert.True((bool)sale.Answer["success"]);
+
+                    Transaction transaction;
+                    TransactionActiveStatu active;
+                    using (var db = new MPPAEntities())
+                    {
+                        transaction = db.Transactions.Single();
+                        active = db.TransactionActiveStatus.Single();
+                        Assert.Equal(new object[] { Guid.Parse((string)sale.Body.SelectToken("sale.description")), "BLIK_SUCCEEDED", 25.50m, "PLN", 25.50m, (long)sale.Answer["id_sale"], 11, "123456", "BlikPM", db.Terminals.Single().Guid, null, null },
+                            new object[] { transaction.Guid, transaction.Status, transaction.TotalAmount, transaction.Currency, transaction.AuthorizedAmount, transaction.IdSale, transaction.MobileAuthRequestID, transaction.TransactionMatchCode, transaction.ExternalCustomer, transaction.TerminalGuid, transaction.UserId, transaction.CardGuid });
+                        Assert.NotNull(transaction.StartDateTime);
+                        Assert.NotNull(transaction.EndDateTime);
+                    }
+                    Assert.Equal(new object[] { "BLIK_SUCCEEDED", CardAcceptorId, WorkstationId, transaction.Guid, "123456", 11, 25.50m, null },
+                        new object[] { active.Status, active.CardAcceptorID, active.WorkstationID, active.TransactionGuid, active.TransactionMatchCode, active.MobileAuthRequestID, active.AuthorizedAmount, active.UserId });
+                    Assert.True(active.CardFinancialAdviceRequestTime <= active.CardFinancialAdviceResponseTime);
+                    // the server now waits for the site's receipt (stopped here, it would abort the transaction after its timeout)
+                    Assert.True(BlikAuthIndoorTimeoutTimerPool.RemoveElement(WorkstationId));
+
+                    // a code the server takes for six digits (an int of six characters) that PayLane refuses: the site gets the refusal, nothing is recorded
+                    site.Send(BlikPayment("12", "-12345", 25.50m));
+                    response = site.Receive<CardServiceResponse>();
+                    Assert.Equal(new object[] { CardRequestType.CardTransaction, "12", WorkstationId, CardAcceptorId, RequestResultType.Failure, "193", "Validation failed" },
+                        new object[] { response.RequestType, response.RequestID, response.WorkstationID, response.CardAcceptorID, response.OverallResult, response.Tender.Authorization.ActionCode, response.Tender.Authorization.ActionCodeText });
+                    Assert.True(payLane.Requests.TryDequeue(out sale));
+                    Assert.True(payLane.Requests.IsEmpty);
+                    Assert.Equal("-12345", (string)sale.Body["code"]);
+                    Assert.Equal(new object[] { false, 305, "The Blik code must be six digits." },
+                        new object[] { (bool)sale.Answer["success"], (int)sale.Answer.SelectToken("error.error_number"), (string)sale.Answer.SelectToken("error.error_description") });
+                    using (var db = new MPPAEntities())
+                    {
+                        Assert.Equal(transaction.Guid, db.Transactions.Single().Guid);
+                        Assert.Equal(active.Guid, db.TransactionActiveStatus.Single().Guid);
+                    }
+                    Assert.False(BlikAuthIndoorTimeoutTimerPool._timerPool.ContainsKey(WorkstationId));
+                }
+            }
+            finally
+            {
+                payLane.Stop();
             }
         }
     }

@@ -1,0 +1,206 @@
+// A stand-in for the PayLane REST API (Blik payments), which cannot be had here, answering only the requests this program
+// sends (BlikPaymentClass.BlikSale): a POST of the sale to blik/sale, on 127.0.0.1 at the port given to the constructor
+// (GeneralSettings.BlikSale names it).
+// The sale takes sale.amount, sale.currency and sale.description, the customer's name, email and ip, and the Blik code the payer's
+// bank app shows; a sale of a positive amount with a six-digit code succeeds: success true and a new id_sale.
+// A sale it cannot satisfy gets PayLane's error answer, HTTP 200 with success false and an error (id_error, error_number,
+// error_description): a missing field, an amount that is not positive, a currency that is not three letters, a code that is
+// not six digits. The error numbers are the stand-in's own.
+// Every request needs a Basic authorization header (any user name and password; else HTTP 401, as PayLane answers);
+// the requests received and the answers given are kept in Requests.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace MPPA.Stubs.PayLane
+{
+    public sealed class PayLaneServer
+    {
+        public sealed class Request
+        {
+            public string Path { get; set; }
+            public string Authorization { get; set; }
+            public JObject Body { get; set; }
+            public JObject Answer { get; set; }
+        }
+
+        private sealed class Failure : Exception
+        {
+            public readonly int ErrorNumber;
+
+            public Failure(int errorNumber, string message) : base(message)
+            {
+                ErrorNumber = errorNumber;
+            }
+        }
+
+        private readonly HttpListener listener = new HttpListener();
+        private long lastSale = 1000;
+        private long lastError;
+        private Thread thread;
+
+        public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
+
+        public PayLaneServer(int port)
+        {
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            thread = new Thread(Serve) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Close();
+            thread.Join();
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (HttpListenerException)
+                {
+                    return;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
+                try
+                {
+                    Answer(context);
+                }
+                catch (HttpListenerException)
+                {
+                    // the client has gone
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            var path = context.Request.Url.AbsolutePath.TrimStart('/');
+            var authorization = context.Request.Headers["Authorization"];
+            string text;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            {
+                text = reader.ReadToEnd();
+            }
+            var request = new Request { Path = path, Authorization = authorization };
+            Requests.Enqueue(request);
+
+            int status = 200;
+            JObject answer;
+            if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.Ordinal))
+            {
+                status = 401;
+                answer = new JObject();
+            }
+            else if (context.Request.HttpMethod != "POST" || path != "blik/sale")
+            {
+                status = 404;
+                answer = new JObject();
+            }
+            else
+            {
+                try
+                {
+                    try
+                    {
+                        request.Body = JObject.Parse(text);
+                    }
+                    catch (JsonException)
+                    {
+                        throw new Failure(301, "The request is no JSON object.");
+                    }
+                    answer = Sale(request.Body);
+                }
+                catch (Failure failure)
+                {
+                    answer = new JObject
+                    {
+                        ["success"] = false,
+                        ["error"] = new JObject
+                        {
+                            ["id_error"] = Interlocked.Increment(ref lastError),
+                            ["error_number"] = failure.ErrorNumber,
+                            ["error_description"] = failure.Message
+                        }
+                    };
+                }
+            }
+            request.Answer = answer;
+
+            var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        private static string Required(JObject request, string path)
+        {
+            var value = request.SelectToken(path);
+            if (value == null || value.Type == JTokenType.Null || string.IsNullOrEmpty(value.ToString()))
+            {
+                throw new Failure(302, path + " is missing.");
+            }
+            return value.ToString();
+        }
+
+        private JObject Sale(JObject request)
+        {
+            var amount = Required(request, "sale.amount");
+            var currency = Required(request, "sale.currency");
+            Required(request, "sale.description");
+            Required(request, "customer.name");
+            Required(request, "customer.email");
+            Required(request, "customer.ip");
+            var code = Required(request, "code");
+
+            decimal value;
+            if (!decimal.TryParse(amount, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value) || value <= 0)
+            {
+                throw new Failure(303, "The amount must be positive.");
+            }
+            if (currency.Length != 3 || !currency.All(c => c >= 'A' && c <= 'Z'))
+            {
+                throw new Failure(304, "The currency must be a three-letter code.");
+            }
+            if (code.Length != 6 || !code.All(c => c >= '0' && c <= '9'))
+            {
+                throw new Failure(305, "The Blik code must be six digits.");
+            }
+
+            return new JObject
+            {
+                ["success"] = true,
+                ["id_sale"] = Interlocked.Increment(ref lastSale)
+            };
+        }
+    }
+}
