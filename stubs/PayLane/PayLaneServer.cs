@@ -10,17 +10,14 @@
 // the requests received and the answers given are kept in Requests.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MPPA.Stubs.PayLane
 {
-    public sealed class PayLaneServer
+    public sealed class PayLaneServer : JsonStandInServer
     {
         public sealed class Request
         {
@@ -40,86 +37,27 @@ namespace MPPA.Stubs.PayLane
             }
         }
 
-        private readonly HttpListener listener = new HttpListener();
         private long lastSale = 1000;
         private long lastError;
-        private Thread thread;
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
 
-        public PayLaneServer(int port)
+        public PayLaneServer(int port) : base(port)
         {
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
-        public void Start()
+        protected override int Answer(string method, string path, string authorization, string text, out JObject answer)
         {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Close();
-            thread.Join();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (HttpListenerException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                try
-                {
-                    Answer(context);
-                }
-                catch (HttpListenerException)
-                {
-                    // the client has gone
-                }
-                catch (IOException)
-                {
-                }
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
-        {
-            var path = context.Request.Url.AbsolutePath.TrimStart('/');
-            var authorization = context.Request.Headers["Authorization"];
-            string text;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-            {
-                text = reader.ReadToEnd();
-            }
             var request = new Request { Path = path, Authorization = authorization };
             Requests.Enqueue(request);
 
             int status = 200;
-            JObject answer;
             if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.Ordinal))
             {
                 status = 401;
                 answer = new JObject();
             }
-            else if (context.Request.HttpMethod != "POST" || path != "blik/sale")
+            else if (method != "POST" || path != "blik/sale")
             {
                 status = 404;
                 answer = new JObject();
@@ -153,13 +91,7 @@ namespace MPPA.Stubs.PayLane
                 }
             }
             request.Answer = answer;
-
-            var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            return status;
         }
 
         private static string Required(JObject request, string path)

@@ -13,16 +13,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MPPA.Stubs.SaferPay
 {
-    public sealed class SaferPayServer
+    public sealed class SaferPayServer : JsonStandInServer
     {
         public sealed class Request
         {
@@ -65,20 +62,15 @@ namespace MPPA.Stubs.SaferPay
             }
         }
 
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string baseAddress;
         private readonly ConcurrentDictionary<string, CardData> cards = new ConcurrentDictionary<string, CardData>();
         private readonly ConcurrentDictionary<string, Payment> payments = new ConcurrentDictionary<string, Payment>();
         private readonly ConcurrentDictionary<string, Payment> transactions = new ConcurrentDictionary<string, Payment>();
         private readonly Random random = new Random();
-        private Thread thread;
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
 
-        public SaferPayServer(int port)
+        public SaferPayServer(int port) : base(port)
         {
-            baseAddress = "http://127.0.0.1:" + port + "/";
-            listener.Prefixes.Add(baseAddress);
         }
 
         public void AddCard(string aliasId, CardData card)
@@ -86,68 +78,12 @@ namespace MPPA.Stubs.SaferPay
             cards[aliasId] = card;
         }
 
-        public void Start()
+        protected override int Answer(string method, string path, string authorization, string text, out JObject answer)
         {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Close();
-            thread.Join();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (HttpListenerException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                try
-                {
-                    Answer(context);
-                }
-                catch (HttpListenerException)
-                {
-                    // the client has gone
-                }
-                catch (IOException)
-                {
-                }
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
-        {
-            var path = context.Request.Url.AbsolutePath.TrimStart('/');
-            var authorization = context.Request.Headers["Authorization"];
             JObject body = null;
-            JObject answer;
             int status = 200;
             try
             {
-                string text;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                {
-                    text = reader.ReadToEnd();
-                }
                 try
                 {
                     body = JObject.Parse(text);
@@ -189,13 +125,7 @@ namespace MPPA.Stubs.SaferPay
                     ["ErrorMessage"] = failure.Message
                 };
             }
-
-            var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            return status;
         }
 
         // SaferPay's JSON names are matched without regard to case, as the program writes some in camel case
@@ -270,7 +200,7 @@ namespace MPPA.Stubs.SaferPay
                 ["RedirectRequired"] = payment.AliasId == null,
                 ["Redirect"] = new JObject
                 {
-                    ["RedirectUrl"] = baseAddress + "vt2/api/redirect/" + token,
+                    ["RedirectUrl"] = BaseAddress + "vt2/api/redirect/" + token,
                     ["PaymentMeansRequired"] = payment.AliasId == null
                 }
             };
