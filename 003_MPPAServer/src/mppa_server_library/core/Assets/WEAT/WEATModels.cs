@@ -58,13 +58,9 @@ namespace com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels
         public List<WEATDeviceStatusPumpStatus> PumpStatus { get; set; }
     }
 
-    public class WEATDeviceStatusPumpStatus
+    // a pump's status as WEATReservePumpResponseModel carries it
+    public class WEATDeviceStatusPumpStatus : WEATPumpStatusModel
     {
-        public string pumpNumber { get; set; }
-
-        public string pumpStatus { get; set; }
-
-        public string mode { get; set; }
     }
 
     public class WEATReconciliationRequestModel
@@ -115,13 +111,9 @@ namespace com.selvenex.services.mppa.businessLayer.Models.Models.WEATModels
         public string paymentToken { get; set; }
     }
 
-    public class WEATPaymentSettlementTotalAmountModel
+    // the total amount as WEATContentReservePumpModel carries it
+    public class WEATPaymentSettlementTotalAmountModel : WEATTotalAmountModel
     {
-        public string amount { get; set; }
-
-        public string currency { get; set; }
-
-        public string fiscalReceipt { get; set; }
     }
 
     public class WEATPaymentSettlementSaleItemModel
