@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using com.selvenex.services.mppa.core.Assets;
+using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.Sockets;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
@@ -152,12 +153,7 @@ namespace MPPA.Tests.Service
         // Sends one message: a request of the site, or its answer to a request the server started
         public void Send<T>(T message)
         {
-            var body = Encoding.UTF8.GetBytes(XmlTools.SerializeToXML(message));
-            var length = BitConverter.GetBytes(body.Length);
-            XmlTools.ConvertToHostOrder(length);
-            Ssl.Write(length, 0, length.Length);
-            Ssl.Write(body, 0, body.Length);
-            Ssl.Flush();
+            new SocketManager().SendMessageSSL(Ssl, XmlTools.SerializeToXML(message));
         }
 
         // Reads the next message from the server: the answer to a request, or a request the server started
