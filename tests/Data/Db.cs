@@ -19,7 +19,8 @@ namespace MPPA.Tests.Data
             "ArticleStationMappings", "ServiceStationMappings", "AspNetUsers", "AspNetRoles", "AspNetUserRoles",
             "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "TransactionCompletedStatus", "Transactions", "Mandators", "Countries",
             "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
-            "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions"
+            "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions", "StationViews", "StationViewApps",
+            "TransactionNotFinalizedStatus", "TWINTSessions"
         };
 
         public static void Reset()

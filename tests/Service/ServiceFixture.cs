@@ -11,6 +11,7 @@ using System.Threading;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.SocketServer.Helpers;
 using com.selvenex.services.mppa.core.Sockets;
+using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
@@ -31,6 +32,11 @@ namespace MPPA.Tests.Service
     {
         private static readonly Type ServiceType = typeof(XmlTools).Assembly.GetType("com.selvenex.services.mppa.core.WindowsService", true);
         private static readonly Type PoolType = typeof(XmlTools).Assembly.GetType("com.selvenex.services.mppa.core.SocketServer.SmaPool.SiteMobileApplicationPoolSSL", true);
+
+        // The site the service tests play: its ids and its client certificate
+        public const string CardAcceptorId = "CA1";
+        public const string WorkstationId = "01";
+        public static readonly X509Certificate2 SiteCertificate = ClientCertificate("Site " + WorkstationId);
 
         private readonly object service;
 
@@ -69,6 +75,19 @@ namespace MPPA.Tests.Service
             {
                 throw error;
             }
+        }
+
+        // A service request of the site
+        public static ServiceRequest Request(ServiceRequestType type, string requestId)
+        {
+            return new ServiceRequest
+            {
+                RequestType = type,
+                RequestID = requestId,
+                WorkstationID = WorkstationId,
+                CardAcceptorID = CardAcceptorId,
+                POSData = new ServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow }
+            };
         }
 
         // SiteMobileApplicationPoolSSL.Get(cardAcceptorID, workstationID): the logged-in site, or null

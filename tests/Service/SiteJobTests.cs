@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
@@ -10,6 +9,7 @@ using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
 using MPPA.Tests.Data;
 using Xunit;
+using static MPPA.Tests.Service.ServiceFixture;
 
 namespace MPPA.Tests.Service
 {
@@ -18,11 +18,6 @@ namespace MPPA.Tests.Service
     [Collection("db")]
     public class SiteJobTests : IClassFixture<ServiceFixture>
     {
-        private const string CardAcceptorId = "CA1";
-        private const string WorkstationId = "01";
-
-        private static readonly X509Certificate2 SiteCertificate = ServiceFixture.ClientCertificate("Site " + WorkstationId);
-
         private readonly Mandator mandator = new Mandator { Guid = Guid.NewGuid(), Name = "Mandator", HBInterval = 5, CountryGuid = Guid.NewGuid(), LastMessageRequestID = 41 };
         private readonly AspNetUser user;
         private readonly Card card;
@@ -32,10 +27,6 @@ namespace MPPA.Tests.Service
         public SiteJobTests(ServiceFixture service)
         {
             Db.Reset();
-            using (var db = new MPPAEntities())
-            {
-                db.Database.ExecuteSqlCommand("TRUNCATE \"StationViews\", \"StationViewApps\"");
-            }
 
             var terminal = new Terminal { Guid = Guid.NewGuid(), WorkstationID = WorkstationId, CertificateThumbprint = ServiceFixture.Thumbprint(SiteCertificate) };
             terminal.Pumps.Add(Pump(1, "95", 1.85m));
@@ -57,18 +48,6 @@ namespace MPPA.Tests.Service
             var pump = new Pump { Guid = Guid.NewGuid(), PumpNumber = number };
             pump.ProductPumpLinks.Add(new ProductPumpLink { Guid = Guid.NewGuid(), Sequence = 1, Product = new Product { Guid = Guid.NewGuid(), ProductCode = productCode, UnitPrice = price, UnitMeasure = "LTR", AdditionalProductCode = long.Parse(productCode), AdditionalProductInfo = "Fuel" + productCode } });
             return pump;
-        }
-
-        private static ServiceRequest Request(ServiceRequestType type, string requestId)
-        {
-            return new ServiceRequest
-            {
-                RequestType = type,
-                RequestID = requestId,
-                WorkstationID = WorkstationId,
-                CardAcceptorID = CardAcceptorId,
-                POSData = new ServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow }
-            };
         }
 
         private static SiteConnection LoggedInSite()

@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.datamodel;
 using MPPA.Tests.Data;
 using Xunit;
+using static MPPA.Tests.Service.ServiceFixture;
 
 namespace MPPA.Tests.Service
 {
@@ -16,19 +16,10 @@ namespace MPPA.Tests.Service
     [Collection("db")]
     public class SiteSocketTests : IClassFixture<ServiceFixture>
     {
-        private const string CardAcceptorId = "CA1";
-        private const string WorkstationId = "01";
-
-        private static readonly X509Certificate2 SiteCertificate = ServiceFixture.ClientCertificate("Site " + WorkstationId);
-
         // A mandator, its station with one terminal holding the site's certificate thumbprint, a pump with a product, and the station views
         public SiteSocketTests(ServiceFixture service)
         {
             Db.Reset();
-            using (var db = new MPPAEntities())
-            {
-                db.Database.ExecuteSqlCommand("TRUNCATE \"StationViews\", \"StationViewApps\"");
-            }
 
             var mandator = new Mandator { Guid = Guid.NewGuid(), Name = "Mandator", HBInterval = 5, CountryGuid = Guid.NewGuid() };
             var pump = new Pump { Guid = Guid.NewGuid(), PumpNumber = 1, PumpIdentifier = "P1" };
@@ -45,18 +36,6 @@ namespace MPPA.Tests.Service
             Db.Add(mandator, station,
                 new StationView { StationGuid = station.Guid, StationStatus = "offline", StationInfo = "{\"IsLoggedIn\":\"false\",\"Pmp\":[]}", Products = "" },
                 new StationViewApp { Guid = station.Guid, StationStatus = "offline", Products = "" });
-        }
-
-        private static ServiceRequest Request(ServiceRequestType type, string requestId)
-        {
-            return new ServiceRequest
-            {
-                RequestType = type,
-                RequestID = requestId,
-                WorkstationID = WorkstationId,
-                CardAcceptorID = CardAcceptorId,
-                POSData = new ServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow }
-            };
         }
 
         private static void Answered(ServiceResponse response, ServiceRequestType type, string requestId, RequestResultType result)

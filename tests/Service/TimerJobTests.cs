@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.WCFServices;
@@ -10,6 +9,7 @@ using com.selvenex.services.mppa.datamodel;
 using MPPA.Tests.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static MPPA.Tests.Service.ServiceFixture;
 
 namespace MPPA.Tests.Service
 {
@@ -18,18 +18,9 @@ namespace MPPA.Tests.Service
     [Collection("db")]
     public class TimerJobTests : IClassFixture<ServiceFixture>
     {
-        private const string CardAcceptorId = "CA1";
-        private const string WorkstationId = "01";
-
-        private static readonly X509Certificate2 SiteCertificate = ServiceFixture.ClientCertificate("Site " + WorkstationId);
-
         public TimerJobTests(ServiceFixture service)
         {
             Db.Reset();
-            using (var db = new MPPAEntities())
-            {
-                db.Database.ExecuteSqlCommand("TRUNCATE \"TransactionNotFinalizedStatus\", \"TWINTSessions\"");
-            }
         }
 
         // timer_Elapsed (schedule_Timer, midnight): new MPPAServices().MandatorsForExportingStations()
