@@ -17,6 +17,8 @@ namespace MPPA.Stubs
             Console.WriteLine("SaferPay stand-in: http://127.0.0.1:" + SaferPayPort + "/");
             new PayLaneServer(8807).Start();
             Console.WriteLine("PayLane stand-in: http://127.0.0.1:8807/");
+            new Huth.HuthServer(8806).Start();
+            Console.WriteLine("Huth forecourt controller stand-in: ws://127.0.0.1:8806/ (POST /stations, /fuelings)");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }
