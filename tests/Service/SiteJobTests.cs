@@ -118,12 +118,12 @@ namespace MPPA.Tests.Service
                 + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
         }
 
-        private static string Status(XElement result)
+        internal static string Status(XElement result)
         {
             return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
         }
 
-        private static TransactionActiveStatu ActiveTransaction()
+        internal static TransactionActiveStatu ActiveTransaction()
         {
             using (var db = new MPPAEntities())
             {
