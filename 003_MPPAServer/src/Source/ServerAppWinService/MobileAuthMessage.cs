@@ -626,7 +626,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
 
                 var mobileAuthRequestTenderAuthorization = new UnsolicitedRequestTenderAuthorization();
                 mobileAuthRequestTenderAuthorization.AcquirerID = response.MerchantId;
-                mobileAuthRequestTenderAuthorization.TimeStamp = DateTime.ParseExact(response.TimeStamp, "yyMMddhhmmss", CultureInfo.InvariantCulture);
+                mobileAuthRequestTenderAuthorization.TimeStamp = DateTime.ParseExact(response.TimeStamp, "yyMMddHHmmss", CultureInfo.InvariantCulture);
                 mobileAuthRequestTenderAuthorization.ApprovalCode = response.ApprovalCode;
 
                 mobileAuthRequestTenderPanAutData.Authorization = mobileAuthRequestTenderAuthorization;
