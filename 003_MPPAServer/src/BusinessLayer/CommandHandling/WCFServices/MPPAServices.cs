@@ -330,7 +330,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         activeTransaction.Status = TransactionStatusEnum.PUMP_RESERVED.ToString();
                         activeTransaction.MobileAuthRequestID = null;
                         activeTransaction.ErrorDescription = "errorCodes.117";
-                        db.SaveChanges();
+                        atc.SaveDetails(activeTransaction, null, null);
 
                         CardAuthorizationRequests.RemoveElement(request);
                         CarEWalletAuthCardRequest.RemoveElement(request);
