@@ -74,15 +74,15 @@ namespace MPPA.Tests.Service
             return request;
         }
 
-        // The user reserves pump 1 (granted by the site) and asks for the above-site authorisation of the card with the mileage and product
-        private Task<XElement> AboveSiteAuth(SiteConnection site)
+        // The user reserves pump 1 (granted by the site) and asks for the above-site authorisation of the card with the PIN, mileage and product
+        private Task<XElement> AboveSiteAuth(SiteConnection site, string pin = "")
         {
             var reservation = Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>"
                 + WorkstationId + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>"));
             Grant(site, site.Receive<UnsolicitedRequest>(), "000");
             Assert.Equal("success 000", Status(reservation.Result));
 
-            return Task.Run(() => SiteSocketTests.Soap("AboveSiteAuth", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage><ProductGuid>" + product.Guid + "</ProductGuid>"));
+            return Task.Run(() => SiteSocketTests.Soap("AboveSiteAuth", "<userID>" + user.Id + "</userID><PIN>" + pin + "</PIN><mileage>12345</mileage><ProductGuid>" + product.Guid + "</ProductGuid>"));
         }
 
         // The transaction started as in the AboveSiteAuth job; returns the host's authorisation
@@ -153,13 +153,14 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AboveSiteAuth_declined_by_the_host_for_an_incorrect_PIN_keeps_the_pump_reserved()
         {
-            // the host expects a PIN block; the app sends no PIN
-            handler.AddCard(user.Id, hostGuid, 80.00m, "A1B2C3D4E5F60718");
+            // the host expects the PIN block of PIN 1234; the app sends 4321
+            handler.AddCard(user.Id, hostGuid, 80.00m, "241234FFFFFFFFFF");
             using (var site = LoggedInSite())
             {
-                Assert.Equal("failure 117", Status(AboveSiteAuth(site).Result));
+                Assert.Equal("failure 117", Status(AboveSiteAuth(site, "4321").Result));
 
                 var auth = Received("AuthRequestToHost");
+                Assert.Equal("244321FFFFFFFFFF", auth.Parameters["encryptedPIN"]);
                 Assert.Equal(new[] { "failure", "117" }, new[] { auth.Answer["Status"], auth.Answer["Code"] });
                 var reserved = ActiveTransaction();
                 Assert.Equal(new object[] { "PUMP_RESERVED", null, "errorCodes.117", null, null }, new object[] { reserved.Status, reserved.MobileAuthRequestID, reserved.ErrorDescription, reserved.STAN, reserved.TransactionGuid });
