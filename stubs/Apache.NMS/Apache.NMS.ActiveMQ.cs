@@ -1,11 +1,13 @@
 // Replacement for Apache.NMS.ActiveMQ (not served on NuGet), holding only what this program calls:
-// ConnectionFactory(Uri) and the connection, session and consumer behind the Apache.NMS interfaces.
+// ConnectionFactory(Uri) and the connection, session, consumer and (for the CarEWallet stand-in) text
+// message producer behind the Apache.NMS interfaces.
 // It speaks STOMP 1.2 (not OpenWire) to the broker's STOMP transport connector, over TCP for
 // tcp:// URIs and over TLS for ssl:// URIs (an "activemq:" prefix is allowed, as in NMS). For ssl://
 // it takes the NMS SSL transport options transport.acceptInvalidBrokerCert,
 // transport.clientCertFileName, transport.clientCertPassword and transport.serverName; other
 // options are ignored. Sessions acknowledge automatically. A MESSAGE frame without content-length
-// is a text message (that is how ActiveMQ sends JMS text messages over STOMP), one with it a bytes message.
+// is a text message (that is how ActiveMQ sends JMS text messages over STOMP), one with it a bytes message;
+// a text message is sent without content-length, so that ActiveMQ keeps it a text message.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -130,11 +132,16 @@ namespace Apache.NMS.ActiveMQ
             }
         }
 
-        private void WriteFrame(string command, string[] headers)
+        internal void Send(string destination, string text)
+        {
+            WriteFrame("SEND", new[] { "destination", destination, "content-type", "text/plain" }, text);
+        }
+
+        private void WriteFrame(string command, string[] headers, string body = "")
         {
             lock (writeLock)
             {
-                StompFrame.Write(output, command, headers);
+                StompFrame.Write(output, command, headers, body);
             }
         }
 
@@ -233,10 +240,24 @@ namespace Apache.NMS.ActiveMQ
 
         public IMessageConsumer CreateConsumer(IDestination destination)
         {
-            string stompDestination = destination is ITopic topic ? "/topic/" + topic.TopicName : "/queue/" + ((IQueue)destination).QueueName;
-            MessageConsumer consumer = connection.Subscribe(stompDestination);
+            MessageConsumer consumer = connection.Subscribe(StompDestination(destination));
             consumers.Add(consumer);
             return consumer;
+        }
+
+        public IMessageProducer CreateProducer(IDestination destination)
+        {
+            return new MessageProducer(connection, StompDestination(destination));
+        }
+
+        public ITextMessage CreateTextMessage(string text)
+        {
+            return new TextMessage { Text = text };
+        }
+
+        private static string StompDestination(IDestination destination)
+        {
+            return destination is ITopic topic ? "/topic/" + topic.TopicName : "/queue/" + ((IQueue)destination).QueueName;
         }
 
         public void Dispose()
@@ -300,6 +321,27 @@ namespace Apache.NMS.ActiveMQ
         }
     }
 
+    internal sealed class MessageProducer : IMessageProducer
+    {
+        private readonly Connection connection;
+        private readonly string destination;
+
+        internal MessageProducer(Connection connection, string destination)
+        {
+            this.connection = connection;
+            this.destination = destination;
+        }
+
+        public void Send(IMessage message)
+        {
+            connection.Send(destination, ((ITextMessage)message).Text);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
     internal sealed class Queue : IQueue
     {
         internal Queue(string name)
@@ -351,7 +393,7 @@ namespace Apache.NMS.ActiveMQ
             return headers.TryGetValue(name, out string value) ? value : null;
         }
 
-        internal static void Write(Stream stream, string command, string[] headerPairs)
+        internal static void Write(Stream stream, string command, string[] headerPairs, string body)
         {
             // STOMP 1.2 escapes header text in every frame but CONNECT
             bool escape = command != "CONNECT";
@@ -360,7 +402,7 @@ namespace Apache.NMS.ActiveMQ
             {
                 text.Append(escape ? Escape(headerPairs[i]) : headerPairs[i]).Append(':').Append(escape ? Escape(headerPairs[i + 1]) : headerPairs[i + 1]).Append('\n');
             }
-            text.Append('\n').Append('\0');
+            text.Append('\n').Append(body).Append('\0');
             byte[] bytes = Encoding.UTF8.GetBytes(text.ToString());
             stream.Write(bytes, 0, bytes.Length);
             stream.Flush();

@@ -1,6 +1,7 @@
 // Replacement for Apache.NMS (the .NET Messaging API, not served on NuGet), holding only the
 // interfaces and members this program calls to receive text messages from a queue (and what
-// SessionUtil needs to name one). The implementation is in Apache.NMS.ActiveMQ.cs.
+// SessionUtil needs to name one), and those the CarEWallet stand-in calls to send one.
+// The implementation is in Apache.NMS.ActiveMQ.cs.
 using System;
 
 namespace Apache.NMS
@@ -26,6 +27,10 @@ namespace Apache.NMS
         ITopic GetTopic(string name);
 
         IMessageConsumer CreateConsumer(IDestination destination);
+
+        IMessageProducer CreateProducer(IDestination destination);
+
+        ITextMessage CreateTextMessage(string text);
     }
 
     public interface IDestination
@@ -46,6 +51,11 @@ namespace Apache.NMS
     {
         /// <summary>The next message, or null if none arrives within <paramref name="timeout"/>.</summary>
         IMessage Receive(TimeSpan timeout);
+    }
+
+    public interface IMessageProducer : IDisposable
+    {
+        void Send(IMessage message);
     }
 
     public interface IMessage
