@@ -1,4 +1,4 @@
-// The shared part of the stand-in servers in stubs/ (SaferPay, PayLane): an HTTP listener on 127.0.0.1 at the port given to
+// The shared part of the stand-in servers in stubs/ (SaferPay, PayLane, CarEWallet): an HTTP listener on 127.0.0.1 at the port given to
 // the constructor, serving one request at a time on a thread of its own until Stop. Each request's method, path, Authorization
 // header and body go to the stand-in's Answer; its JSON answer is sent back with the status it gives.
 using System;

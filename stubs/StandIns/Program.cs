@@ -2,6 +2,7 @@
 // (SaferPay at the port of the mandator's APIurl, given here), and keeps them running until the process is stopped.
 using System;
 using System.Threading;
+using MPPA.Stubs.CarEWallet;
 using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
 
@@ -17,6 +18,8 @@ namespace MPPA.Stubs
             Console.WriteLine("SaferPay stand-in: http://127.0.0.1:" + SaferPayPort + "/");
             new PayLaneServer(8807).Start();
             Console.WriteLine("PayLane stand-in: http://127.0.0.1:8807/");
+            new CarEWalletServer(8804, "tcp://127.0.0.1:61613", "mppa.carewallet", "mppa", "mppa").Start();
+            Console.WriteLine("CarEWallet stand-in: http://127.0.0.1:8804/ (queue mppa.carewallet at tcp://127.0.0.1:61613)");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }
