@@ -50,7 +50,7 @@ namespace MPPA.Tests.Service
             return pump;
         }
 
-        private static SiteConnection LoggedInSite()
+        internal static SiteConnection LoggedInSite()
         {
             var site = new SiteConnection(SiteCertificate);
             Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
@@ -118,12 +118,12 @@ namespace MPPA.Tests.Service
                 + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
         }
 
-        private static string Status(XElement result)
+        internal static string Status(XElement result)
         {
             return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
         }
 
-        private static TransactionActiveStatu ActiveTransaction()
+        internal static TransactionActiveStatu ActiveTransaction()
         {
             using (var db = new MPPAEntities())
             {
@@ -326,7 +326,7 @@ namespace MPPA.Tests.Service
         }
 
         // The site's success answer to a request the server started
-        private static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
+        internal static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
         {
             site.Send(new UnsolicitedResponse
             {
