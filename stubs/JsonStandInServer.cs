@@ -1,4 +1,4 @@
-// The shared part of the JSON stand-in servers in stubs/ (SaferPay, PayLane), on StandInServer's listener: each request's method,
+// The shared part of the JSON stand-in servers in stubs/ (SaferPay, PayLane, CarEWallet), on StandInServer's listener: each request's method,
 // path, Authorization header and body go to the stand-in's Answer; its JSON answer is sent back with the status it gives.
 using System.Net;
 using Newtonsoft.Json;

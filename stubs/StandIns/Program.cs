@@ -3,6 +3,7 @@
 using System;
 using System.Threading;
 using MPPA.Stubs.FleetNetHandler;
+using MPPA.Stubs.CarEWallet;
 using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
 
@@ -22,6 +23,8 @@ namespace MPPA.Stubs
             Console.WriteLine("FleetNetHandler stand-in: http://127.0.0.1:8803/" + FleetNetHandlerServer.ServicePath);
             new Huth.HuthServer(8806).Start();
             Console.WriteLine("Huth forecourt controller stand-in: ws://127.0.0.1:8806/ (POST /stations, /fuelings)");
+            new CarEWalletServer(8804, "tcp://127.0.0.1:61613", "mppa.carewallet", "mppa", "mppa").Start();
+            Console.WriteLine("CarEWallet stand-in: http://127.0.0.1:8804/ (queue mppa.carewallet at tcp://127.0.0.1:61613)");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }
