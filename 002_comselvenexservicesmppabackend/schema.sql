@@ -821,7 +821,7 @@ CREATE TABLE "Transactions" (
 );
 CREATE TABLE "TransactionActiveStatus" (
     "Guid" uuid NOT NULL,
-    "ReservePumpRequestID" integer NOT NULL,
+    "ReservePumpRequestID" integer,
     "MobileAuthRequestID" integer,
     "Status" text,
     "PumpNumber" integer,
@@ -872,7 +872,7 @@ CREATE TABLE "TransactionActiveStatus" (
 );
 CREATE TABLE "TransactionCompletedStatus" (
     "Guid" uuid NOT NULL,
-    "ReservePumpRequestID" integer NOT NULL,
+    "ReservePumpRequestID" integer,
     "MobileAuthRequestID" integer,
     "Status" text,
     "PumpNumber" integer,
@@ -899,7 +899,7 @@ CREATE TABLE "TransactionCompletedStatus" (
 );
 CREATE TABLE "TransactionNotFinalizedStatus" (
     "Guid" uuid NOT NULL,
-    "ReservePumpRequestID" integer NOT NULL,
+    "ReservePumpRequestID" integer,
     "MobileAuthRequestID" integer,
     "Status" text,
     "PumpNumber" integer,

@@ -70,7 +70,7 @@ namespace MPPA.Tests.Service
 
             using (var db = new MPPAEntities())
             {
-                Assert.Equal(new[] { 2, 3, 4 }, db.TransactionNotFinalizedStatus.Select(t => t.ReservePumpRequestID).OrderBy(id => id).ToArray());
+                Assert.Equal(new int?[] { 2, 3, 4 }, db.TransactionNotFinalizedStatus.Select(t => t.ReservePumpRequestID).OrderBy(id => id).ToArray());
             }
         }
 

@@ -6,7 +6,7 @@ namespace com.selvenex.services.mppa.datamodel
     public partial class TransactionCompletedStatu
     {
         public System.Guid Guid { get; set; }
-        public int ReservePumpRequestID { get; set; }
+        public Nullable<int> ReservePumpRequestID { get; set; }
         public Nullable<int> MobileAuthRequestID { get; set; }
         public string Status { get; set; }
         public Nullable<int> PumpNumber { get; set; }
