@@ -43,6 +43,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.DeviceMessag
 
         public override void HandleRequestOperation(Socket socket)
         {
+            Result = new Result();
         }
     }
 }
