@@ -34,7 +34,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             CardServiceRequestTender tender = new CardServiceRequestTender();
             tender.Authorization.ActionCode = "090";
             csr.Tender = tender;
-            CardValueType[] cardValues = new CardValueType[1];
+            CardValueType[] cardValues = new CardValueType[] { new CardValueType() };
             cardValues[0].CardID = "";
             cardValues[0].CardEntryMode = CardEntryModeType.MPPA;
             cardValues[0].CardCircuit = "";
