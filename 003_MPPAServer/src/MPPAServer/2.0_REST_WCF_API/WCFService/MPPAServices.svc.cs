@@ -152,6 +152,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         new SocketServer.Helpers.SocketManager().SendMessageSSL(sma.SSLStream, message);
 
                         activeTransaction.Status = TransactionStatusEnum.WAITING_FOR_RECEIPT.ToString();
+                        atc.SaveMobileRequestId(activeTransaction);
 
                         ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
 
