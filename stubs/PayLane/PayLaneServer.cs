@@ -1,15 +1,18 @@
 // A stand-in for the PayLane REST API (Blik payments), which cannot be had here, answering only the requests this program
-// sends (BlikPaymentClass.BlikSale): a POST of the sale to blik/sale, on 127.0.0.1 at the port given to the constructor
-// (GeneralSettings.BlikSale names it).
+// sends (BlikPaymentClass.BlikSale and BlikRefunds): a POST of the sale to blik/sale and of a refund to refunds, on 127.0.0.1
+// at the port given to the constructor (GeneralSettings.BlikSale and BlikRefunds name it).
 // The sale takes sale.amount, sale.currency and sale.description, the customer's name, email and ip, and the Blik code the payer's
 // bank app shows; a sale of a positive amount with a six-digit code succeeds: success true and a new id_sale.
-// A sale it cannot satisfy gets PayLane's error answer, HTTP 200 with success false and an error (id_error, error_number,
+// The refund takes id_sale, amount and reason; it succeeds for a sale this stand-in made, up to what is left of the sale's amount
+// after its earlier refunds: success true and a new id_refund.
+// A request it cannot satisfy gets PayLane's error answer, HTTP 200 with success false and an error (id_error, error_number,
 // error_description): a missing field, an amount that is not positive, a currency that is not three letters, a code that is
-// not six digits. The error numbers are the stand-in's own.
+// not six digits, a sale it does not know, a refund above what is left of the sale. The error numbers are the stand-in's own.
 // Every request needs a Basic authorization header (any user name and password; else HTTP 401, as PayLane answers);
 // the requests received and the answers given are kept in Requests.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
@@ -37,7 +40,10 @@ namespace MPPA.Stubs.PayLane
             }
         }
 
+        // what is left of each sale's amount after its refunds (the requests are served one at a time)
+        private readonly Dictionary<long, decimal> unrefunded = new Dictionary<long, decimal>();
         private long lastSale = 1000;
+        private long lastRefund = 5000;
         private long lastError;
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
@@ -57,7 +63,7 @@ namespace MPPA.Stubs.PayLane
                 status = 401;
                 answer = new JObject();
             }
-            else if (method != "POST" || path != "blik/sale")
+            else if (method != "POST" || (path != "blik/sale" && path != "refunds"))
             {
                 status = 404;
                 answer = new JObject();
@@ -74,7 +80,7 @@ namespace MPPA.Stubs.PayLane
                     {
                         throw new Failure(301, "The request is no JSON object.");
                     }
-                    answer = Sale(request.Body);
+                    answer = path == "refunds" ? Refund(request.Body) : Sale(request.Body);
                 }
                 catch (Failure failure)
                 {
@@ -114,11 +120,7 @@ namespace MPPA.Stubs.PayLane
             Required(request, "customer.ip");
             var code = Required(request, "code");
 
-            decimal value;
-            if (!decimal.TryParse(amount, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value) || value <= 0)
-            {
-                throw new Failure(303, "The amount must be positive.");
-            }
+            var value = Amount(amount);
             if (currency.Length != 3 || !currency.All(c => c >= 'A' && c <= 'Z'))
             {
                 throw new Failure(304, "The currency must be a three-letter code.");
@@ -128,10 +130,44 @@ namespace MPPA.Stubs.PayLane
                 throw new Failure(305, "The Blik code must be six digits.");
             }
 
+            var sale = Interlocked.Increment(ref lastSale);
+            unrefunded[sale] = value;
             return new JObject
             {
                 ["success"] = true,
-                ["id_sale"] = Interlocked.Increment(ref lastSale)
+                ["id_sale"] = sale
+            };
+        }
+
+        private static decimal Amount(string amount)
+        {
+            decimal value;
+            if (!decimal.TryParse(amount, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value) || value <= 0)
+            {
+                throw new Failure(303, "The amount must be positive.");
+            }
+            return value;
+        }
+
+        private JObject Refund(JObject request)
+        {
+            long sale;
+            decimal left;
+            if (!long.TryParse(Required(request, "id_sale"), out sale) || !unrefunded.TryGetValue(sale, out left))
+            {
+                throw new Failure(306, "The sale is unknown.");
+            }
+            var value = Amount(Required(request, "amount"));
+            Required(request, "reason");
+            if (value > left)
+            {
+                throw new Failure(307, "The refund is more than is left of the sale.");
+            }
+            unrefunded[sale] = left - value;
+            return new JObject
+            {
+                ["success"] = true,
+                ["id_refund"] = Interlocked.Increment(ref lastRefund)
             };
         }
     }
