@@ -55,7 +55,8 @@ namespace MPPA.Tests.Service
             lock (pool) pool.GetType().GetMethod("Clear").Invoke(pool, null);
         }
 
-        private void Invoke(string method, object[] args)
+        // Calls a method of the running service (OnStart, OnStop, a timer's Elapsed handler) on a thread of its own
+        public void Invoke(string method, object[] args)
         {
             Exception error = null;
             var thread = new Thread(() =>

@@ -487,7 +487,7 @@ namespace MPPA.Tests.Service
             }
         }
 
-        private static CardServiceRequest BlikPayment(string requestId, string code, decimal amount)
+        internal static CardServiceRequest BlikPayment(string requestId, string code, decimal amount)
         {
             return new CardServiceRequest
             {
@@ -497,8 +497,8 @@ namespace MPPA.Tests.Service
             };
         }
 
-        [Fact]
-        public void CardTransaction_with_a_Blik_code_from_the_site_pays_at_PayLane_and_is_refused_for_a_code_PayLane_refuses()
+        // The mandator's PayLane account at the started PayLane stand-in (the caller stops it)
+        internal static PayLaneServer PayLaneAccount()
         {
             using (var db = new MPPAEntities())
             {
@@ -509,6 +509,13 @@ namespace MPPA.Tests.Service
             }
             var payLane = new PayLaneServer(8807);
             payLane.Start();
+            return payLane;
+        }
+
+        [Fact]
+        public void CardTransaction_with_a_Blik_code_from_the_site_pays_at_PayLane_and_is_refused_for_a_code_PayLane_refuses()
+        {
+            var payLane = PayLaneAccount();
             try
             {
                 using (var site = LoggedInSite())
