@@ -11,6 +11,7 @@ using MPPA.Stubs.PayLane;
 using MPPA.Tests.Data;
 using Xunit;
 using static MPPA.Tests.Service.ServiceFixture;
+using static MPPA.Tests.Service.SiteJobTests;
 
 namespace MPPA.Tests.Service
 {
@@ -50,29 +51,9 @@ namespace MPPA.Tests.Service
                 new Session { Guid = Guid.NewGuid(), UserGuid = user.Id, DeviceIMEI = "IMEI1", AID = "A0000001", IsPSP = false, CreationTime = DateTime.UtcNow, ExpirationTime = DateTime.UtcNow.AddHours(1) });
         }
 
-        private static SiteConnection LoggedInSite()
-        {
-            var site = new SiteConnection(SiteCertificate);
-            Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
-            return site;
-        }
-
-        private static string Status(XElement result)
-        {
-            return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
-        }
-
         private static Task<XElement> Soap(string operation, string parameters)
         {
             return Task.Run(() => SiteSocketTests.Soap(operation, parameters));
-        }
-
-        private static TransactionActiveStatu ActiveTransaction()
-        {
-            using (var db = new MPPAEntities())
-            {
-                return db.TransactionActiveStatus.SingleOrDefault();
-            }
         }
 
         // The user's transaction at pump 1, reserved by request 42; started: the transaction it started (its MobileAuth request and guid)
@@ -184,16 +165,22 @@ namespace MPPA.Tests.Service
 
         // its PIN is fixed ("1234"); the PIN is encrypted by the native HECMethodsPool.dll, which this machine does not have
         [Fact]
-        public void CreateCardServiceRequest_from_the_mobile_app_is_refused_when_the_PIN_cannot_be_encrypted()
+        public void CreateCardServiceRequest_from_the_mobile_app_sends_the_site_a_MobileAuth_for_the_card_and_aborts_when_no_answer_reaches_it()
         {
-            Db.Add(UsersTransaction("PUMP_RESERVED"));
+            var postPayment = UsersTransaction("PUMP_RESERVED");
+            postPayment.IsPostPayment = true;
+            Db.Add(postPayment);
 
             using (var site = LoggedInSite())
             {
-                Assert.Equal("failure 1024", Status(Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>").Result));
+                var call = Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>");
+                var mobileAuth = site.Receive<UnsolicitedRequest>();
+                Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "1", "7001230000000017", "FLEET" },
+                    new object[] { mobileAuth.RequestType, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardCircuit });
 
-                NothingElseSent(site);
-                Assert.Equal(new object[] { "PUMP_RESERVED", null }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID });
+                // nothing hands the site's answer on to the waiting request: after its 60 seconds it ends the user's transaction
+                Assert.Equal("failure 1020", Status(call.Result));
+                Assert.Null(ActiveTransaction());
             }
         }
 
