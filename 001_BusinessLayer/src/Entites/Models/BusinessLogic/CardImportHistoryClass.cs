@@ -54,6 +54,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models.BusinessLogic
                 Guid = Guid.NewGuid(),
                 MandatorGuid = cihm.MandatorGuid,
                 NumberOfCardsImported = cihm.NumberOfCardsImported,
+                FileName = cihm.FileName,
                 Status = cihm.Status,
                 Date = cihm.Date
             };
