@@ -1,18 +1,25 @@
 // A stand-in for the SaferPay JSON API (Six Payment Services), which cannot be had here, answering only the requests this
-// program sends (PaymentClass): Payment/v1/Transaction/Initialize, Authorize and Capture, on 127.0.0.1 at the
-// port given to the constructor (the mandator's APIurl names it). It keeps a card store, as SaferPay's secure card data does:
-// AddCard puts a card behind an alias (there is no payment page where a payer could enter one).
+// program sends (PaymentClass): Payment/v1/Transaction/Initialize, Authorize and Capture, Payment/v1/Alias/Insert,
+// AssertInsert, Update and Delete, on 127.0.0.1 at the port given to the constructor (the mandator's APIurl names it).
+// It keeps a card store, as SaferPay's secure card data does: AddCard puts a card behind an alias.
+// The payer's card page is the RedirectUrl a token gets (vt2/api/redirect/<token>): GET shows its form, a POST of the form's
+// CardNumber, ExpMonth, ExpYear and HolderName (as a payer sends it; EnterCard for the tests) keeps the card behind a new alias
+// and gives it to the token: to the payment of an Initialize without alias, or to the registration of an Alias/Insert.
+// Alias/Insert (Type CARD) gives a token and the RedirectUrl; AssertInsert of that token gives the alias and the card entered
+// for it; Update sets the expiry of an alias's card, Delete removes the alias.
 // Initialize takes the amount, currency, order and the alias of the card, gives a token and a redirect address;
 // Authorize takes the token and authorises the payment of the alias's card (status AUTHORIZED, a new transaction id).
 // Capture takes the TransactionReference's TransactionId of an authorised payment and an amount up to the authorised one
 // (the whole amount when it has none) and captures it: status CAPTURED, a capture id.
 // A request it cannot satisfy gets SaferPay's error answer: HTTP 400 VALIDATION_FAILED for a missing field, HTTP 402 with
-// Behavior and ErrorName for an unknown alias, token or transaction, a payment without card, a token authorised before,
-// a transaction captured before or an amount above the authorised one.
+// Behavior and ErrorName for an unknown alias, token or transaction, a payment or registration without card, a token authorised
+// before, a transaction captured before or an amount above the authorised one.
 // Every request needs a Basic authorization header (any user name and password); the requests received are kept in Requests.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -65,6 +72,10 @@ namespace MPPA.Stubs.SaferPay
         private readonly ConcurrentDictionary<string, CardData> cards = new ConcurrentDictionary<string, CardData>();
         private readonly ConcurrentDictionary<string, Payment> payments = new ConcurrentDictionary<string, Payment>();
         private readonly ConcurrentDictionary<string, Payment> transactions = new ConcurrentDictionary<string, Payment>();
+        // the card registrations of Alias/Insert by token: no amount, the alias of the card the payer entered
+        private readonly ConcurrentDictionary<string, Payment> registrations = new ConcurrentDictionary<string, Payment>();
+        private const string CardPage = "vt2/api/redirect/";
+        private const int DefaultLifetime = 1000;
         private readonly Random random = new Random();
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
@@ -108,6 +119,22 @@ namespace MPPA.Stubs.SaferPay
                 else if (path == "Payment/v1/Transaction/Capture")
                 {
                     answer = Capture(body);
+                }
+                else if (path == "Payment/v1/Alias/Insert")
+                {
+                    answer = AliasInsert(body);
+                }
+                else if (path == "Payment/v1/Alias/AssertInsert")
+                {
+                    answer = AliasAssertInsert(body);
+                }
+                else if (path == "Payment/v1/Alias/Update")
+                {
+                    answer = AliasUpdate(body);
+                }
+                else if (path == "Payment/v1/Alias/Delete")
+                {
+                    answer = AliasDelete(body);
                 }
                 else
                 {
@@ -200,7 +227,7 @@ namespace MPPA.Stubs.SaferPay
                 ["RedirectRequired"] = payment.AliasId == null,
                 ["Redirect"] = new JObject
                 {
-                    ["RedirectUrl"] = BaseAddress + "vt2/api/redirect/" + token,
+                    ["RedirectUrl"] = BaseAddress + CardPage + token,
                     ["PaymentMeansRequired"] = payment.AliasId == null
                 }
             };
@@ -247,18 +274,23 @@ namespace MPPA.Stubs.SaferPay
                     ["SixTransactionReference"] = "0:0:3:" + Guid.NewGuid().ToString("N"),
                     ["ApprovalCode"] = Digits(6)
                 },
-                ["PaymentMeans"] = new JObject
+                ["PaymentMeans"] = PaymentMeans(card)
+            };
+        }
+
+        private static JObject PaymentMeans(CardData card)
+        {
+            return new JObject
+            {
+                ["Brand"] = new JObject { ["PaymentMethod"] = card.PaymentMethod, ["Name"] = card.PaymentMethod },
+                ["DisplayText"] = card.MaskedNumber,
+                ["Card"] = new JObject
                 {
-                    ["Brand"] = new JObject { ["PaymentMethod"] = card.PaymentMethod, ["Name"] = card.PaymentMethod },
-                    ["DisplayText"] = card.MaskedNumber,
-                    ["Card"] = new JObject
-                    {
-                        ["MaskedNumber"] = card.MaskedNumber,
-                        ["ExpYear"] = card.ExpYear,
-                        ["ExpMonth"] = card.ExpMonth,
-                        ["HolderName"] = card.HolderName,
-                        ["CountryCode"] = card.CountryCode
-                    }
+                    ["MaskedNumber"] = card.MaskedNumber,
+                    ["ExpYear"] = card.ExpYear,
+                    ["ExpMonth"] = card.ExpMonth,
+                    ["HolderName"] = card.HolderName,
+                    ["CountryCode"] = card.CountryCode
                 }
             };
         }
@@ -298,6 +330,177 @@ namespace MPPA.Stubs.SaferPay
                 ["Status"] = "CAPTURED",
                 ["Date"] = DateTime.UtcNow
             };
+        }
+
+        private JObject AliasInsert(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            Required(request, "ReturnUrls", "Success");
+            if ((string)Field(request, "Type") != "CARD")
+            {
+                throw new Failure(400, "ABORT", "VALIDATION_FAILED", "Type must be CARD.");
+            }
+
+            var token = Guid.NewGuid().ToString("N");
+            registrations[token] = new Payment();
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["Token"] = token,
+                ["Expiration"] = DateTime.UtcNow.AddMinutes(30),
+                ["RedirectUrl"] = BaseAddress + CardPage + token
+            };
+        }
+
+        private JObject AliasAssertInsert(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            Payment registration;
+            if (!registrations.TryGetValue(Required(request, "Token"), out registration))
+            {
+                throw new Failure(402, "ABORT", "TOKEN_INVALID", "The token is unknown or expired.");
+            }
+            lock (registration)
+            {
+                if (registration.AliasId == null)
+                {
+                    throw new Failure(402, "RETRY_LATER", "TRANSACTION_NOT_STARTED", "The payer has not entered the card data yet.");
+                }
+                return AliasAnswer(request, registration.AliasId, DefaultLifetime);
+            }
+        }
+
+        private JObject AliasUpdate(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            var aliasId = Required(request, "UpdateAlias", "Id");
+            var card = Card(aliasId);
+            lock (card)
+            {
+                int month = (int?)Field(request, "UpdatePaymentMeans", "Card", "ExpMonth") ?? card.ExpMonth;
+                int year = (int?)Field(request, "UpdatePaymentMeans", "Card", "ExpYear") ?? card.ExpYear;
+                if (month < 1 || month > 12 || year < 2000)
+                {
+                    throw new Failure(400, "ABORT", "VALIDATION_FAILED", "The expiry must be a month 1 to 12 and a four-digit year.");
+                }
+                card.ExpMonth = month;
+                card.ExpYear = year;
+                return AliasAnswer(request, aliasId, (int?)Field(request, "UpdateAlias", "Lifetime") ?? DefaultLifetime);
+            }
+        }
+
+        private JObject AliasDelete(JObject request)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            var aliasId = Required(request, "AliasId");
+            CardData card;
+            if (!cards.TryRemove(aliasId, out card))
+            {
+                throw new Failure(402, "ABORT", "ALIAS_INVALID", "The alias is unknown.");
+            }
+            return new JObject { ["ResponseHeader"] = ResponseHeader(request), ["AliasId"] = aliasId };
+        }
+
+        private CardData Card(string aliasId)
+        {
+            CardData card;
+            if (!cards.TryGetValue(aliasId, out card))
+            {
+                throw new Failure(402, "ABORT", "ALIAS_INVALID", "The alias is unknown.");
+            }
+            return card;
+        }
+
+        private JObject AliasAnswer(JObject request, string aliasId, int lifetime)
+        {
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["Alias"] = new JObject { ["Id"] = aliasId, ["Lifetime"] = lifetime },
+                ["PaymentMeans"] = PaymentMeans(Card(aliasId))
+            };
+        }
+
+        /// <summary>
+        /// The payer's entry on the card page of a token, of Alias/Insert or of an Initialize without alias: the card is kept behind
+        /// a new alias, the token's. ArgumentException for a card number that is not 12 to 19 digits of a VISA (4), Mastercard (5)
+        /// or American Express (3) card, an expiry month not 1 to 12, a token whose card is entered already; KeyNotFoundException
+        /// for an unknown token.
+        /// </summary>
+        public void EnterCard(string token, string cardNumber, int expMonth, int expYear, string holderName)
+        {
+            var brand = cardNumber == null || cardNumber.Length < 12 || cardNumber.Length > 19 || !cardNumber.All(char.IsDigit) ? -1 : "345".IndexOf(cardNumber[0]);
+            if (brand < 0)
+            {
+                throw new ArgumentException("The card number must be 12 to 19 digits of a VISA, Mastercard or American Express card.");
+            }
+            if (expMonth < 1 || expMonth > 12 || expYear < 2000)
+            {
+                throw new ArgumentException("The expiry must be a month 1 to 12 and a four-digit year.");
+            }
+            var card = new CardData
+            {
+                PaymentMethod = new[] { "AMEX", "VISA", "MASTERCARD" }[brand],
+                MaskedNumber = new string('x', cardNumber.Length - 4) + cardNumber.Substring(cardNumber.Length - 4),
+                ExpMonth = expMonth,
+                ExpYear = expYear,
+                HolderName = holderName
+            };
+
+            Payment payment;
+            if (!registrations.TryGetValue(token, out payment) && !payments.TryGetValue(token, out payment))
+            {
+                throw new KeyNotFoundException("The token is unknown.");
+            }
+            lock (payment)
+            {
+                if (payment.AliasId != null)
+                {
+                    throw new ArgumentException("The card of this token is entered already.");
+                }
+                payment.AliasId = Guid.NewGuid().ToString("N").ToUpperInvariant();
+                cards[payment.AliasId] = card;
+            }
+        }
+
+        // The payer's card page at the RedirectUrl: the form (GET) and its post; every other request is a JSON API call
+        protected override void Answer(HttpListenerContext context)
+        {
+            var path = context.Request.Url.AbsolutePath.TrimStart('/');
+            if (!path.StartsWith(CardPage, StringComparison.Ordinal))
+            {
+                base.Answer(context);
+                return;
+            }
+            var token = path.Substring(CardPage.Length);
+            var status = 200;
+            var text = "<form method=\"post\"><p>Card number <input name=\"CardNumber\"></p><p>Expiry month <input name=\"ExpMonth\"> year <input name=\"ExpYear\"></p>"
+                + "<p>Holder <input name=\"HolderName\"></p><p><input type=\"submit\" value=\"Enter the card\"></p></form>";
+            if (!registrations.ContainsKey(token) && !payments.ContainsKey(token))
+            {
+                status = 404;
+                text = "The token is unknown.";
+            }
+            else if (context.Request.HttpMethod == "POST")
+            {
+                var form = Body(context.Request).Split('&').Select(field => field.Split(new[] { '=' }, 2))
+                    .ToDictionary(pair => WebUtility.UrlDecode(pair[0]), pair => pair.Length > 1 ? WebUtility.UrlDecode(pair[1]) : "");
+                Func<string, string> value = name => form.TryGetValue(name, out var v) ? v : null;
+                try
+                {
+                    int month, year;
+                    int.TryParse(value("ExpMonth"), out month);
+                    int.TryParse(value("ExpYear"), out year);
+                    EnterCard(token, value("CardNumber"), month, year, value("HolderName"));
+                    text = "The card is entered; go back to the app.";
+                }
+                catch (ArgumentException e)
+                {
+                    status = 400;
+                    text = WebUtility.HtmlEncode(e.Message);
+                }
+            }
+            Send(context.Response, status, "text/html; charset=utf-8", "<!DOCTYPE html><html><head><title>SaferPay stand-in: card</title></head><body>" + text + "</body></html>");
         }
     }
 }
