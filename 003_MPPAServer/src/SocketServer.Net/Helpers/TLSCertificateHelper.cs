@@ -67,16 +67,6 @@ namespace com.selvenex.services.mppa.core.SocketServer.Helpers
             // Get the Certificate Collection
             collection = new X509Certificate2Collection(computerStore.Certificates);
 
-            // Loop on each certificate
-            foreach (var item in collection)
-            {
-                if (item.FriendlyName == CertificateName)
-                {
-                    // Remove if exists.
-                    computerStore.Remove(item);
-                }
-            }
-
 
             X509Certificate2 AdminCertificate = new X509Certificate2();
             string name = CertificateName;
@@ -145,6 +135,17 @@ namespace com.selvenex.services.mppa.core.SocketServer.Helpers
                 PFXExportOptions.PFXExportChainWithRoot, EncodingType.XCN_CRYPT_STRING_BASE64);
 
             AdminCertificate = new X509Certificate2(Convert.FromBase64String(pfx), "", X509KeyStorageFlags.Exportable);
+
+            // The certificates of that name that were there before: the new one replaces them now that it is installed
+            // Loop on each certificate
+            foreach (var item in collection)
+            {
+                if (item.FriendlyName == CertificateName)
+                {
+                    // Remove if exists.
+                    computerStore.Remove(item);
+                }
+            }
 
             // Add into the collection
             collection.Add(AdminCertificate);

@@ -16,7 +16,6 @@ namespace com.selvenex.services.mppa.core.SocketServer.SocketMessenger
     public abstract class ServerAsync
     {
         private TcpListener _listener;
-        private X509Certificate2 _serverCertificate;
         private volatile bool _isRunning;
 
         public bool IsRunning
@@ -25,11 +24,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.SocketMessenger
         }
 
         /// <summary>
-        /// Opens the server certificate, starts listening and accepts clients in the background
+        /// Opens the server certificate (made when there is none), starts listening and accepts clients in the background
         /// </summary>
         public void Start()
         {
-            _serverCertificate = new TLSCertificateHelper().OpenCertificate(GeneralSettings.TLSCertificateName);
+            new TLSCertificateHelper().OpenCertificate(GeneralSettings.TLSCertificateName);
 
             _listener = new TcpListener(IPAddress.Any, GeneralSettings.SocketServerPort);
             _listener.Start();
@@ -77,7 +76,8 @@ namespace com.selvenex.services.mppa.core.SocketServer.SocketMessenger
             SslStream ssl = new SslStream(client.GetStream(), false, ClientCertificateValidation);
             try
             {
-                await ssl.AuthenticateAsServerAsync(_serverCertificate, true, SslProtocols.Tls12, false);
+                // the certificate installed now: a renewed one serves the clients that connect after the renewal
+                await ssl.AuthenticateAsServerAsync(new TLSCertificateHelper().OpenCertificate(GeneralSettings.TLSCertificateName), true, SslProtocols.Tls12, false);
             }
             catch (Exception ex)
             {
