@@ -236,7 +236,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
             {
                 Version = System.Net.HttpVersion.Version11,
                 Method = HttpMethod.Get,
-                RequestUri = new Uri("https://" + GeneralSettings.WEATHost),
+                RequestUri = new Uri((new Uri(GeneralSettings.WEATWebSocketUri).Scheme == "wss" ? "https://" : "http://") + GeneralSettings.WEATHost),
                 Headers = {
                                     { "Host", GeneralSettings.WEATHost },
                                     { "Upgrade", "websocket" },
@@ -1152,7 +1152,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
             db = new MPPAEntities();
 
             //Check if the stations have any terminals logged in
-            var station = db.Stations.Where(s => s.CardAcceptorID == _cardAcceptorID).FirstOrDefault();
+            var station = db.Stations.Where(s => s.WEATStationID == _cardAcceptorID).FirstOrDefault();
             var terminals = db.Terminals.Where(t => t.StationGuid == station.Guid && t.IsLoggedIn == true);
 
             if (terminals != null)
