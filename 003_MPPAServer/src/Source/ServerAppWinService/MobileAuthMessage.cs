@@ -851,7 +851,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     
                     var tender = new UnsolicitedRequestTender();
                     tender.TotalAmount = new UnsolicitedRequestTenderTotalAmount();
-                    tender.TotalAmount.Value = decimal.Parse(totalAmountModel.amount);
+                    tender.TotalAmount.Value = decimal.Parse(totalAmountModel.amount, new NumberFormatInfo { NumberDecimalSeparator = "," });
                     tender.TotalAmount.Currency = mobileAuthUnsolicitedRequestCurrencyCode;
                     tender.TotalAmount.CurrencySpecified = true;
 
@@ -865,7 +865,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         {
                             var item = new ProductRestrictionType();
 
-                            var pump = entities.Pumps.Where(p => p.TerminalGuid == ter.Guid)?.FirstOrDefault();
+                            var pump = entities.Pumps.Where(p => p.TerminalGuid == ter.Guid && p.PumpNumber == pumpNumber)?.FirstOrDefault();
 
                             if(pump != null)
                             {
