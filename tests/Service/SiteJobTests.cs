@@ -326,7 +326,7 @@ namespace MPPA.Tests.Service
         }
 
         // The site's success answer to a request the server started
-        private static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
+        internal static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
         {
             site.Send(new UnsolicitedResponse
             {

@@ -131,7 +131,7 @@ namespace MPPA.Tests.Service
             return result.Elements().Single(e => e.Name.LocalName == name).Value;
         }
 
-        // Posts a SOAP 1.1 request to the service's basicHttpBinding endpoint and returns the operation's result element
+        // Posts a SOAP 1.1 request to the service's basicHttpBinding endpoint and returns the operation's result element (null for a void operation)
         internal static XElement Soap(string operation, string parameters)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8733/MPPAServices");
@@ -148,7 +148,7 @@ namespace MPPA.Tests.Service
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
-                return XElement.Parse(reader.ReadToEnd()).Descendants().Single(e => e.Name.LocalName == operation + "Result");
+                return XElement.Parse(reader.ReadToEnd()).Descendants().SingleOrDefault(e => e.Name.LocalName == operation + "Result");
             }
         }
     }
