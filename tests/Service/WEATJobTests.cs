@@ -236,5 +236,69 @@ namespace MPPA.Tests.Service
                 Assert.Equal(session + " 1 BUSY", Text(weat.Next("DEVICE-STATUS", true), "sessionId", "Content.PumpStatus[0].pumpNumber", "Content.PumpStatus[0].pumpStatus"));
             }
         }
+
+        [Fact]
+        public void The_sites_CardFinancialAdvice_settles_the_WEAT_payment_which_is_resent_while_WEAT_does_not_answer_and_WEAT_gets_the_receipt()
+        {
+            EnableWallet();
+            GeneralSettings.WEATRetryPaymentSettlementIntervalMillisecond = 1000;
+            using (var site = LoggedInStation())
+            {
+                var session = ReservedPump(site, 30m);
+                var started = ActiveTransaction();
+                Assert.True(TransactionTimeoutTimerPool.RemoveElement(started.TransactionGuid.Value));
+
+                // fuelling ended at 24.05 of the authorised 30: the settlement is kept for WEAT
+                site.Send(new CardServiceRequest
+                {
+                    RequestType = CardRequestType.CardFinancialAdvice, RequestID = "9", ReferenceNumber = started.MobileAuthRequestID.ToString(), WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                    POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, PumpNumber = "1" },
+                    TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.CHF, Value = 24.05m },
+                    SaleItem = new[] { new SaleItemType { ProductCode = "95", Amount = 24.05m, UnitMeasure = "LTR", UnitPrice = 1.85m, Quantity = 13m, VATAmount = 1.8m, AdditionalProductCode = "95", AdditionalProductInfo = "Fuel95" } }
+                });
+                Assert.Equal(RequestResultType.Success, site.Receive<CardServiceResponse>().OverallResult);
+                using (var db = new MPPAEntities())
+                {
+                    var kept = db.WEATPaymentSettlements.Single();
+                    Assert.Equal(new[] { weatId, session }, new[] { kept.WEATCardAcceptorId, kept.WEATSessionId });
+                    Assert.Equal("24.05", (string)JObject.Parse(kept.WEATJsonPS).SelectToken("MOBILE_PAYMENT_REQUEST.Content.TotalAmount.amount"));
+                }
+                // the site's receipt
+                site.Send(new DeviceRequest
+                {
+                    RequestType = DeviceRequestType.Output, RequestID = "10", ReferenceNumber = started.MobileAuthRequestID.ToString(), WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                    Output = new[] { new DeviceRequestOutput { OutDeviceTarget = "Printer", TextLine = new[] { new DeviceRequestOutputTextLine { Value = "Alpha" }, new DeviceRequestOutputTextLine { Value = "Total 24.05" } } } }
+                });
+                Assert.Equal(RequestResultType.Success, site.Receive<DeviceResponse>().OverallResult);
+
+                // WEAT asks for the pump when the fuelling stops: it is locked, and the settlement follows; WEAT does not answer the first one
+                weat.Silence("PAYMENT-SETTLEMENT", 1);
+                weat.SendDeviceStatus(weatId, "STOP", 1);
+                Assert.Equal(session + " 1 LOCKED", Text(weat.Next("DEVICE-STATUS", true), "sessionId", "Content.PumpStatus[0].pumpNumber", "Content.PumpStatus[0].pumpStatus"));
+                var first = weat.Next("PAYMENT-SETTLEMENT");
+                Assert.Null(first.Answer);
+                Assert.Equal(session + " 24.05 CHF False", Text(first, "sessionId", "Content.TotalAmount.amount", "Content.TotalAmount.currency", "Content.TotalAmount.fiscalReceipt"));
+                Assert.Equal("1 095 24.05 LT 1.85 13.00 Super 95", Text(first, "Content.SaleItem[0].pumpNumber", "Content.SaleItem[0].goodsGroupCode", "Content.SaleItem[0].amount",
+                    "Content.SaleItem[0].unitOfMeasure", "Content.SaleItem[0].unitPrice", "Content.SaleItem[0].quantity", "Content.SaleItem[0].goodsGroupClearText"));
+
+                var second = weat.Next("PAYMENT-SETTLEMENT", timeoutMilliseconds: 5000);
+                Assert.Equal(session + " 24.05 SUCCESS", Text(second, "sessionId", "Content.TotalAmount.amount", "answer.overallResult"));
+                var card = second.Answer.SelectToken("Content.CardValues");
+                var authorisation = second.Answer.SelectToken("Content.AuthorisationDetails");
+                using (var db = new MPPAEntities())
+                {
+                    Assert.True(ServiceFixture.Eventually(() => !db.WEATPaymentSettlements.Any()));
+                    var transaction = db.Transactions.Single();
+                    Assert.Equal(new[] { (string)card["cardNumber"], (string)card["applicationLabel"], (string)card["walletIdentifier"], "WeatPay", (string)authorisation["receiptNumber"], (string)authorisation["terminalId"], (string)authorisation["traceNumber"] },
+                        new[] { transaction.WEATCardNumber, transaction.WEATApplicationLabel, transaction.WEATWalletId, transaction.WEATWalletName, transaction.WEATReceiptNumber, transaction.WEATTerminalId, transaction.WEATTraceNr });
+                }
+
+                // the site's receipt goes to WEAT with WEAT's lines
+                var receipt = weat.Next("RECEIPT");
+                Assert.Equal(session + " SUCCESS", Text(receipt, "sessionId", "answer.overallResult"));
+                Assert.Equal(new[] { "Alpha", "Total 24.05", "", "WEAT-Information", "WeatPay", (string)card["cardNumber"], "CHF24.05", "Receipt" + authorisation["receiptNumber"] },
+                    receipt.Body.SelectToken("Content.CustomerReceipt.Textline").Select(line => (string)line["text"]));
+            }
+        }
     }
 }

@@ -2060,7 +2060,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                     //not be found in the dictionary resulting in a lot of retries
                     System.Timers.Timer timerToAdd = new System.Timers.Timer();
 
-                    if (!paymentSettlementSessionTimer.ContainsKey(timerToAdd))
+                    if (!paymentSettlementSessionTimer.ContainsValue(transaction.WEATSessionID))
                     {
                         timerToAdd.Interval = GeneralSettings.WEATRetryPaymentSettlementIntervalMillisecond;
                         timerToAdd.Elapsed += PaymentSettlementOnTimedEvent;
