@@ -393,7 +393,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
                                 string jsonModel = JsonConvert.SerializeObject(requestModel);
                                 string requestJson = "{ \"MOBILE_PAYMENT_REQUEST\": " + jsonModel + " }";
-                                webSocket.SendJSONToWEAT(requestJson);
+                                await webSocket.SendJSONToWEAT(requestJson);
 
                                 Log.Socket.Info("WEAT - LoginWeatStation Button - Send the next JSON for LogOFF request: " + requestJson);
 
