@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.Assets;
+using com.selvenex.services.mppa.core.Assets.WEAT;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.datamodel;
 using MPPA.Stubs.WEAT;
@@ -44,8 +45,11 @@ namespace MPPA.Tests.Service
             weat.Start();
         }
 
+        // Each test ends with the site's connection closed: the server logs its terminal off and the station off at WEAT. Waiting for that
+        // LOGOFF keeps those writes away from the next test's emptying of the tables.
         public void Dispose()
         {
+            weat.Next("LOGOFF");
             weat.Stop();
         }
 
@@ -298,6 +302,62 @@ namespace MPPA.Tests.Service
                 Assert.Equal(session + " SUCCESS", Text(receipt, "sessionId", "answer.overallResult"));
                 Assert.Equal(new[] { "Alpha", "Total 24.05", "", "WEAT-Information", "WeatPay", (string)card["cardNumber"], "CHF24.05", "Receipt" + authorisation["receiptNumber"] },
                     receipt.Body.SelectToken("Content.CustomerReceipt.Textline").Select(line => (string)line["text"]));
+            }
+        }
+
+        [Fact]
+        public void The_reconciliation_runs_at_its_time_of_day_and_is_sent_again_when_WEAT_does_not_answer()
+        {
+            using (var site = LoggedInStation())
+            {
+                // the login's reconciliation: nothing settled yet
+                Assert.Equal(weatId + " SUCCESS 0 0.00", Text(weat.Next("RECONCILIATION"), "siteId", "answer.overallResult", "answer.Content.Reconciliation.numberOfPayments", "answer.Content.Reconciliation.totalAmount"));
+
+                // the daily one at WEATReconciliationHour:Minute:Second, scheduled as OnStart schedules it; WEAT does not answer it
+                weat.Silence("RECONCILIATION", 1);
+                var at = DateTime.Now.AddSeconds(2);
+                GeneralSettings.WEATReconciliationHour = at.Hour;
+                GeneralSettings.WEATReconciliationMinute = at.Minute;
+                GeneralSettings.WEATReconciliationSecond = at.Second;
+                WEATTaskScheduler.Instance.schedulerTask();
+                var scheduled = weat.Next("RECONCILIATION", timeoutMilliseconds: 4000);
+                Assert.InRange(DateTime.Now, at.AddMilliseconds(-at.Millisecond), at.AddSeconds(1));
+                Assert.Equal(weatId, Text(scheduled, "siteId"));
+                Assert.Null(scheduled.Answer);
+
+                // the reconciliation timer's handler, as it runs when no answer came
+                WEATWebSocketPool.Get(weatId).WEATReconciliationNoResponse(null, null);
+                Assert.Equal(weatId + " SUCCESS", Text(weat.Next("RECONCILIATION"), "siteId", "answer.overallResult"));
+            }
+        }
+
+        [Fact]
+        public void WEATResetReconnectionTimer_starts_the_reconnection_at_the_mandators_interval_which_logs_a_lost_station_in_again()
+        {
+            using (var db = new MPPAEntities())
+            {
+                db.Mandators.Single().WEATInterval = 500;
+                db.SaveChanges();
+            }
+            using (var site = LoggedInStation())
+            {
+                SiteSocketTests.Soap("WEATResetReconnectionTimer", "");
+                try
+                {
+                    Assert.Equal(500, WEATReconnectScheduler.Instance.timerForReconnectingWS.Interval);
+
+                    // WEAT goes away; the station's own retry two seconds later finds no server
+                    weat.Stop();
+                    Assert.True(ServiceFixture.Eventually(() => Connected() == "false"));
+                    Thread.Sleep(3000);
+                    weat.Start();
+                    Assert.Equal(weatId + " SUCCESS", Text(weat.Next("LOGIN"), "siteId", "answer.overallResult"));
+                    Assert.True(ServiceFixture.Eventually(() => Connected() == "true"));
+                }
+                finally
+                {
+                    WEATReconnectScheduler.Instance.timerForReconnectingWS.Stop();
+                }
             }
         }
     }
