@@ -4,6 +4,7 @@ using System;
 using System.Threading;
 using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
+using MPPA.Stubs.WEAT;
 
 namespace MPPA.Stubs
 {
@@ -17,6 +18,8 @@ namespace MPPA.Stubs
             Console.WriteLine("SaferPay stand-in: http://127.0.0.1:" + SaferPayPort + "/");
             new PayLaneServer(8807).Start();
             Console.WriteLine("PayLane stand-in: http://127.0.0.1:8807/");
+            new WEATServer(8805, "Site-", 4).Start();
+            Console.WriteLine("WEAT stand-in: ws://127.0.0.1:8805/ (station passwords Site- and the last 4 characters of the site id)");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }
