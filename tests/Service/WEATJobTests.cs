@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.Assets;
 using com.selvenex.services.mppa.core.Assets.WEAT;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
+using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.datamodel;
 using MPPA.Stubs.WEAT;
 using MPPA.Tests.Data;
