@@ -6,6 +6,7 @@ using MPPA.Stubs.FleetNetHandler;
 using MPPA.Stubs.CarEWallet;
 using MPPA.Stubs.PayLane;
 using MPPA.Stubs.SaferPay;
+using MPPA.Stubs.WEAT;
 
 namespace MPPA.Stubs
 {
@@ -25,6 +26,8 @@ namespace MPPA.Stubs
             Console.WriteLine("Huth forecourt controller stand-in: ws://127.0.0.1:8806/ (POST /stations, /fuelings)");
             new CarEWalletServer(8804, "tcp://127.0.0.1:61613", "mppa.carewallet", "mppa", "mppa").Start();
             Console.WriteLine("CarEWallet stand-in: http://127.0.0.1:8804/ (queue mppa.carewallet at tcp://127.0.0.1:61613)");
+            new WEATServer(8805, "Site-", 4).Start();
+            Console.WriteLine("WEAT stand-in: ws://127.0.0.1:8805/ (station passwords Site- and the last 4 characters of the site id)");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -20,7 +20,8 @@ namespace MPPA.Tests.Data
             "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "TransactionCompletedStatus", "Transactions", "Mandators", "Countries",
             "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
             "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions", "StationViews", "StationViewApps",
-            "TransactionNotFinalizedStatus", "TWINTSessions", "Currencies", "IMEIs", "CardImportHistories"
+            "TransactionNotFinalizedStatus", "TWINTSessions", "Currencies", "IMEIs", "CardImportHistories",
+            "GroupCodeMappings", "WEATPaymentSettlements"
         };
 
         public static void Reset()
