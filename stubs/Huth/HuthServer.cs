@@ -209,16 +209,17 @@ namespace MPPA.Stubs.Huth
             {
                 if (request.Message["SessionRequest"] is JObject session)
                 {
-                    request.Answer = OpenSession(connection, session);
+                    OpenSession(connection, session, request);
                 }
                 else if (request.Message["PaymentRequest"] is JObject payment)
                 {
-                    request.Answer = Pay(connection, payment);
+                    Pay(connection, payment, request);
                 }
             }
         }
 
-        private JObject OpenSession(Connection connection, JObject request)
+        // the answer is kept with the request before it is sent: who gets it may look at once
+        private void OpenSession(Connection connection, JObject request, Request received)
         {
             var tsNumber = (string)request["TSNummer"];
             Station station;
@@ -245,11 +246,11 @@ namespace MPPA.Stubs.Huth
                     ["Message"] = refusal
                 }
             };
+            received.Answer = answer;
             Send(connection, answer);
-            return answer;
         }
 
-        private JObject Pay(Connection connection, JObject request)
+        private void Pay(Connection connection, JObject request, Request received)
         {
             var pumpNo = (int?)request["PumpNo"] ?? 0;
             var indexNo = (string)request["IndexNo"];
@@ -296,13 +297,12 @@ namespace MPPA.Stubs.Huth
                     ["Quantity"] = ((decimal)fueling["Quantity"]).ToString(CultureInfo.InvariantCulture)
                 });
             }
-            var answer = new JObject { ["PaymentResponse"] = response };
-            Send(connection, answer);
+            received.Answer = new JObject { ["PaymentResponse"] = response };
+            Send(connection, received.Answer);
             if (refusal == null)
             {
                 SendPumpStatus(connection.TSNumber, station);
             }
-            return answer;
         }
 
         private static JObject PumpStatus(Station station)
