@@ -72,6 +72,10 @@ namespace MPPA.Stubs
                 catch (IOException)
                 {
                 }
+                catch (ObjectDisposedException)
+                {
+                    // the listener has answered the request itself (411 for a POST without Content-Length)
+                }
             }
         }
 
