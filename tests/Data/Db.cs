@@ -20,7 +20,7 @@ namespace MPPA.Tests.Data
             "AspNetUsers_Cards", "Cards", "Sessions", "TransactionActiveStatus", "TransactionCompletedStatus", "Transactions", "Mandators", "Countries",
             "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
             "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions", "StationViews", "StationViewApps",
-            "TransactionNotFinalizedStatus", "TWINTSessions"
+            "TransactionNotFinalizedStatus", "TWINTSessions", "TWINTConfirmOrders"
         };
 
         public static void Reset()

@@ -50,7 +50,7 @@ namespace MPPA.Tests.Service
             return pump;
         }
 
-        private static SiteConnection LoggedInSite()
+        internal static SiteConnection LoggedInSite()
         {
             var site = new SiteConnection(SiteCertificate);
             Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
@@ -118,12 +118,12 @@ namespace MPPA.Tests.Service
                 + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
         }
 
-        private static string Status(XElement result)
+        internal static string Status(XElement result)
         {
             return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
         }
 
-        private static TransactionActiveStatu ActiveTransaction()
+        internal static TransactionActiveStatu ActiveTransaction()
         {
             using (var db = new MPPAEntities())
             {
@@ -326,7 +326,7 @@ namespace MPPA.Tests.Service
         }
 
         // The site's success answer to a request the server started
-        private static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
+        internal static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
         {
             site.Send(new UnsolicitedResponse
             {
@@ -417,6 +417,19 @@ namespace MPPA.Tests.Service
             }
         }
 
+        // The site's card financial advice (request 9) for the transaction MobileAuth 43 started on pump 1: fuelling ended at 42.37
+        internal static CardServiceResponse FinancialAdvice(SiteConnection site)
+        {
+            site.Send(new CardServiceRequest
+            {
+                RequestType = CardRequestType.CardFinancialAdvice, RequestID = "9", ReferenceNumber = "43", WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, PumpNumber = "1" },
+                TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.CHF, Value = 42.37m },
+                SaleItem = new[] { new SaleItemType { ProductCode = "95", Amount = 42.37m, UnitMeasure = "LTR", UnitPrice = 1.85m, Quantity = 22.9m, VATAmount = 3.03m, AdditionalProductCode = "95", AdditionalProductInfo = "Fuel95" } }
+            });
+            return site.Receive<CardServiceResponse>();
+        }
+
         [Fact]
         public void CardFinancialAdvice_from_the_site_captures_the_final_amount_at_SaferPay_and_completes_the_transaction()
         {
@@ -442,14 +455,7 @@ namespace MPPA.Tests.Service
                     }
 
                     // fuelling ended at 42.37 of the pre-authorised 50
-                    site.Send(new CardServiceRequest
-                    {
-                        RequestType = CardRequestType.CardFinancialAdvice, RequestID = "9", ReferenceNumber = "43", WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
-                        POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, PumpNumber = "1" },
-                        TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.CHF, Value = 42.37m },
-                        SaleItem = new[] { new SaleItemType { ProductCode = "95", Amount = 42.37m, UnitMeasure = "LTR", UnitPrice = 1.85m, Quantity = 22.9m, VATAmount = 3.03m, AdditionalProductCode = "95", AdditionalProductInfo = "Fuel95" } }
-                    });
-                    var response = site.Receive<CardServiceResponse>();
+                    var response = FinancialAdvice(site);
                     Assert.Equal(new object[] { CardRequestType.CardFinancialAdvice, "9", WorkstationId, CardAcceptorId, RequestResultType.Success, null },
                         new object[] { response.RequestType, response.RequestID, response.WorkstationID, response.CardAcceptorID, response.OverallResult, response.Tender });
                     Assert.Equal(new string[] { null, null, null }, new[] { response.Terminal.TerminalID, response.Terminal.TerminalBatch, response.Terminal.STAN });
