@@ -1,4 +1,5 @@
 using System;
+using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -30,6 +31,7 @@ namespace MPPA.Tests.Service
         // TWINT's server certificate: a self-signed one the test makes and the service trusts (TrustStandIn)
         private static readonly X509Certificate2 ServerCertificate = ClientCertificate("TWINT stand-in");
         private static readonly int ReservePumpTimeout = GeneralSettings.ReservePumpTimeoutInSeconds;
+        private static readonly int AbortTimeout = GeneralSettings.AbortTransactionTimeoutInSeconds;
         private static readonly string MonitorOrderTimeout = GeneralSettings.TWINTMonitorOrderRequestTimer;
         private static readonly string MonitorOrderPolling = GeneralSettings.TWINTMonitorOrderRequestPoolingTimer;
         private readonly string certificateFile = Path.GetTempFileName();
@@ -62,6 +64,7 @@ namespace MPPA.Tests.Service
             twint.Stop();
             ServicePointManager.ServerCertificateValidationCallback = null;
             GeneralSettings.ReservePumpTimeoutInSeconds = ReservePumpTimeout;
+            GeneralSettings.AbortTransactionTimeoutInSeconds = AbortTimeout;
             GeneralSettings.TWINTMonitorOrderRequestTimer = MonitorOrderTimeout;
             GeneralSettings.TWINTMonitorOrderRequestPoolingTimer = MonitorOrderPolling;
             File.Delete(certificateFile);
@@ -213,22 +216,25 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
-        public void An_order_the_payer_does_not_confirm_in_time_is_cancelled_at_TWINT_and_the_reservation_aborted()
+        public void An_order_the_payer_does_not_confirm_in_time_is_cancelled_at_TWINT_and_the_reservation_ends()
         {
             GeneralSettings.TWINTMonitorOrderRequestTimer = "1";
+            GeneralSettings.AbortTransactionTimeoutInSeconds = 1;
             EnrollCashRegister();
             using (var site = LoggedInSite())
             {
                 var transactionGuid = ReservedForTWINT(site);
                 var order = StartedOrder(transactionGuid);
 
-                // TWINTMonitorOrderTimeoutTimer ends the wait: the site aborts, the service cancels the order at TWINT
-                Aborted(site);
+                // TWINTMonitorOrderTimeoutTimer ends the wait: it asks the site to abort (the site does not answer in time either,
+                // so the service ends the reservation itself), then the service cancels the order at TWINT and the transaction
+                Assert.Equal(UnsolicitedRequestType.AbortRequest, site.Receive<UnsolicitedRequest>().RequestType);
+                Assert.True(Eventually(() => ActiveTransaction() == null));
                 Assert.True(Eventually(() => order.Reason == "MERCHANT_ABORT"));
-                Assert.Equal(order.Uuid, Value(Received("CancelOrder").Body, "OrderUuid"));
+                Assert.Equal(new[] { "FAILURE", order.Uuid }, new[] { order.Status, Value(Received("CancelOrder").Body, "OrderUuid") });
                 using (var db = new MPPAEntities())
                 {
-                    Assert.Equal("ABORTED", db.Transactions.Single().Status);
+                    Assert.True(Eventually(() => db.Transactions.AsNoTracking().Single().Status == "ABORTED"));
                 }
             }
         }
