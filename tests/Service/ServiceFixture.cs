@@ -109,6 +109,12 @@ namespace MPPA.Tests.Service
         // A self-signed RSA client certificate with its private key, made in memory; PKCS#12 with 3DES and a SHA-1 MAC, as Mono reads it
         public static X509Certificate2 ClientCertificate(string name)
         {
+            return new X509Certificate2(Pkcs12(name, "site"), "site", X509KeyStorageFlags.Exportable);
+        }
+
+        // The PKCS#12 file of such a certificate (Mono's own PKCS#12 export now and then leaves the private key out)
+        public static byte[] Pkcs12(string name, string password)
+        {
             var random = new SecureRandom();
             var keyGenerator = new RsaKeyPairGenerator();
             keyGenerator.Init(new KeyGenerationParameters(random, 2048));
@@ -132,8 +138,8 @@ namespace MPPA.Tests.Service
             pkcs12.SetKeyEntry(name, new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(certificate) });
             using (var stream = new MemoryStream())
             {
-                pkcs12.Save(stream, "site".ToCharArray(), random);
-                return new X509Certificate2(stream.ToArray(), "site", X509KeyStorageFlags.Exportable);
+                pkcs12.Save(stream, password.ToCharArray(), random);
+                return stream.ToArray();
             }
         }
 

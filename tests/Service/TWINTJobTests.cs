@@ -51,7 +51,7 @@ namespace MPPA.Tests.Service
             Db.Add(mandator, station, new Station { Guid = Guid.NewGuid(), CardAcceptorID = "CA2", Name = "Beta", MandatorGuid = mandator.Guid });
 
             // the merchant's certificate, PKCS#12 as Mono reads it
-            File.WriteAllBytes(certificateFile, ClientCertificate("Merchant Alpha").Export(X509ContentType.Pkcs12, "twint"));
+            File.WriteAllBytes(certificateFile, Pkcs12("Merchant Alpha", "twint"));
             GeneralSettings.TWINTCertificate = certificateFile;
             GeneralSettings.TWINTCertificatePassword = "twint";
             GeneralSettings.TWINTMonitorOrderRequestPoolingTimer = "1";
