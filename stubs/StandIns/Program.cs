@@ -28,6 +28,8 @@ namespace MPPA.Stubs
             Console.WriteLine("CarEWallet stand-in: http://127.0.0.1:8804/ (queue mppa.carewallet at tcp://127.0.0.1:61613)");
             new WEATServer(8805, "Site-", 4).Start();
             Console.WriteLine("WEAT stand-in: ws://127.0.0.1:8805/ (station passwords Site- and the last 4 characters of the site id)");
+            new TWINT.TWINTServer(8802, new System.Security.Cryptography.X509Certificates.X509Certificate2(AppDomain.CurrentDomain.BaseDirectory + "twint-standin.p12", "twint"), 8812).Start();
+            Console.WriteLine("TWINT stand-in: https://127.0.0.1:8802/TWINTMerchantService; the payer's app: POST http://127.0.0.1:8812/orders/<token>/confirm or decline");
             Console.WriteLine("Stand-ins running; stop with Ctrl+C.");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -21,7 +21,7 @@ namespace MPPA.Tests.Data
             "PaymentTransactions", "CardAlias", "UniquePrices", "ValidityDatePrices", "Hosts", "CardLayouts",
             "CardLayoutSettings", "CardTypes", "CardSystemTypes", "Functions", "MandatorFunctions", "StationViews", "StationViewApps",
             "TransactionNotFinalizedStatus", "TWINTSessions", "Currencies", "IMEIs", "CardImportHistories",
-            "GroupCodeMappings", "WEATPaymentSettlements"
+            "GroupCodeMappings", "WEATPaymentSettlements", "TWINTConfirmOrders"
         };
 
         public static void Reset()
