@@ -1,6 +1,6 @@
 // A stand-in for the Huth forecourt controller, a device that cannot be had here, speaking only the messages this program sends
-// and reads (HuthWebSocket, with the models of HuthRequestModel): a web socket server (RFC 6455, JSON in text frames; Mono's
-// HttpListener cannot accept web sockets) on 127.0.0.1 at the port given to the constructor (GeneralSettings.HuthWebSocketUri).
+// and reads (HuthWebSocket, with the models of HuthRequestModel): a web socket server (WebSocketStandInServer, JSON in text
+// messages) on 127.0.0.1 at the port given to the constructor (GeneralSettings.HuthWebSocketUri).
 // It keeps stations: a TS number with the authentication token it accepts and its pumps (AddStation), and the fuelings at the
 // pumps that are not paid yet (Fuel: a driver has fuelled). For a manual run the same port takes them as plain HTTP requests:
 // POST /stations?ts=TS&token=TOKEN&pumps=1,2 and POST /fuelings?ts=TS&pump=1&quantity=20.5&price=1.85&product=Diesel.
@@ -18,17 +18,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MPPA.Stubs.Huth
 {
-    public sealed class HuthServer
+    public sealed class HuthServer : WebSocketStandInServer
     {
         public sealed class Request
         {
@@ -43,42 +39,16 @@ namespace MPPA.Stubs.Huth
             public int Receipts;
         }
 
-        private sealed class Connection
-        {
-            public TcpClient Client;
-            public Stream Stream;
-            public string TSNumber;
-        }
-
-        private readonly TcpListener listener;
         private readonly Dictionary<string, Station> stations = new Dictionary<string, Station>();
-        private readonly List<Connection> connections = new List<Connection>();
-        private Thread thread;
+        // the TS number of each connection's open session
+        private readonly Dictionary<WebSocketConnection, string> sessions = new Dictionary<WebSocketConnection, string>();
         private long lastIndex;
         private long lastTrace;
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
 
-        public HuthServer(int port)
+        public HuthServer(int port) : base(port)
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
-        }
-
-        public void Start()
-        {
-            listener.Start();
-            thread = new Thread(Accept) { IsBackground = true };
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Stop();
-            thread.Join();
-            lock (stations)
-            {
-                connections.ForEach(c => c.Client.Close());
-            }
         }
 
         public void AddStation(string tsNumber, string authToken, params int[] pumps)
@@ -122,78 +92,26 @@ namespace MPPA.Stubs.Huth
             }
         }
 
-        private void Accept()
+        protected override void Converse(WebSocketConnection connection)
         {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void Serve(TcpClient client)
-        {
-            var connection = new Connection { Client = client, Stream = client.GetStream() };
             try
             {
-                var head = ReadHead(connection.Stream);
-                var key = head.Skip(1).Select(h => h.Split(new[] { ':' }, 2)).Where(h => h.Length == 2 && h[0].Trim().Equals("Sec-WebSocket-Key", StringComparison.OrdinalIgnoreCase)).Select(h => h[1].Trim()).FirstOrDefault();
-                if (key == null)
-                {
-                    AnswerHttp(connection.Stream, head[0]);
-                    return;
-                }
-                string accept;
-                using (var sha1 = SHA1.Create())
-                {
-                    accept = Convert.ToBase64String(sha1.ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-                }
-                var upgrade = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
-                connection.Stream.Write(upgrade, 0, upgrade.Length);
-                lock (stations)
-                {
-                    connections.Add(connection);
-                }
                 string text;
-                while ((text = ReadMessage(connection)) != null)
+                while ((text = connection.Receive()) != null)
                 {
                     Receive(connection, text);
                 }
-            }
-            catch (IOException)
-            {
-                // the client has gone
-            }
-            catch (ObjectDisposedException)
-            {
             }
             finally
             {
                 lock (stations)
                 {
-                    connections.Remove(connection);
+                    sessions.Remove(connection);
                 }
-                client.Close();
             }
         }
 
-        private void Receive(Connection connection, string text)
+        private void Receive(WebSocketConnection connection, string text)
         {
             var request = new Request();
             try
@@ -219,7 +137,7 @@ namespace MPPA.Stubs.Huth
         }
 
         // the answer is kept with the request before it is sent: who gets it may look at once
-        private void OpenSession(Connection connection, JObject request, Request received)
+        private void OpenSession(WebSocketConnection connection, JObject request, Request received)
         {
             var tsNumber = (string)request["TSNummer"];
             Station station;
@@ -234,7 +152,7 @@ namespace MPPA.Stubs.Huth
             }
             else
             {
-                connection.TSNumber = tsNumber;
+                sessions[connection] = tsNumber;
                 Send(connection, PumpStatus(station));
             }
             var answer = new JObject
@@ -250,15 +168,16 @@ namespace MPPA.Stubs.Huth
             Send(connection, answer);
         }
 
-        private void Pay(Connection connection, JObject request, Request received)
+        private void Pay(WebSocketConnection connection, JObject request, Request received)
         {
             var pumpNo = (int?)request["PumpNo"] ?? 0;
             var indexNo = (string)request["IndexNo"];
+            string tsNumber;
             Station station = null;
             List<JObject> fuelings = null;
             JObject fueling = null;
             string refusal = null;
-            if (connection.TSNumber == null || !stations.TryGetValue(connection.TSNumber, out station))
+            if (!sessions.TryGetValue(connection, out tsNumber) || !stations.TryGetValue(tsNumber, out station))
             {
                 refusal = "No open session.";
             }
@@ -285,7 +204,7 @@ namespace MPPA.Stubs.Huth
                 fuelings.Remove(fueling);
                 response["AuthData"] = new JObject
                 {
-                    ["TerminalID"] = connection.TSNumber,
+                    ["TerminalID"] = tsNumber,
                     ["Timestamp"] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture),
                     ["TraceNo"] = (++lastTrace).ToString(CultureInfo.InvariantCulture),
                     ["ReceiptNo"] = (++station.Receipts).ToString(CultureInfo.InvariantCulture)
@@ -301,7 +220,7 @@ namespace MPPA.Stubs.Huth
             Send(connection, received.Answer);
             if (refusal == null)
             {
-                SendPumpStatus(connection.TSNumber, station);
+                SendPumpStatus(tsNumber, station);
             }
         }
 
@@ -326,7 +245,7 @@ namespace MPPA.Stubs.Huth
         private void SendPumpStatus(string tsNumber, Station station)
         {
             var status = PumpStatus(station);
-            foreach (var connection in connections.Where(c => c.TSNumber == tsNumber).ToList())
+            foreach (var connection in sessions.Where(c => c.Value == tsNumber).Select(c => c.Key).ToList())
             {
                 try
                 {
@@ -342,23 +261,19 @@ namespace MPPA.Stubs.Huth
         }
 
         // The plain HTTP requests of a manual run: a station, a fueling
-        private void AnswerHttp(Stream stream, string requestLine)
+        protected override JToken Answer(string method, string path, Dictionary<string, string> query, out int status)
         {
-            var parts = requestLine.Split(' ');
-            var target = parts.Length > 1 ? parts[1].Split(new[] { '?' }, 2) : new[] { "" };
-            var query = (target.Length > 1 ? target[1] : "").Split('&').Select(p => p.Split(new[] { '=' }, 2)).Where(p => p.Length == 2)
-                .GroupBy(p => Uri.UnescapeDataString(p[0])).ToDictionary(g => g.Key, g => Uri.UnescapeDataString(g.First()[1].Replace('+', ' ')));
-            int status = 200;
+            status = 200;
             JObject answer;
             try
             {
-                if (parts[0] == "POST" && target[0] == "/stations")
+                if (method == "POST" && path == "/stations")
                 {
                     var pumps = query["pumps"].Split(',').Select(p => int.Parse(p, CultureInfo.InvariantCulture)).ToArray();
                     AddStation(query["ts"], query["token"], pumps);
                     answer = new JObject { ["TSNumber"] = query["ts"], ["Pumps"] = new JArray(pumps) };
                 }
-                else if (parts[0] == "POST" && target[0] == "/fuelings")
+                else if (method == "POST" && path == "/fuelings")
                 {
                     answer = new JObject
                     {
@@ -377,122 +292,12 @@ namespace MPPA.Stubs.Huth
                 status = 400;
                 answer = new JObject { ["error"] = e.Message };
             }
-            var body = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None) + "\n");
-            var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + (status == 200 ? " OK" : " Error") + "\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: "
-                + body.Length + "\r\nConnection: close\r\n\r\n");
-            stream.Write(head, 0, head.Length);
-            stream.Write(body, 0, body.Length);
+            return answer;
         }
 
-        // The request line and the header lines, up to the empty line
-        private static List<string> ReadHead(Stream stream)
+        private static void Send(WebSocketConnection connection, JObject message)
         {
-            var lines = new List<string>();
-            var line = new StringBuilder();
-            while (true)
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                {
-                    throw new IOException("The client closed the connection.");
-                }
-                if (b == '\n')
-                {
-                    if (line.Length == 0)
-                    {
-                        return lines;
-                    }
-                    lines.Add(line.ToString());
-                    line.Clear();
-                }
-                else if (b != '\r')
-                {
-                    line.Append((char)b);
-                }
-            }
-        }
-
-        private static byte[] Read(Stream stream, long count)
-        {
-            var buffer = new byte[count];
-            for (int read = 0, n; read < count; read += n)
-            {
-                n = stream.Read(buffer, read, (int)count - read);
-                if (n == 0)
-                {
-                    throw new IOException("The client closed the connection.");
-                }
-            }
-            return buffer;
-        }
-
-        // The next text message of the client (frames joined, pings answered), or null when it closes
-        private string ReadMessage(Connection connection)
-        {
-            var message = new MemoryStream();
-            while (true)
-            {
-                var head = Read(connection.Stream, 2);
-                int opcode = head[0] & 0x0F;
-                long length = head[1] & 0x7F;
-                if (length >= 126)
-                {
-                    length = Read(connection.Stream, length == 126 ? 2 : 8).Aggregate(0L, (value, b) => (value << 8) | b);
-                }
-                var mask = (head[1] & 0x80) != 0 ? Read(connection.Stream, 4) : null;
-                var payload = Read(connection.Stream, length);
-                for (int i = 0; mask != null && i < payload.Length; i++)
-                {
-                    payload[i] ^= mask[i % 4];
-                }
-                if (opcode == 8)
-                {
-                    Write(connection, 8, payload);
-                    return null;
-                }
-                if (opcode == 9)
-                {
-                    Write(connection, 10, payload);
-                }
-                else if (opcode <= 2)
-                {
-                    message.Write(payload, 0, payload.Length);
-                    if ((head[0] & 0x80) != 0)
-                    {
-                        return Encoding.UTF8.GetString(message.ToArray());
-                    }
-                }
-            }
-        }
-
-        private static void Send(Connection connection, JObject message)
-        {
-            Write(connection, 1, Encoding.UTF8.GetBytes(message.ToString(Formatting.None)));
-        }
-
-        // One unmasked frame, as a server sends it
-        private static void Write(Connection connection, int opcode, byte[] payload)
-        {
-            var frame = new MemoryStream();
-            frame.WriteByte((byte)(0x80 | opcode));
-            if (payload.Length < 126)
-            {
-                frame.WriteByte((byte)payload.Length);
-            }
-            else
-            {
-                var size = payload.Length <= 0xFFFF ? 2 : 8;
-                frame.WriteByte((byte)(size == 2 ? 126 : 127));
-                for (int i = size - 1; i >= 0; i--)
-                {
-                    frame.WriteByte((byte)((long)payload.Length >> (8 * i)));
-                }
-            }
-            frame.Write(payload, 0, payload.Length);
-            lock (connection)
-            {
-                connection.Stream.Write(frame.ToArray(), 0, (int)frame.Length);
-            }
+            connection.Send(message.ToString(Formatting.None));
         }
     }
 }

@@ -2,7 +2,7 @@
 // answering only what WEATWebSocket sends, on 127.0.0.1 at the port given to the constructor (GeneralSettings.WEATWebSocketUri
 // and WEATHost name it). One port serves:
 // - the keep-alive request the station sends before it connects (a plain GET without web socket key): 200, counted in KeepAlives;
-// - the station's web socket (RFC 6455, the sub-protocol "site" must be asked for), carrying JSON messages wrapped in
+// - the station's web socket (WebSocketStandInServer; the sub-protocol "site" must be asked for), carrying JSON messages wrapped in
 //   MOBILE_PAYMENT_REQUEST (a request) or MOBILE_PAYMENT_RESPONSE (an answer). The station's requests are answered from what the
 //   server keeps: LOGIN checks the site's password (the password word followed by the last digits of the site id, as WEAT gives
 //   them out) and logs the site in; SITE-INFORMATION keeps the site's pumps and products and answers the server's wallets;
@@ -19,18 +19,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MPPA.Stubs.WEAT
 {
-    public sealed class WEATServer
+    public sealed class WEATServer : WebSocketStandInServer
     {
         public sealed class Message
         {
@@ -72,21 +68,16 @@ namespace MPPA.Stubs.WEAT
 
         private const string TimeFormat = "yyyy-MM-ddTHH:mm:ss.fffzzz";
 
-        private readonly int port;
         private readonly string passwordWord;
         private readonly int passwordDigits;
         private readonly List<Message> messages = new List<Message>();
         private readonly Dictionary<string, Site> sites = new Dictionary<string, Site>();
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private readonly Dictionary<string, int> silenced = new Dictionary<string, int>();
-        private readonly List<TcpClient> clients = new List<TcpClient>();
-        private TcpListener listener;
-        private Thread thread;
         private int keepAlives, lastReceipt, lastCard;
 
-        public WEATServer(int port, string passwordWord, int passwordDigits)
+        public WEATServer(int port, string passwordWord, int passwordDigits) : base(port, "site")
         {
-            this.port = port;
             this.passwordWord = passwordWord;
             this.passwordDigits = passwordDigits;
         }
@@ -98,24 +89,10 @@ namespace MPPA.Stubs.WEAT
 
         public int KeepAlives => keepAlives;
 
-        public void Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
         /// <summary>Stops listening and drops every connection: the sites are logged off.</summary>
-        public void Stop()
+        public override void Stop()
         {
-            listener.Stop();
-            thread.Join();
-            lock (clients)
-            {
-                clients.ForEach(c => c.Close());
-            }
+            base.Stop();
             lock (sites)
             {
                 sites.Clear();
@@ -224,118 +201,9 @@ namespace MPPA.Stubs.WEAT
             return request;
         }
 
-        private void Serve()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                lock (clients)
-                {
-                    clients.Add(client);
-                }
-                new Thread(() => Handle(client)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void Handle(TcpClient client)
-        {
-            try
-            {
-                var stream = client.GetStream();
-                string method, target;
-                var headers = ReadHead(stream, out method, out target);
-                string protocols;
-                if (!headers.ContainsKey("Sec-WebSocket-Key"))
-                {
-                    int status;
-                    var body = Answer(method, target, out status);
-                    Reply(stream, status, body.ToString(Formatting.None));
-                }
-                else if (!headers.TryGetValue("Sec-WebSocket-Protocol", out protocols) || !protocols.Split(',').Any(p => p.Trim() == "site"))
-                {
-                    Reply(stream, 400, new JObject { ["error"] = "The sub-protocol site is needed." }.ToString(Formatting.None));
-                }
-                else
-                {
-                    Converse(WebSocketConnection.Accept(stream, headers));
-                }
-            }
-            catch (IOException)
-            {
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            finally
-            {
-                client.Close();
-                lock (clients)
-                {
-                    clients.Remove(client);
-                }
-            }
-        }
-
-        private static Dictionary<string, string> ReadHead(Stream stream, out string method, out string target)
-        {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
-            {
-                int b = stream.ReadByte();
-                if (b < 0 || head.Length > 16384)
-                {
-                    throw new IOException("No request head.");
-                }
-                head.Append((char)b);
-            }
-            var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            var requestLine = lines[0].Split(' ');
-            method = requestLine[0];
-            target = requestLine.Length > 1 ? requestLine[1] : "/";
-            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var line in lines.Skip(1).Where(l => l.Contains(':')))
-            {
-                headers[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
-            }
-            return headers;
-        }
-
-        private static void Reply(Stream stream, int status, string body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body);
-            var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " " + (status == 200 ? "OK" : status == 404 ? "Not Found" : "Bad Request")
-                + "\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
-            stream.Write(head, 0, head.Length);
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
-        }
-
         // The plain HTTP requests: the station's keep-alive, and a person's actions at WEAT
-        private JToken Answer(string method, string target, out int status)
+        protected override JToken Answer(string method, string path, Dictionary<string, string> query, out int status)
         {
-            var path = target.Split('?')[0];
-            var query = new Dictionary<string, string>();
-            foreach (var pair in target.Contains('?') ? target.Substring(target.IndexOf('?') + 1).Split('&') : new string[0])
-            {
-                var parts = pair.Split(new[] { '=' }, 2);
-                query[Uri.UnescapeDataString(parts[0])] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1].Replace('+', ' ')) : "";
-            }
             Func<string, string> get = name => query.ContainsKey(name) ? query[name] : null;
             status = 200;
             try
@@ -371,7 +239,7 @@ namespace MPPA.Stubs.WEAT
             }
         }
 
-        private void Converse(WebSocketConnection connection)
+        protected override void Converse(WebSocketConnection connection)
         {
             try
             {

@@ -1,5 +1,5 @@
-// The server side of one RFC 6455 web socket connection for the WEAT stand-in (Mono's HttpListener does not accept web socket
-// requests): the opening handshake of a request whose head the caller has read, then whole text messages in both directions.
+// The server side of one RFC 6455 web socket connection for the web socket stand-ins (WebSocketStandInServer: Huth, WEAT): the
+// opening handshake of a request whose head the caller has read, then whole text messages in both directions.
 // The client's frames are masked, the server's are not; a fragmented message is joined; a ping is answered with a pong and a
 // close with a close.
 using System;
@@ -8,7 +8,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace MPPA.Stubs.WEAT
+namespace MPPA.Stubs
 {
     public sealed class WebSocketConnection
     {
