@@ -6,9 +6,11 @@
 // Authorize takes the token and authorises the payment of the alias's card (status AUTHORIZED, a new transaction id).
 // Capture takes the TransactionReference's TransactionId of an authorised payment and an amount up to the authorised one
 // (the whole amount when it has none) and captures it: status CAPTURED, a capture id.
+// Cancel takes the TransactionReference's TransactionId of an authorised payment not captured yet and cancels it (the
+// transaction id and the date); a cancelled payment cannot be captured or cancelled again.
 // A request it cannot satisfy gets SaferPay's error answer: HTTP 400 VALIDATION_FAILED for a missing field, HTTP 402 with
 // Behavior and ErrorName for an unknown alias, token or transaction, a payment without card, a token authorised before,
-// a transaction captured before or an amount above the authorised one.
+// a transaction captured or cancelled before or an amount above the authorised one.
 // Every request needs a Basic authorization header (any user name and password); the requests received are kept in Requests.
 using System;
 using System.Collections.Concurrent;
@@ -46,6 +48,7 @@ namespace MPPA.Stubs.SaferPay
             public string AliasId;
             public bool Authorized;
             public bool Captured;
+            public bool Cancelled;
         }
 
         private sealed class Failure : Exception
@@ -108,6 +111,10 @@ namespace MPPA.Stubs.SaferPay
                 else if (path == "Payment/v1/Transaction/Capture")
                 {
                     answer = Capture(body);
+                }
+                else if (path == "Payment/v1/Transaction/Cancel")
+                {
+                    answer = Cancel(body);
                 }
                 else
                 {
@@ -265,14 +272,42 @@ namespace MPPA.Stubs.SaferPay
 
         private JObject Capture(JObject request)
         {
-            Required(request, "RequestHeader", "RequestId");
-            var transactionId = Required(request, "TransactionReference", "TransactionId");
             var value = (string)Field(request, "Amount", "Value");
             ulong captured = 0;
             if (value != null && !ulong.TryParse(value, out captured))
             {
                 throw new Failure(400, "ABORT", "VALIDATION_FAILED", "Amount.Value must be the amount in minor units.");
             }
+            var transactionId = Settle(request, true, value == null ? (ulong?)null : captured);
+
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["CaptureId"] = transactionId + "_c",
+                ["Status"] = "CAPTURED",
+                ["Date"] = DateTime.UtcNow
+            };
+        }
+
+        private JObject Cancel(JObject request)
+        {
+            var transactionId = Settle(request, false, null);
+
+            return new JObject
+            {
+                ["ResponseHeader"] = ResponseHeader(request),
+                ["TransactionId"] = transactionId,
+                ["OrderId"] = transactions[transactionId].OrderId,
+                ["Date"] = DateTime.UtcNow
+            };
+        }
+
+        // Captures (up to the amount, when given) or cancels the authorised payment the request's TransactionReference names, once;
+        // gives its transaction id
+        private string Settle(JObject request, bool capture, ulong? amount)
+        {
+            Required(request, "RequestHeader", "RequestId");
+            var transactionId = Required(request, "TransactionReference", "TransactionId");
             Payment payment;
             if (!transactions.TryGetValue(transactionId, out payment))
             {
@@ -284,20 +319,18 @@ namespace MPPA.Stubs.SaferPay
                 {
                     throw new Failure(402, "ABORT", "TRANSACTION_ALREADY_CAPTURED", "The transaction is captured already.");
                 }
-                if (value != null && captured > ulong.Parse(payment.Value))
+                if (payment.Cancelled)
+                {
+                    throw new Failure(402, "ABORT", "TRANSACTION_IN_WRONG_STATE", "The transaction is cancelled.");
+                }
+                if (amount > ulong.Parse(payment.Value))
                 {
                     throw new Failure(402, "ABORT", "AMOUNT_INVALID", "The amount is above the authorized amount.");
                 }
-                payment.Captured = true;
+                payment.Captured = capture;
+                payment.Cancelled = !capture;
             }
-
-            return new JObject
-            {
-                ["ResponseHeader"] = ResponseHeader(request),
-                ["CaptureId"] = transactionId + "_c",
-                ["Status"] = "CAPTURED",
-                ["Date"] = DateTime.UtcNow
-            };
+            return transactionId;
         }
     }
 }
