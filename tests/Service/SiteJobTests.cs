@@ -50,7 +50,7 @@ namespace MPPA.Tests.Service
             return pump;
         }
 
-        private static SiteConnection LoggedInSite()
+        internal static SiteConnection LoggedInSite()
         {
             var site = new SiteConnection(SiteCertificate);
             Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
@@ -118,12 +118,12 @@ namespace MPPA.Tests.Service
                 + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
         }
 
-        private static string Status(XElement result)
+        internal static string Status(XElement result)
         {
             return SiteSocketTests.Member(result, "Status") + " " + SiteSocketTests.Member(result, "Code");
         }
 
-        private static TransactionActiveStatu ActiveTransaction()
+        internal static TransactionActiveStatu ActiveTransaction()
         {
             using (var db = new MPPAEntities())
             {
@@ -298,7 +298,7 @@ namespace MPPA.Tests.Service
 
         // The user pays online (PSP session) with the card SaferPay keeps behind the user's default alias; the mandator's SaferPay account
         // at the started SaferPay stand-in (the caller stops it)
-        private SaferPayServer SaferPayAccount()
+        internal static SaferPayServer SaferPayAccount(string userId)
         {
             using (var db = new MPPAEntities())
             {
@@ -311,7 +311,7 @@ namespace MPPA.Tests.Service
                 account.Amount = 100m;
                 db.Sessions.Single().IsPSP = true;
                 db.Stations.Single().TerminalID = "17729842";
-                db.CardAlias.Add(new CardAlia { Guid = Guid.NewGuid(), AliasId = "ALIAS1", Lifetime = 1000, PaymentMethod = "VISA", MaskedNumber = "xxxxxxxxxxxx0004", UserId = user.Id, MandatorGuid = mandator.Guid, IsDefault = true });
+                db.CardAlias.Add(new CardAlia { Guid = Guid.NewGuid(), AliasId = "ALIAS1", Lifetime = 1000, PaymentMethod = "VISA", MaskedNumber = "xxxxxxxxxxxx0004", UserId = userId, MandatorGuid = account.Guid, IsDefault = true });
                 db.SaveChanges();
             }
             var saferPay = new SaferPayServer(8801);
@@ -326,7 +326,7 @@ namespace MPPA.Tests.Service
         }
 
         // The site's success answer to a request the server started
-        private static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
+        internal static void Grant(SiteConnection site, UnsolicitedRequest request, string actionCode)
         {
             site.Send(new UnsolicitedResponse
             {
@@ -338,7 +338,7 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AuthorizCard_from_the_mobile_app_pays_online_at_SaferPay_with_the_users_alias_and_the_site_starts_the_transaction()
         {
-            var saferPay = SaferPayAccount();
+            var saferPay = SaferPayAccount(user.Id);
             try
             {
                 using (var site = LoggedInSite())
@@ -420,7 +420,7 @@ namespace MPPA.Tests.Service
         [Fact]
         public void CardFinancialAdvice_from_the_site_captures_the_final_amount_at_SaferPay_and_completes_the_transaction()
         {
-            var saferPay = SaferPayAccount();
+            var saferPay = SaferPayAccount(user.Id);
             try
             {
                 using (var site = LoggedInSite())
@@ -487,7 +487,7 @@ namespace MPPA.Tests.Service
             }
         }
 
-        private static CardServiceRequest BlikPayment(string requestId, string code, decimal amount)
+        internal static CardServiceRequest BlikPayment(string requestId, string code, decimal amount)
         {
             return new CardServiceRequest
             {
