@@ -168,8 +168,9 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
                 }
                 else
                 {
-                    var activeTransaction = db.TransactionActiveStatus.FirstOrDefault(a => a.CardAcceptorID == CardServiceRequest.CardAcceptorID
+                    var activeTransactions = db.TransactionActiveStatus.Where(a => a.CardAcceptorID == CardServiceRequest.CardAcceptorID
                 && a.Status != "RECEIPT_RECEIVED" && a.Status != "COMPLETED" && a.Status != "ABORTED" && a.Status != "BLIK_SUCCEEDED");
+                    var activeTransaction = activeTransactions.FirstOrDefault(a => a.TransactionMatchCode == CardServiceRequest.POSData.TransactionMatchCode) ?? activeTransactions.FirstOrDefault();
 
                     SessionClass session = new SessionClass(db);
 
