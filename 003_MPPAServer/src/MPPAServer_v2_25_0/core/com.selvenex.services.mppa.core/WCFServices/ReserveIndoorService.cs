@@ -88,7 +88,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             {
                                 response.Status = ResponseStatusEnum.success;
                                 CardTransactionTimeoutTimerPool.AddElement(user.Id, GeneralSettings.CardTransactionTimeoutInSeconds);
-                                return new IndoorResponseStatus() { Status = ResponseStatusEnum.success, Code = "000", TransactionMatchCode = response.TransactionMatchCode };
+                                return new IndoorResponseStatus() { Status = ResponseStatusEnum.success, Code = "000", TransactionMatchCode = activeTransaction.TransactionMatchCode };
                             }
                             else
                             {
@@ -203,7 +203,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 response.Status = ResponseStatusEnum.success;
                                 CardTransactionThirdPartyTimeoutTimerPool.AddElement(CardAcceptorId,
                                     ThirdParty, GeneralSettings.CardTransactionTimeoutInSeconds);
-                                return new IndoorResponseStatus() { Status = ResponseStatusEnum.success, Code = "000", TransactionMatchCode = response.TransactionMatchCode };
+                                return new IndoorResponseStatus() { Status = ResponseStatusEnum.success, Code = "000", TransactionMatchCode = activeTransaction.TransactionMatchCode };
                             }
                             else
                             {
