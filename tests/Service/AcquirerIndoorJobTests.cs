@@ -202,7 +202,13 @@ namespace MPPA.Tests.Service
                 POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, TransactionMatchCode = SiteSocketTests.Member(reservation, "TransactionMatchCode") },
                 TotalAmount = new CardServiceRequestTotalAmount { Currency = CurrencyCode.CHF, Value = 31.40m }
             });
-            Assert.True(Eventually(() => ActiveTransaction().Status == "WAITING_FOR_MOBILEAUTH_RESPONSE"));
+            Assert.True(Eventually(() => IndoorTransaction().Status == "WAITING_FOR_MOBILEAUTH_RESPONSE"));
+        }
+
+        // The active transaction of the indoor sale (the one with a match code)
+        private static TransactionActiveStatu IndoorTransaction()
+        {
+            return ActiveTransactions().Single(t => t.TransactionMatchCode != null);
         }
 
         private static void Refused(CardServiceResponse response, string requestId, string actionCode, string actionCodeText)
@@ -286,7 +292,7 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
-        public void ReserveIndoor_is_refused_without_a_logged_in_indoor_terminal_and_the_reservations_of_a_user_and_a_third_party_are_aborted_without_the_sites_card_transaction()
+        public void ReserveIndoor_is_refused_without_a_logged_in_indoor_terminal_repeats_a_recent_reservation_and_the_reservations_of_a_user_and_a_third_party_are_aborted_without_the_sites_card_transaction()
         {
             Assert.Equal("failure 1", Status(ReserveIndoor(false).Result));
 
@@ -299,6 +305,10 @@ namespace MPPA.Tests.Service
                 Assert.Matches("^[A-Z0-9]{15}$", reserved.TransactionMatchCode);
                 Assert.Equal(new object[] { reserved.TransactionMatchCode, "INDOOR_RESERVED", user.Id, 42, "A0000001", null, null },
                     new object[] { SiteSocketTests.Member(reservation, "TransactionMatchCode"), reserved.Status, reserved.UserId, reserved.ReservePumpRequestID, reserved.AID, reserved.WorkstationID, reserved.TransactionGuid });
+                // the app asks again within the minute: the same reservation
+                reservation = ReserveIndoor(false).Result;
+                Assert.Equal(new[] { "success 000", reserved.TransactionMatchCode }, new[] { Status(reservation), SiteSocketTests.Member(reservation, "TransactionMatchCode") });
+                Assert.Equal(reserved.Guid, ActiveTransaction().Guid);
 
                 // the third party's reservation starts its transaction as well
                 reservation = ReserveIndoor(true).Result;
@@ -314,23 +324,25 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
-        public void AuthorizeIndoor_is_refused_without_the_sites_card_transaction_and_answers_it_with_the_users_card_and_mileage()
+        public void AuthorizeIndoor_is_refused_without_the_sites_card_transaction_and_answers_it_with_the_users_card_and_mileage_while_a_pump_of_the_site_is_in_use()
         {
             Assert.Equal("failure 1035", Status(Soap("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>").Result));
 
+            // a third party's fuelling at pump 1 goes on meanwhile
+            Db.Add(new TransactionActiveStatu { Guid = Guid.NewGuid(), CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId, PumpNumber = 1, ThirdParty = "ACQ", Status = "STARTED", ReservePumpRequestTime = DateTime.UtcNow });
             using (var site = LoggedInSite())
             {
                 CardTransaction(site, "20", ReserveIndoor(false).Result);
                 var transaction = StoredTransaction();
                 Assert.Equal(new object[] { "SUCCEEDED", 31.40m, "CHF", user.Id, card.Guid, 42, transaction.Guid },
-                    new object[] { transaction.Status, transaction.TotalAmount, transaction.Currency, transaction.UserId, transaction.CardGuid, transaction.MobileAuthRequestID, ActiveTransaction().TransactionGuid });
+                    new object[] { transaction.Status, transaction.TotalAmount, transaction.Currency, transaction.UserId, transaction.CardGuid, transaction.MobileAuthRequestID, IndoorTransaction().TransactionGuid });
 
                 var authorization = Soap("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>");
                 var response = site.Receive<CardServiceResponse>();
                 Assert.Equal(new object[] { CardRequestType.CardTransaction, "20", RequestResultType.Success, "7077001234567890;TRACK=7077001234567890=2512", "ODO=12345", "FLEET", "MPPA" },
                     new object[] { response.RequestType, response.RequestID, response.OverallResult, response.CardValues.CardID, response.CardValues.InString, response.CardValues.CardCircuit, response.CardValues.CardEntryMode });
                 Assert.Equal("success 000", Status(authorization.Result));
-                var waiting = ActiveTransaction();
+                var waiting = IndoorTransaction();
                 Assert.Equal(new object[] { "WAITING_FOR_RECEIPT", 43, "12345", card.PAN, WorkstationId }, new object[] { waiting.Status, waiting.MobileAuthRequestID, waiting.Odometer, waiting.CardId, waiting.WorkstationID });
                 // the server now waits for the site's receipt
                 Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
