@@ -534,7 +534,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
 
 
 
-                    string timeStamp = DateTime.UtcNow.ToString("YYMMHHddmmss");
+                    string timeStamp = DateTime.UtcNow.ToString("yyMMHHddmmss");
 
                     mobileAuthRequestCardValue.CardID = "9998040" + timeStamp + "FFFFFFFFFFFFFFFF";
                     mobileAuthRequestCardValue.CardCircuit = "ryd";

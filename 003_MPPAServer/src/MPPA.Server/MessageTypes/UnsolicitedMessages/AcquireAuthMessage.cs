@@ -54,7 +54,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                 var cardMA = new CardValueType();
 
                 terminalMA.TerminalID = string.Empty;
-                var now = DateTime.UtcNow.ToString("YYMMHHddmmss");
+                var now = DateTime.UtcNow.ToString("yyMMHHddmmss");
                 cardMA.CardID = "9998040" + now + "FFFFFFFFFFFFFFFF";
                 cardMA.CardCircuit = "ryd";
                 cardMA.CardEntryMode = CardEntryModeType.MPPA;
