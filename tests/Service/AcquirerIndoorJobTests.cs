@@ -278,7 +278,8 @@ namespace MPPA.Tests.Service
                 Assert.Equal("success 000", Status(acquisition.Result));
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "43", "42", "2", "ryd", CardEntryModeType.MPPA },
                     new object[] { mobileAuth.RequestType, mobileAuth.RequestID, mobileAuth.ReferenceNumber, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardCircuit, mobileAuth.CardValues[0].CardEntryMode });
-                Assert.StartsWith("9998040", mobileAuth.CardValues[0].CardID);
+                // the card of the acquisition: the server's prefix, the time in digits, the filler
+                Assert.Matches("^9998040[0-9]{12}F{16}$", mobileAuth.CardValues[0].CardID);
                 Assert.Equal(new object[] { "WAITING_FOR_MOBILEAUTH_RESPONSE", 43, mobileAuth.CardValues[0].CardID }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID, ActiveTransaction().CardId });
 
                 Grant(site, mobileAuth, null);
