@@ -35,6 +35,8 @@ namespace MPPA.Tests.Service
         // with a vehicle card of the FLEET group and a mobile session
         public AcquirerIndoorJobTests(ServiceFixture service)
         {
+            // the server logs off the site of the test before when it closes: its database work ends before the tables are emptied
+            Eventually(() => PoolEntry(CardAcceptorId, WorkstationId) == null);
             Db.Reset();
 
             var terminal = new Terminal { Guid = Guid.NewGuid(), WorkstationID = WorkstationId, EnviromentInUse = "Indoor", CertificateThumbprint = ServiceFixture.Thumbprint(SiteCertificate) };
@@ -65,9 +67,10 @@ namespace MPPA.Tests.Service
             }
         }
 
+        // A SOAP call that waits on a thread of its own: the service's timers and its writes to the site need the pool's threads
         private static Task<XElement> Soap(string operation, string parameters)
         {
-            return Task.Run(() => SiteSocketTests.Soap(operation, parameters));
+            return Task.Factory.StartNew(() => SiteSocketTests.Soap(operation, parameters), TaskCreationOptions.LongRunning);
         }
 
         private static TransactionActiveStatu[] ActiveTransactions()
@@ -427,7 +430,7 @@ namespace MPPA.Tests.Service
         [Fact]
         public void A_PSP_payer_whose_card_the_site_does_not_take_in_time_is_aborted_at_the_site_and_cancelled_at_SaferPay_by_the_reservation_timer()
         {
-            GeneralSettings.AuthorizeCardPSPTimeoutInSeconds = 2;
+            GeneralSettings.AuthorizeCardPSPTimeoutInSeconds = 3;
             var saferPay = SaferPayAccount(user.Id);
             try
             {
@@ -436,8 +439,10 @@ namespace MPPA.Tests.Service
                     var reservation = ReservePump();
                     Grant(site, site.Receive<UnsolicitedRequest>(), "000");
                     Assert.Equal("success 000", Status(reservation.Result));
-                    // the app authorises a second after the reservation, whose timer runs on
-                    System.Threading.Thread.Sleep(1000);
+                    // the reservation's timer runs on; the app's authorisation waits for the site longer than it, so that the timer
+                    // (started first, with the same timeout in the service) runs while the app waits
+                    Assert.True(Eventually(() => OPTReservePumpTimeoutTimerPool._timerPool.ContainsKey(user.Id)));
+                    GeneralSettings.AuthorizeCardPSPTimeoutInSeconds = 6;
                     var authorization = Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>");
                     Assert.Equal(UnsolicitedRequestType.MobileAuth, site.Receive<UnsolicitedRequest>().RequestType);
                     PaymentTransaction payment;
