@@ -128,13 +128,13 @@ namespace MPPA.Tests.Service
                 // the reservation initialises the payment with the alias SaferPay gave, AuthorizCard pays with its card
                 using (var site = LoggedInSite())
                 {
-                    var reservation = Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>"
-                        + WorkstationId + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>"));
+                    var reservation = SiteSocketTests.SoapAsync("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>"
+                        + WorkstationId + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>");
                     Grant(site, site.Receive<UnsolicitedRequest>(), "000");
                     Assert.Equal("success 000", Status(reservation.Result));
                     Assert.Equal(alias.AliasId, (string)Sent(saferPay, "Payment/v1/Transaction/Initialize").Body.SelectToken("PaymentMeans.Alias.Id"));
 
-                    var authorization = Task.Run(() => SiteSocketTests.Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>"));
+                    var authorization = SiteSocketTests.SoapAsync("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>");
                     var mobileAuth = site.Receive<UnsolicitedRequest>();
                     Assert.Equal(UnsolicitedRequestType.MobileAuth, mobileAuth.RequestType);
                     Assert.Equal("xxxxxxxxxxxx0002", mobileAuth.CardValues[0].CardID);

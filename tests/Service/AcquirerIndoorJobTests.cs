@@ -67,11 +67,6 @@ namespace MPPA.Tests.Service
             }
         }
 
-        // A SOAP call that waits on a thread of its own: the service's timers and its writes to the site need the pool's threads
-        private static Task<XElement> Soap(string operation, string parameters)
-        {
-            return Task.Factory.StartNew(() => SiteSocketTests.Soap(operation, parameters), TaskCreationOptions.LongRunning);
-        }
 
         private static TransactionActiveStatu[] ActiveTransactions()
         {
@@ -91,7 +86,7 @@ namespace MPPA.Tests.Service
 
         private static Task<XElement> ReservePumpAcq(int pump)
         {
-            return Soap("ReservePumpAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>" + pump
+            return SiteSocketTests.SoapAsync("ReservePumpAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>" + pump
                 + "</pumpID><Correlation_ID>C-1</Correlation_ID><ThirdParty>ACQ</ThirdParty>");
         }
 
@@ -140,7 +135,7 @@ namespace MPPA.Tests.Service
 
         private static Task<XElement> AuthorizCardAcq(string transactionGuid)
         {
-            return Soap("AuthorizCardAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>"
+            return SiteSocketTests.SoapAsync("AuthorizCardAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>"
                 + "<PIN></PIN><mileage>-1</mileage><ThirdParty>ACQ</ThirdParty><TransactionGuid>" + transactionGuid + "</TransactionGuid>"
                 + "<payment xmlns:a=\"" + Contracts + "\"><a:Currency>CHF</a:Currency><a:MaxAmount>80.00</a:MaxAmount><a:PaymentMethodID>VISA</a:PaymentMethodID>"
                 + "<a:PaymentTimeStamp>2024-05-01T10:00:00Z</a:PaymentTimeStamp><a:PaymentToken>TOKEN-1</a:PaymentToken></payment><allowedProducts xmlns:a=\"" + Contracts + "\">"
@@ -186,13 +181,13 @@ namespace MPPA.Tests.Service
 
         private static Task<XElement> AbortTransactionAcq(int pump, string transactionGuid)
         {
-            return Soap("AbortTransactionAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>" + pump
+            return SiteSocketTests.SoapAsync("AbortTransactionAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>" + pump
                 + "</pumpID><TransactionGuid>" + transactionGuid + "</TransactionGuid><thirdParty>ACQ</thirdParty><ThirdPartyTransactionID>TP-7</ThirdPartyTransactionID>");
         }
 
         private Task<XElement> ReserveIndoor(bool thirdParty)
         {
-            return Soap("ReserveIndoor", (thirdParty ? "" : "<userID>" + user.Id + "</userID>") + "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><stationGuid>" + station.Guid
+            return SiteSocketTests.SoapAsync("ReserveIndoor", (thirdParty ? "" : "<userID>" + user.Id + "</userID>") + "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><stationGuid>" + station.Guid
                 + "</stationGuid>" + (thirdParty ? "<thirdParty>ACQ</thirdParty>" : ""));
         }
 
@@ -265,12 +260,12 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AcquirePump_is_refused_while_the_site_is_logged_off_and_reserves_and_authorises_the_pump_of_a_PoP_at_the_site()
         {
-            var acquisition = Soap("AcquirePump", "<popID>POP1</popID><pumpID>2</pumpID><Correlation_ID>C-9</Correlation_ID>");
+            var acquisition = SiteSocketTests.SoapAsync("AcquirePump", "<popID>POP1</popID><pumpID>2</pumpID><Correlation_ID>C-9</Correlation_ID>");
             Assert.Equal("failure 1011", Status(acquisition.Result));
 
             using (var site = LoggedInSite())
             {
-                acquisition = Soap("AcquirePump", "<popID>POP1</popID><pumpID>2</pumpID><Correlation_ID>C-9</Correlation_ID>");
+                acquisition = SiteSocketTests.SoapAsync("AcquirePump", "<popID>POP1</popID><pumpID>2</pumpID><Correlation_ID>C-9</Correlation_ID>");
                 var reserve = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.ReservePump, "42", "2" }, new object[] { reserve.RequestType, reserve.RequestID, reserve.POSData.PumpNumber });
                 Assert.Equal(new object[] { "C-9", null, null }, new object[] { ActiveTransaction().Correlation_ID, ActiveTransaction().ThirdParty, ActiveTransaction().UserId });
@@ -330,7 +325,7 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AuthorizeIndoor_is_refused_without_the_sites_card_transaction_and_answers_it_with_the_users_card_and_mileage_while_a_pump_of_the_site_is_in_use()
         {
-            Assert.Equal("failure 1035", Status(Soap("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>").Result));
+            Assert.Equal("failure 1035", Status(SiteSocketTests.SoapAsync("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>").Result));
 
             // a third party's fuelling at pump 1 goes on meanwhile
             Db.Add(new TransactionActiveStatu { Guid = Guid.NewGuid(), CardAcceptorID = CardAcceptorId, WorkstationID = WorkstationId, PumpNumber = 1, ThirdParty = "ACQ", Status = "STARTED", ReservePumpRequestTime = DateTime.UtcNow });
@@ -341,7 +336,7 @@ namespace MPPA.Tests.Service
                 Assert.Equal(new object[] { "SUCCEEDED", 31.40m, "CHF", user.Id, card.Guid, 42, transaction.Guid },
                     new object[] { transaction.Status, transaction.TotalAmount, transaction.Currency, transaction.UserId, transaction.CardGuid, transaction.MobileAuthRequestID, IndoorTransaction().TransactionGuid });
 
-                var authorization = Soap("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>");
+                var authorization = SiteSocketTests.SoapAsync("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>");
                 var response = site.Receive<CardServiceResponse>();
                 Assert.Equal(new object[] { CardRequestType.CardTransaction, "20", RequestResultType.Success, "7077001234567890;TRACK=7077001234567890=2512", "ODO=12345", "FLEET", "MPPA" },
                     new object[] { response.RequestType, response.RequestID, response.OverallResult, response.CardValues.CardID, response.CardValues.InString, response.CardValues.CardCircuit, response.CardValues.CardEntryMode });
@@ -360,10 +355,10 @@ namespace MPPA.Tests.Service
             {
                 CardTransaction(site, "20", ReserveIndoor(true).Result);
                 var transaction = StoredTransaction();
-                Assert.Equal("failure 1035", Status(Soap("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>"
+                Assert.Equal("failure 1035", Status(SiteSocketTests.SoapAsync("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>"
                     + Guid.NewGuid() + "</TransactionGuid>").Result));
 
-                var authorization = Soap("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>"
+                var authorization = SiteSocketTests.SoapAsync("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>"
                     + transaction.Guid + "</TransactionGuid>");
                 var response = site.Receive<CardServiceResponse>();
                 Assert.Equal(new object[] { "20", RequestResultType.Success, null, "ACQ", "MPPA" },
@@ -399,7 +394,7 @@ namespace MPPA.Tests.Service
 
         private Task<XElement> ReservePump()
         {
-            return Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
+            return SiteSocketTests.SoapAsync("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
                 + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>");
         }
 
@@ -443,7 +438,7 @@ namespace MPPA.Tests.Service
                     // (started first, with the same timeout in the service) runs while the app waits
                     Assert.True(Eventually(() => OPTReservePumpTimeoutTimerPool._timerPool.ContainsKey(user.Id)));
                     GeneralSettings.AuthorizeCardPSPTimeoutInSeconds = 6;
-                    var authorization = Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>");
+                    var authorization = SiteSocketTests.SoapAsync("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>");
                     Assert.Equal(UnsolicitedRequestType.MobileAuth, site.Receive<UnsolicitedRequest>().RequestType);
                     PaymentTransaction payment;
                     using (var db = new MPPAEntities())

@@ -69,10 +69,6 @@ namespace MPPA.Tests.Service
             }
         }
 
-        private Task<XElement> Soap(string operation, string parameters)
-        {
-            return Task.Run(() => SiteSocketTests.Soap(operation, parameters));
-        }
 
         private JToken Details(string id, string path)
         {
@@ -104,7 +100,7 @@ namespace MPPA.Tests.Service
             {
                 var id = carEWallet.StartFuelling("P1", CardAcceptorId, "V1", "1");
                 // the app waits for the card authorisation of the driver's CarEWallet transaction
-                var authorization = Soap("CarEWalletAuthCard", "<userId>" + user.Id + "</userId>");
+                var authorization = SiteSocketTests.SoapAsync("CarEWalletAuthCard", "<userId>" + user.Id + "</userId>");
 
                 var reserve = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.ReservePump, "42", "1" }, new object[] { reserve.RequestType, reserve.RequestID, reserve.POSData.PumpNumber });
@@ -155,7 +151,7 @@ namespace MPPA.Tests.Service
         {
             using (var site = SiteJobTests.LoggedInSite())
             {
-                var start = Soap("StartCarEWalletTransaction", "<provider_id>P1</provider_id><ppoi_id>" + CardAcceptorId + "</ppoi_id><vehicle_id>V1</vehicle_id><pump_nr>1</pump_nr>");
+                var start = SiteSocketTests.SoapAsync("StartCarEWalletTransaction", "<provider_id>P1</provider_id><ppoi_id>" + CardAcceptorId + "</ppoi_id><vehicle_id>V1</vehicle_id><pump_nr>1</pump_nr>");
 
                 var reserve = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.ReservePump, "1" }, new object[] { reserve.RequestType, reserve.POSData.PumpNumber });
@@ -167,7 +163,7 @@ namespace MPPA.Tests.Service
 
                 // the service waits until the app asks to authorise the card (CeWWaitingToStartAuthorization); CeWAuthorizCard releases it
                 Assert.True(ServiceFixture.Eventually(() => Waiting(typeof(CeWWaitingForAuthorizationRequests))));
-                var authorization = Soap("CeWAuthorizCard", "<userID>" + user.Id + "</userID>");
+                var authorization = SiteSocketTests.SoapAsync("CeWAuthorizCard", "<userID>" + user.Id + "</userID>");
                 var mobileAuth = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, reserve.RequestID, "ODO=12345" }, new object[] { mobileAuth.RequestType, mobileAuth.ReferenceNumber, mobileAuth.CardValues[0].InString });
                 SiteJobTests.Grant(site, mobileAuth, null);
@@ -187,7 +183,7 @@ namespace MPPA.Tests.Service
             using (var site = SiteJobTests.LoggedInSite())
             {
                 var id = StartedAtTheCar(site);
-                var abort = Soap("CeWAbortTransactionMobile", "<userID>" + user.Id + "</userID>");
+                var abort = SiteSocketTests.SoapAsync("CeWAbortTransactionMobile", "<userID>" + user.Id + "</userID>");
                 Assert.True(ServiceFixture.Eventually(() => Waiting(typeof(CeWAbortTransactionMobileRequests))));
 
                 carEWallet.StopFuelling(id);

@@ -77,12 +77,12 @@ namespace MPPA.Tests.Service
         // The user reserves pump 1 (granted by the site) and asks for the above-site authorisation of the card with the PIN, mileage and product
         private Task<XElement> AboveSiteAuth(SiteConnection site, string pin = "")
         {
-            var reservation = Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>"
-                + WorkstationId + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>"));
+            var reservation = SiteSocketTests.SoapAsync("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>"
+                + WorkstationId + "</workstationID><pumpID>1</pumpID><preAuthAmount>50</preAuthAmount>");
             Grant(site, site.Receive<UnsolicitedRequest>(), "000");
             Assert.Equal("success 000", Status(reservation.Result));
 
-            return Task.Run(() => SiteSocketTests.Soap("AboveSiteAuth", "<userID>" + user.Id + "</userID><PIN>" + pin + "</PIN><mileage>12345</mileage><ProductGuid>" + product.Guid + "</ProductGuid>"));
+            return SiteSocketTests.SoapAsync("AboveSiteAuth", "<userID>" + user.Id + "</userID><PIN>" + pin + "</PIN><mileage>12345</mileage><ProductGuid>" + product.Guid + "</ProductGuid>");
         }
 
         // The transaction started as in the AboveSiteAuth job; returns the host's authorisation
@@ -281,8 +281,8 @@ namespace MPPA.Tests.Service
                 var auth = Started(site);
                 var started = ActiveTransaction();
 
-                var abort = Task.Run(() => SiteSocketTests.Soap("AbortTransaction", "<userID>" + user.Id + "</userID><cardAcceptorID>" + CardAcceptorId
-                    + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>"));
+                var abort = SiteSocketTests.SoapAsync("AbortTransaction", "<userID>" + user.Id + "</userID><cardAcceptorID>" + CardAcceptorId
+                    + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>");
                 var request = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(UnsolicitedRequestType.AbortRequest, request.RequestType);
                 Grant(site, request, null);
@@ -339,7 +339,7 @@ namespace MPPA.Tests.Service
                 });
                 Assert.True(ServiceFixture.Eventually(() => ActiveTransaction().Status == "WAITING_FOR_MOBILEAUTH_RESPONSE"));
 
-                var authorization = Task.Run(() => SiteSocketTests.Soap("AboveSiteAuthIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>"));
+                var authorization = SiteSocketTests.SoapAsync("AboveSiteAuthIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>");
                 var response = site.Receive<CardServiceResponse>();
 
                 Assert.Equal("success 000", Status(authorization.Result));

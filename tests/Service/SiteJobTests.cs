@@ -113,9 +113,9 @@ namespace MPPA.Tests.Service
         // carEWallet: the app passes the reservation's Car eWallet transaction, vehicle and fuel type
         private Task<XElement> ReservePump(int pump, bool carEWallet = true)
         {
-            return Task.Run(() => SiteSocketTests.Soap("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
+            return SiteSocketTests.SoapAsync("ReservePump", "<userGuid>" + user.Id + "</userGuid><cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
                 + "</workstationID><pumpID>" + pump + "</pumpID><preAuthAmount>50</preAuthAmount>"
-                + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : "")));
+                + (carEWallet ? "<cewTransactionID>CEW-T</cewTransactionID><cewVehicleID>CEW-V</cewVehicleID><cewFuelType>CEW-F</cewFuelType>" : ""));
         }
 
         internal static string Status(XElement result)
@@ -183,8 +183,8 @@ namespace MPPA.Tests.Service
 
             using (var site = LoggedInSite())
             {
-                var abort = Task.Run(() => SiteSocketTests.Soap("AbortTransaction", "<userID>" + user.Id + "</userID><cardAcceptorID>" + CardAcceptorId
-                    + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>"));
+                var abort = SiteSocketTests.SoapAsync("AbortTransaction", "<userID>" + user.Id + "</userID><cardAcceptorID>" + CardAcceptorId
+                    + "</cardAcceptorID><workstationID>" + WorkstationId + "</workstationID><pumpID>1</pumpID>");
 
                 var request = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(UnsolicitedRequestType.AbortRequest, request.RequestType);
@@ -322,7 +322,7 @@ namespace MPPA.Tests.Service
 
         private Task<XElement> AuthorizCard()
         {
-            return Task.Run(() => SiteSocketTests.Soap("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>"));
+            return SiteSocketTests.SoapAsync("AuthorizCard", "<userGuid>" + user.Id + "</userGuid><mileage>-1</mileage>");
         }
 
         // The site's success answer to a request the server started

@@ -51,10 +51,6 @@ namespace MPPA.Tests.Service
                 new Session { Guid = Guid.NewGuid(), UserGuid = user.Id, DeviceIMEI = "IMEI1", AID = "A0000001", IsPSP = false, CreationTime = DateTime.UtcNow, ExpirationTime = DateTime.UtcNow.AddHours(1) });
         }
 
-        private static Task<XElement> Soap(string operation, string parameters)
-        {
-            return Task.Run(() => SiteSocketTests.Soap(operation, parameters));
-        }
 
         // The user's transaction at pump 1, reserved by request 42; started: the transaction it started (its MobileAuth request and guid)
         private TransactionActiveStatu UsersTransaction(string status, Transaction started = null)
@@ -94,11 +90,11 @@ namespace MPPA.Tests.Service
             string parameters = "<userID>" + user.Id + "</userID>";
             try
             {
-                Assert.Equal("failure 1011", Status(Soap("AuthorizeMileageCard", parameters).Result));
+                Assert.Equal("failure 1011", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
 
                 using (var site = LoggedInSite())
                 {
-                    Assert.Equal("success 000", Status(Soap("AuthorizeMileageCard", parameters).Result));
+                    Assert.Equal("success 000", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
 
                     // a card without PIN: the server waits for the site's MobileAuth; it sent the site nothing
                     Assert.True(OPTReservePumpTimeoutTimerPool._timerPool.ContainsKey(user.Id));
@@ -124,12 +120,12 @@ namespace MPPA.Tests.Service
             try
             {
                 LoggedOffSite();
-                Assert.Equal("failure 1029", Status(Soap("AuthorizePostPayment", parameters).Result));
+                Assert.Equal("failure 1029", Status(SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters).Result));
                 Assert.Equal(new object[] { "WAITING_FOR_POST_PAYMENT", 50 }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID });
 
                 using (var site = LoggedInSite())
                 {
-                    var payment = Soap("AuthorizePostPayment", parameters);
+                    var payment = SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters);
 
                     var request = site.Receive<CardServiceRequest>();
                     Assert.Equal("success 000", Status(payment.Result));
@@ -173,7 +169,7 @@ namespace MPPA.Tests.Service
 
             using (var site = LoggedInSite())
             {
-                var call = Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>");
+                var call = SiteSocketTests.SoapAsync("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>");
                 var mobileAuth = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "1", "7001230000000017", "FLEET" },
                     new object[] { mobileAuth.RequestType, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardCircuit });
@@ -197,7 +193,7 @@ namespace MPPA.Tests.Service
 
         private Task<XElement> IxdeVikAuth(Guid cardGuid)
         {
-            return Soap("IxdeVikAuth", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><workstationId>" + WorkstationId + "</workstationId><cardGuid>" + cardGuid + "</cardGuid>");
+            return SiteSocketTests.SoapAsync("IxdeVikAuth", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><workstationId>" + WorkstationId + "</workstationId><cardGuid>" + cardGuid + "</cardGuid>");
         }
 
         // The MobileAuth IxdeVik sends the site for the card: request 42 of the mandator, the card's track, layout group and the vehicle's mileage

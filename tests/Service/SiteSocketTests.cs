@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.datamodel;
@@ -129,6 +130,12 @@ namespace MPPA.Tests.Service
         internal static string Member(XElement result, string name)
         {
             return result.Elements().Single(e => e.Name.LocalName == name).Value;
+        }
+
+        // The same call on a thread of its own, for a call that waits for the site: the service's timers and its writes to the site need the pool's threads
+        internal static Task<XElement> SoapAsync(string operation, string parameters)
+        {
+            return Task.Factory.StartNew(() => Soap(operation, parameters), TaskCreationOptions.LongRunning);
         }
 
         // Posts a SOAP 1.1 request to the service's basicHttpBinding endpoint and returns the operation's result element (null for a void operation)

@@ -118,8 +118,8 @@ namespace MPPA.Tests.Service
         // A third party reserves pump 1 for TWINT (ReservePumpAcq) and the site grants it; the answer names the transaction
         private static string ReservedForTWINT(SiteConnection site)
         {
-            var reservation = Task.Run(() => Soap("ReservePumpAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
-                + "</workstationID><pumpID>1</pumpID><Correlation_ID>C1</Correlation_ID><ThirdParty>TWINT</ThirdParty>"));
+            var reservation = SiteSocketTests.SoapAsync("ReservePumpAcq", "<cardAcceptorID>" + CardAcceptorId + "</cardAcceptorID><workstationID>" + WorkstationId
+                + "</workstationID><pumpID>1</pumpID><Correlation_ID>C1</Correlation_ID><ThirdParty>TWINT</ThirdParty>");
             Grant(site, site.Receive<UnsolicitedRequest>(), "000");
             var reserved = reservation.Result;
             Assert.Equal("success 000", Status(reserved));

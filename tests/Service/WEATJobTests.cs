@@ -11,6 +11,7 @@ using MPPA.Tests.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static MPPA.Tests.Service.ServiceFixture;
+using static MPPA.Tests.Service.SiteJobTests;
 
 namespace MPPA.Tests.Service
 {
@@ -61,13 +62,6 @@ namespace MPPA.Tests.Service
                 Product = new Product { Guid = Guid.NewGuid(), ProductCode = productCode, UnitPrice = price, UnitMeasure = "LTR", WEATProductCode = "0" + productCode, WEATProductInfo = "Super " + productCode }
             });
             return pump;
-        }
-
-        private static SiteConnection LoggedInSite()
-        {
-            var site = new SiteConnection(SiteCertificate);
-            Assert.Equal(RequestResultType.Success, site.Request(Request(ServiceRequestType.Login, "1")).OverallResult);
-            return site;
         }
 
         private string Connected(string id = null)
@@ -179,14 +173,6 @@ namespace MPPA.Tests.Service
         private static void EnableWallet()
         {
             Db.Add(new GroupCodeMapping { Guid = Guid.NewGuid(), PaymentMethod = "WEATPAY", GroupCode = "WEAT", Description = "Weat Pay", ThirdParty = "WEAT", Status = true });
-        }
-
-        private static TransactionActiveStatu ActiveTransaction()
-        {
-            using (var db = new MPPAEntities())
-            {
-                return db.TransactionActiveStatus.SingleOrDefault();
-            }
         }
 
         // WEAT's payer reserves pump 1 for the amount: the site reserves it and authorises the payment, the station answers WEAT
