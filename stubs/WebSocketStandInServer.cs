@@ -1,53 +1,25 @@
-// The shared part of the web socket stand-in servers in stubs/ (Huth, WEAT), as Mono's HttpListener accepts no web sockets: a
-// TcpListener on 127.0.0.1 at the port given to the constructor, each client on a thread of its own until Stop. A request with a
-// Sec-WebSocket-Key (and the sub-protocol given to the constructor, if any; else 400) is answered 101 and its WebSocketConnection
-// goes to the stand-in's Converse; a plain HTTP request's method, path and query go to its Answer, whose JSON answer is sent back
-// with the status it gives.
+// The shared part of the web socket stand-in servers in stubs/ (Huth, WEAT), as Mono's HttpListener accepts no web sockets, on
+// TcpStandInServer's listener. A request with a Sec-WebSocket-Key (and the sub-protocol given to the constructor, if any; else 400)
+// is answered 101 and its WebSocketConnection goes to the stand-in's Converse; a plain HTTP request's method, path and query go to
+// its Answer, whose JSON answer is sent back with the status it gives.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MPPA.Stubs
 {
-    public abstract class WebSocketStandInServer
+    public abstract class WebSocketStandInServer : TcpStandInServer
     {
-        private readonly int port;
         private readonly string subProtocol;
-        private readonly List<TcpClient> clients = new List<TcpClient>();
-        private TcpListener listener;
-        private Thread thread;
 
-        protected WebSocketStandInServer(int port, string subProtocol = null)
+        protected WebSocketStandInServer(int port, string subProtocol = null) : base(port)
         {
-            this.port = port;
             this.subProtocol = subProtocol;
-        }
-
-        public void Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
-        /// <summary>Stops listening and drops every connection.</summary>
-        public virtual void Stop()
-        {
-            listener.Stop();
-            thread.Join();
-            lock (clients)
-            {
-                clients.ForEach(c => c.Close());
-            }
         }
 
         /// <summary>Talks with a web socket client until it closes the connection (Receive returns null).</summary>
@@ -56,36 +28,7 @@ namespace MPPA.Stubs
         /// <summary>The JSON answer to a plain HTTP request and its HTTP status; the query's names and values are unescaped.</summary>
         protected abstract JToken Answer(string method, string path, Dictionary<string, string> query, out int status);
 
-        private void Serve()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                lock (clients)
-                {
-                    clients.Add(client);
-                }
-                new Thread(() => Handle(client)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void Handle(TcpClient client)
+        protected override void Handle(TcpClient client)
         {
             try
             {
@@ -120,39 +63,6 @@ namespace MPPA.Stubs
             catch (ObjectDisposedException)
             {
             }
-            finally
-            {
-                client.Close();
-                lock (clients)
-                {
-                    clients.Remove(client);
-                }
-            }
-        }
-
-        // The request line and the headers, up to the empty line
-        private static Dictionary<string, string> ReadHead(Stream stream, out string method, out string target)
-        {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
-            {
-                int b = stream.ReadByte();
-                if (b < 0 || head.Length > 16384)
-                {
-                    throw new IOException("No request head.");
-                }
-                head.Append((char)b);
-            }
-            var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            var requestLine = lines[0].Split(' ');
-            method = requestLine[0];
-            target = requestLine.Length > 1 ? requestLine[1] : "/";
-            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var line in lines.Skip(1).Where(l => l.Contains(':')))
-            {
-                headers[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
-            }
-            return headers;
         }
 
         private static void Reply(Stream stream, int status, JToken answer)

@@ -30,7 +30,6 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -75,6 +74,22 @@ namespace MPPA.Stubs.TWINT
         }
 
         // The payer's TWINT app: the plain HTTP requests of a manual run
+        // The merchant service's listener: each connection goes to Connection
+        private sealed class MerchantService : TcpStandInServer
+        {
+            private readonly TWINTServer twint;
+
+            public MerchantService(TWINTServer twint, int port) : base(port)
+            {
+                this.twint = twint;
+            }
+
+            protected override void Handle(TcpClient client)
+            {
+                twint.Connection(client);
+            }
+        }
+
         private sealed class App : JsonStandInServer
         {
             private readonly TWINTServer twint;
@@ -118,15 +133,14 @@ namespace MPPA.Stubs.TWINT
         private readonly Dictionary<string, string> pairings = new Dictionary<string, string>();
         private readonly Dictionary<string, Order> orders = new Dictionary<string, Order>();
         private readonly Random random = new Random();
-        private TcpListener listener;
-        private Thread thread;
+        private readonly MerchantService service;
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
 
         public TWINTServer(int port, X509Certificate2 certificate, int appPort)
         {
-            this.port = port;
             this.certificate = certificate;
+            service = new MerchantService(this, port);
             app = new App(this, appPort);
         }
 
@@ -145,17 +159,13 @@ namespace MPPA.Stubs.TWINT
 
         public void StartService()
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
+            service.Start();
         }
 
         // Stops listening: TWINT cannot be reached
         public void StopService()
         {
-            listener.Stop();
-            thread.Join();
+            service.Stop();
         }
 
         // The beacon of an enrolled cash register, null for one not enrolled
@@ -225,31 +235,6 @@ namespace MPPA.Stubs.TWINT
             order.Reason = "ORDER_OK";
         }
 
-        private void Serve()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                new Thread(() => Connection(client)) { IsBackground = true }.Start();
-            }
-        }
-
         // One TLS connection with the merchant's client certificate and one HTTP request on it: the answer closes the connection
         private void Connection(TcpClient client)
         {
@@ -282,13 +267,9 @@ namespace MPPA.Stubs.TWINT
         // The body of the HTTP request
         private static string ReadRequest(Stream stream)
         {
-            var headers = new List<string>();
-            for (string line = ReadLine(stream); line != ""; line = ReadLine(stream))
-            {
-                headers.Add(line);
-            }
-            Func<string, string> header = name => headers.Skip(1).Where(h => h.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
-                .Select(h => h.Substring(name.Length + 1).Trim()).FirstOrDefault();
+            string method, target;
+            var headers = TcpStandInServer.ReadHead(stream, out method, out target);
+            Func<string, string> header = name => headers.TryGetValue(name, out var value) ? value : null;
             if (string.Equals(header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
             {
                 var proceed = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
