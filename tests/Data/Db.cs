@@ -1,5 +1,6 @@
 using System.Linq;
 using com.selvenex.services.mppa.datamodel;
+using Npgsql;
 using Xunit;
 
 namespace MPPA.Tests.Data
@@ -24,11 +25,23 @@ namespace MPPA.Tests.Data
             "GroupCodeMappings", "WEATPaymentSettlements", "TWINTConfirmOrders"
         };
 
+        // A write the service still makes for the previous test (the logoff of a site that has gone) can deadlock with the emptying:
+        // PostgreSQL ends one of the two, and an emptying it ended is tried again
         public static void Reset()
         {
-            using (var db = new MPPAEntities())
+            for (int attempt = 1; ; attempt++)
             {
-                db.Database.ExecuteSqlCommand("TRUNCATE " + string.Join(", ", Tables.Select(t => "\"" + t + "\"")) + " RESTART IDENTITY");
+                try
+                {
+                    using (var db = new MPPAEntities())
+                    {
+                        db.Database.ExecuteSqlCommand("TRUNCATE " + string.Join(", ", Tables.Select(t => "\"" + t + "\"")) + " RESTART IDENTITY");
+                    }
+                    return;
+                }
+                catch (PostgresException e) when (e.SqlState == "40P01" && attempt < 5)
+                {
+                }
             }
         }
 
