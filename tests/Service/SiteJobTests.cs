@@ -173,6 +173,24 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
+        public void Another_call_is_answered_while_ReservePump_waits_for_the_site_which_then_grants_the_reservation()
+        {
+            using (var site = LoggedInSite())
+            {
+                var reservation = ReservePump(1);
+                var request = site.Receive<UnsolicitedRequest>();
+
+                Assert.Equal("success", SiteSocketTests.Member(SiteSocketTests.Soap("GetCertificateInfo", ""), "Status"));
+                Assert.False(reservation.IsCompleted);
+
+                Grant(site, request, "000");
+                Assert.Equal("success 000", Status(reservation.Result));
+                Assert.True(ServiceFixture.Eventually(() => OPTReservePumpTimeoutTimerPool._timerPool.ContainsKey(user.Id)));
+                OPTReservePumpTimeoutTimerPool.RemoveElement(user.Id);
+            }
+        }
+
+        [Fact]
         public void AbortTransaction_from_the_mobile_app_asks_the_site_to_abort_and_ends_the_reservation()
         {
             Db.Add(new TransactionActiveStatu

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace com.selvenex.services.mppa.core.WCFServices
@@ -62,7 +64,16 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 var task = result as Task;
                 if (task == null || ResultType(task.GetType()) == null)
                     return result;
+                if (!task.IsCompleted)
+                    AcceptNextChannel(OperationContext.Current.EndpointDispatcher.ChannelDispatcher.Listener);
                 return task.GetType().GetProperty("Result").GetValue(task);
+            }
+
+            // Mono's HTTP channel listener opens the channel of the next request only when the current one is closed, after its reply:
+            // while this call waits for its task, its accept handle lets the next request in, so other callers are answered side by side.
+            private static void AcceptNextChannel(IChannelListener listener)
+            {
+                (listener.GetType().GetField("accept_channel_handle", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(listener) as EventWaitHandle)?.Set();
             }
 
             public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) => throw new NotSupportedException();
