@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Assets;
@@ -366,6 +367,36 @@ namespace MPPA.Tests.Service
                 Assert.Equal("success 000", Status(authorization.Result));
                 Assert.Equal(new object[] { "WAITING_FOR_RECEIPT", 43, "SUCCEEDED", 31.40m }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID, StoredTransaction().Status, StoredTransaction().TotalAmount });
                 Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
+            }
+        }
+
+        [Fact]
+        public void A_repeated_indoor_reservation_of_a_user_and_of_a_third_party_leaves_no_timer_that_aborts_the_authorised_sale()
+        {
+            GeneralSettings.CardTransactionTimeoutInSeconds = 3;
+            using (var site = LoggedInSite())
+            {
+                foreach (var thirdParty in new[] { false, true })
+                {
+                    ReserveIndoor(thirdParty).Wait();
+                    CardTransaction(site, "20", ReserveIndoor(thirdParty).Result);
+                    var transaction = StoredTransaction();
+                    var authorization = thirdParty
+                        ? SiteSocketTests.SoapAsync("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>" + transaction.Guid + "</TransactionGuid>")
+                        : SiteSocketTests.SoapAsync("AuthorizeIndoor", "<userID>" + user.Id + "</userID><PIN></PIN><mileage>12345</mileage>");
+                    Assert.Equal(RequestResultType.Success, site.Receive<CardServiceResponse>().OverallResult);
+                    Assert.Equal("success 000", Status(authorization.Result));
+
+                    Thread.Sleep(4000);
+                    Assert.Equal("WAITING_FOR_RECEIPT", ActiveTransaction().Status);
+                    Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
+                    using (var db = new MPPAEntities())
+                    {
+                        db.TransactionActiveStatus.RemoveRange(db.TransactionActiveStatus);
+                        db.Transactions.RemoveRange(db.Transactions);
+                        db.SaveChanges();
+                    }
+                }
             }
         }
 

@@ -159,9 +159,9 @@ namespace MPPA.Tests.Service
             }
         }
 
-        // its PIN is fixed ("1234"); the PIN is encrypted by the native HECMethodsPool.dll, which this machine does not have
+        // its PIN is fixed ("1234"), made into the PIN block by the native HECMethodsPool
         [Fact]
-        public void CreateCardServiceRequest_from_the_mobile_app_sends_the_site_a_MobileAuth_for_the_card_and_aborts_when_no_answer_reaches_it()
+        public void CreateCardServiceRequest_from_the_mobile_app_sends_the_site_a_MobileAuth_for_the_card_answers_the_sites_grant_and_refuses_a_second_call_meanwhile()
         {
             var postPayment = UsersTransaction("PUMP_RESERVED");
             postPayment.IsPostPayment = true;
@@ -173,10 +173,14 @@ namespace MPPA.Tests.Service
                 var mobileAuth = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "1", "7001230000000017", "FLEET" },
                     new object[] { mobileAuth.RequestType, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardCircuit });
+                Assert.Equal("failure 1029", Status(SiteSocketTests.Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>")));
 
-                // nothing hands the site's answer on to the waiting request: after its 60 seconds it ends the user's transaction
-                Assert.Equal("failure 1020", Status(call.Result));
-                Assert.Null(ActiveTransaction());
+                Grant(site, mobileAuth, null);
+                Assert.Equal("success 000", Status(call.Result));
+                var started = ActiveTransaction();
+                Assert.Equal("STARTED", started.Status);
+                Assert.True(ServiceFixture.Eventually(() => TransactionTimeoutTimerPool._timerPool.ContainsKey(started.TransactionGuid.Value)));
+                TransactionTimeoutTimerPool.RemoveElement(started.TransactionGuid.Value);
             }
         }
 
@@ -243,6 +247,29 @@ namespace MPPA.Tests.Service
                         // the server now waits for the site's card financial advice (stopped here, it would time out)
                         Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
                     }
+                }
+            }
+            finally
+            {
+                IxdeVikAuthorizeTimeoutTimerPool.RemoveElement(active.Guid);
+            }
+        }
+
+        [Fact]
+        public void IxdeVikAuth_refused_for_a_card_without_its_transaction_leaves_no_request_behind_so_the_next_call_gets_the_sites_answer()
+        {
+            Assert.Equal("failure 1017", Status(IxdeVikAuth(card.Guid).Result));
+            var active = IxdeVikTransaction();
+            try
+            {
+                using (var site = LoggedInSite())
+                {
+                    var authorization = IxdeVikAuth(card.Guid);
+                    Grant(site, site.Receive<UnsolicitedRequest>(), null);
+                    Assert.Equal("success 000", Status(authorization.Result));
+                    var started = ActiveTransaction().TransactionGuid.Value;
+                    Assert.True(ServiceFixture.Eventually(() => TransactionTimeoutTimerPool._timerPool.ContainsKey(started)));
+                    TransactionTimeoutTimerPool.RemoveElement(started);
                 }
             }
             finally

@@ -227,6 +227,16 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
+        public void WEATs_STOP_device_status_for_a_pump_without_its_session_is_answered_with_the_pump_canceled()
+        {
+            using (LoggedInStation())
+            {
+                weat.SendDeviceStatus(weatId, "STOP", 3);
+                Assert.Equal("SUCCESS 3 CANCELED", Text(weat.Next("DEVICE-STATUS", true), "overallResult", "Content.PumpStatus[0].pumpNumber", "Content.PumpStatus[0].pumpStatus"));
+            }
+        }
+
+        [Fact]
         public void The_sites_CardFinancialAdvice_settles_the_WEAT_payment_which_is_resent_while_WEAT_does_not_answer_and_WEAT_gets_the_receipt()
         {
             EnableWallet();

@@ -17,7 +17,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 Assets.Log.Socket.Debug(string.Format("There aready is an existing timer in the pool for transaction with ReservePumpRequestID: {0}", reservePumpRequestID));
-                cardTransactionTimeoutTimer.Update(timeout);
+                if (_timerPool.TryGetValue(reservePumpRequestID, out cardTransactionTimeoutTimer))
+                {
+                    cardTransactionTimeoutTimer.Update(timeout);
+                }
             }
         }
 

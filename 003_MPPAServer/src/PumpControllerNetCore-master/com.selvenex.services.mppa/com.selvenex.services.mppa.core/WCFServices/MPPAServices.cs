@@ -44,14 +44,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
             cost.TimeStamp = DateTime.UtcNow;
             csr.OriginalTransaction = cost;
 
-            var request = new ClientRequestsHelpers.RequestModelCardTransaction(userID, "cardacc", "workstation", "pump", null);
+            var request = new ClientRequestsHelpers.RequestModel(userID);
             try
             {
-                bool added = CardTransactionRequests.AddElement(request);
+                bool added = CardAuthorizationRequests.AddElement(request);
 
                 if (!added)
                 {
-                    CardTransactionRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
                     return new ResponseStatus()
                     {
                         Status = ResponseStatusEnum.failure,
@@ -72,7 +72,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
-                    var res = CardTransactionRequests.RemoveElement(request);
+                    var res = CardAuthorizationRequests.RemoveElement(request);
 
                     return new ResponseStatus()
                     {
@@ -103,7 +103,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             {
                                 ptc.CancelPaymentAsync(new Guid(userID)).Wait();
                                 this.AbortTransaction(userID, activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, activeTransaction.PumpNumber.Value).Wait();
-                                CardTransactionRequests.RemoveElement(request);
+                                CardAuthorizationRequests.RemoveElement(request);
                                 Log.Socket.Debug("Error on online payment: " + responseHttp.ReasonPhrase);
                                 return new ResponseStatus()
                                 {
@@ -122,7 +122,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     var taskResult = request.TaskCompletitionSource.Task;
                     await Task.WhenAny(new Task[] { taskResult, Task.Delay(TimeSpan.FromSeconds(authorizeCardTimeout)) });
 
-                    CardTransactionRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
 
                     if (taskResult.IsCompleted)
                     {
@@ -145,7 +145,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 }
                 catch (Exception ex)
                 {
-                    CardTransactionRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
                     Log.Socket.Debug("Error on online payment: " + ex.Message);
                     return new ResponseStatus()
                     {
@@ -156,7 +156,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             }
             catch (Exception ex)
             {
-                CardTransactionRequests.RemoveElement(request);
+                CardAuthorizationRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()) + ex);
 
                 return new ResponseStatus()

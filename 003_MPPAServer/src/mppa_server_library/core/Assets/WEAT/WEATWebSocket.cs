@@ -1550,7 +1550,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                             Log.Socket.Error($"WEAT - The transaction searched by SessionId {responseModel.sessionId} is null");
                         }
                     }
-                    else if (activeTransaction.Status == TransactionStatusEnum.ABORTED.ToString())
+                    else if (activeTransaction?.Status == TransactionStatusEnum.ABORTED.ToString())
                     {
                         WEATDeviceStatusPumpStatus weatPumpModel = new WEATDeviceStatusPumpStatus();
                         weatPumpModel.pumpNumber = activeTransaction.PumpNumber.ToString();
@@ -1559,9 +1559,9 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
 
                         pumpStatuses.Add(weatPumpModel);
                     }
-                    else if(activeTransaction.Status == TransactionStatusEnum.WAITING_FOR_RESERVEPUMP_RESPONSE.ToString() ||
-                        activeTransaction.Status == TransactionStatusEnum.PUMP_RESERVED.ToString() ||
-                        activeTransaction.Status == TransactionStatusEnum.WAITING_FOR_MOBILEAUTH_RESPONSE.ToString())
+                    else if(activeTransaction?.Status == TransactionStatusEnum.WAITING_FOR_RESERVEPUMP_RESPONSE.ToString() ||
+                        activeTransaction?.Status == TransactionStatusEnum.PUMP_RESERVED.ToString() ||
+                        activeTransaction?.Status == TransactionStatusEnum.WAITING_FOR_MOBILEAUTH_RESPONSE.ToString())
                         {
                             WEATDeviceStatusPumpStatus weatPumpModel = new WEATDeviceStatusPumpStatus();
                             weatPumpModel.pumpNumber = activeTransaction.PumpNumber.ToString();
@@ -1570,10 +1570,10 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
 
                             pumpStatuses.Add(weatPumpModel);
                         }
-                        else if (activeTransaction == null && transaction.Status != "SUCCEEDED")
+                        else if (activeTransaction == null && transaction?.Status != "SUCCEEDED")
                         {
                             WEATDeviceStatusPumpStatus weatPumpModel = new WEATDeviceStatusPumpStatus();
-                            weatPumpModel.pumpNumber = activeTransaction.PumpNumber.ToString();
+                            weatPumpModel.pumpNumber = pumpNumber;
                             weatPumpModel.pumpStatus = "CANCELED";
                             weatPumpModel.mode = "OUTDOOR";
 

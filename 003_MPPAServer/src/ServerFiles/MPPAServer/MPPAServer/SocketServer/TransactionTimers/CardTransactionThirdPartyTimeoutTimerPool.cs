@@ -19,7 +19,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 businessLayer.Assets.Log.Socket.Debug($"There aready is an existing timer in the pool for transaction with CardAcceptorId: {cardAcceptorId}");
-                profilingTimer.Update(timeout);
+                if (_timerPool.TryGetValue(cardAcceptorId, out profilingTimer))
+                {
+                    profilingTimer.Update(timeout);
+                }
             }
         }
 

@@ -128,9 +128,9 @@ namespace com.selvenex.services.mppa.core.WCFServices
         }
         public async Task<ResponseStatus> IxdeVikAuth(string CardAcceptorId, string workstationId, Guid cardGuid)
         {
+            var request = new IxdeVikAuthRequestModel(CardAcceptorId, workstationId, cardGuid);
             try
             {
-                var request = new IxdeVikAuthRequestModel(CardAcceptorId, workstationId, cardGuid);
                 IxdeVikRequest.AddElement(request);
                 
                 ResponseStatus response = new ResponseStatus();
@@ -162,6 +162,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             }
             catch (System.Exception ex)
             {
+                IxdeVikRequest.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()) + ex);
 
                 return new ResponseStatus
