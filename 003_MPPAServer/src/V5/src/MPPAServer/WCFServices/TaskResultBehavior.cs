@@ -38,8 +38,19 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
         public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
         {
-            foreach (var operation in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(c => c.Endpoints).SelectMany(e => e.DispatchRuntime.Operations))
+            var dispatchers = serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().ToList();
+            foreach (var operation in dispatchers.SelectMany(c => c.Endpoints).SelectMany(e => e.DispatchRuntime.Operations))
                 operation.Invoker = new TaskResultInvoker(operation.Invoker);
+
+            // Mono's dispatcher blocks a pool thread for each open channel (waiting for its next request, or for the task of a call that waits)
+            // and one accepting the next channel, and its pool adds threads beyond its minimum only slowly: once the host is open (and the
+            // throttle sets how many channels it opens), the minimum grows by as many, so that the timers, the site sockets and the tasks
+            // those calls wait for get their threads at once.
+            serviceHostBase.Opened += (sender, e) =>
+            {
+                ThreadPool.GetMinThreads(out int workers, out int completionPorts);
+                ThreadPool.SetMinThreads(workers + dispatchers.Sum(c => 1 + Math.Min(c.ServiceThrottle.MaxConcurrentSessions, c.ServiceThrottle.MaxConcurrentCalls)), completionPorts);
+            };
         }
 
         private static Type ResultType(Type type) =>
