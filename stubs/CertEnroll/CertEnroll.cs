@@ -72,12 +72,22 @@ namespace CERTENROLLLib
 
         internal AsymmetricCipherKeyPair KeyPair { get; private set; }
 
-        /// <summary>Generates the RSA key pair of <see cref="Length"/> bits.</summary>
+        /// <summary>
+        /// Generates the RSA key pair of <see cref="Length"/> bits. Mono hands a certificate's private key to its TLS (BoringSSL) with
+        /// D padded with zero bytes to the modulus length and DP, DQ and QInv to half of it; BoringSSL refuses such an integer, and the
+        /// certificate would be served without its key: a pair with a shorter one of these is made again.
+        /// </summary>
         public void Create()
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), Length));
-            KeyPair = generator.GenerateKeyPair();
+            RsaPrivateCrtKeyParameters key;
+            do
+            {
+                KeyPair = generator.GenerateKeyPair();
+                key = (RsaPrivateCrtKeyParameters)KeyPair.Private;
+            }
+            while (key.Exponent.BitLength <= Length - 8 || key.DP.BitLength <= Length / 2 - 8 || key.DQ.BitLength <= Length / 2 - 8 || key.QInv.BitLength <= Length / 2 - 8);
         }
     }
 
