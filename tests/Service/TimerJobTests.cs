@@ -31,6 +31,15 @@ namespace MPPA.Tests.Service
             var other = new Mandator { Guid = Guid.NewGuid(), Name = "Export B" };
             var functions = new[] { "Export Stations", "Charging Point", "HUTH", "ChargingPointHubject" }.Select(name => new Function { FunctionName = name }).ToArray();
             var station = new Station { Guid = Guid.NewGuid(), CardAcceptorID = "A1", Name = "Alpha", MandatorGuid = exporting.Guid, Town = "Zürich" };
+            // the products of the pumps of every terminal of the station
+            foreach (string product in new[] { "Diesel", "Super95" })
+            {
+                var pump = new Pump { Guid = Guid.NewGuid(), PumpNumber = 1 };
+                pump.ProductPumpLinks.Add(new ProductPumpLink { Guid = Guid.NewGuid(), Sequence = 1, Product = new Product { Guid = Guid.NewGuid(), ProductCode = product, AdditionalProductInfo = product } });
+                var terminal = new Terminal { Guid = Guid.NewGuid(), WorkstationID = "T-" + product };
+                terminal.Pumps.Add(pump);
+                station.Terminals.Add(terminal);
+            }
             Db.Add(new object[] { exporting, other, station,
                 new Station { Guid = Guid.NewGuid(), CardAcceptorID = "A2", Name = "Huth", MandatorGuid = exporting.Guid, Protocol = "HUTH" },
                 new Station { Guid = Guid.NewGuid(), CardAcceptorID = "B1", Name = "Beta", MandatorGuid = other.Guid },
@@ -44,6 +53,7 @@ namespace MPPA.Tests.Service
                 // only the exporting mandator's own stations; without the HUTH function its HUTH station stays out
                 var stations = JArray.Parse(File.ReadAllText(Path.Combine(exported, "ExportedStations.json")));
                 Assert.Equal(new[] { station.Guid + " A1 Alpha Zürich" }, stations.Select(s => string.Join(" ", s["Guid"], s["CardAcceptorID"], s["Name"], s["Town"])));
+                Assert.Equal(new[] { "Diesel", "Super95" }, stations[0]["Products"].Select(p => (string)p["Name"]).OrderBy(name => name));
                 Assert.False(Directory.Exists(notExported));
             }
             finally

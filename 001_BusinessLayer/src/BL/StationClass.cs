@@ -470,7 +470,7 @@ namespace com.selvenex.services.mppa.businessLayer
                     }
                     foreach (Terminal t in s.Terminals)
                     {
-                        var products = new List<ArticleModel>();
+                        var products = new List<ArticleModel>(stationExported.Products ?? Enumerable.Empty<ArticleModel>());
                         foreach (Pump p in t.Pumps)
                         {
                             if (p.ProductPumpLinks != null)
