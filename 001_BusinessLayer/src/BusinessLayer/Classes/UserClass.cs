@@ -186,13 +186,13 @@ namespace com.selvenex.services.mppa.businessLayer
             {
                 response.Add(new JProperty("success", "false"));
                 response.Add(new JProperty("message", "There is an error in saving the user details."));
-                response.Add(new JProperty("exception", ex.InnerException.ToString()));
+                response.Add(new JProperty("exception", ex.InnerException?.ToString() ?? ex.ToString()));
 
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("User/EditUserDetails");
                 Log.Socket.Error("There is an error in saving the user details.");
                 Log.Socket.Error("Message:" + ex.Message);
-                Log.Socket.Error("Inner Exception:" + ex.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + ex.InnerException?.ToString());
 
                 return response;
             }
@@ -242,7 +242,7 @@ namespace com.selvenex.services.mppa.businessLayer
                 Log.Socket.Error("User/AddNewUser");
                 Log.Socket.Error("The user already exists.");
                 Log.Socket.Error("Message:" + ex.Message);
-                Log.Socket.Error("Inner Exception:" + ex.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + ex.InnerException?.ToString());
 
                 return response;
             }
@@ -274,7 +274,7 @@ namespace com.selvenex.services.mppa.businessLayer
                 Log.Socket.Error("User/DeleteUser");
                 Log.Socket.Error("An error occured.");
                 Log.Socket.Error("Message:" + ex.Message);
-                Log.Socket.Error("Inner Exception:" + ex.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + ex.InnerException?.ToString());
 
                 return response;
             }
