@@ -63,12 +63,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "ERRRR."));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", exception.InnerException?.ToString()));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardLayoutSetting/AddCardLayoutSettings");
                 Log.Socket.Error("ERRRR.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + exception.InnerException?.ToString());
                 return json;
             }
         }
@@ -111,12 +111,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in editing the card layout setting details."));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", exception.InnerException?.ToString()));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardLayoutSetting/EditCardLayoutSettings");
                 Log.Socket.Error("There is an error in editing the card layout setting details.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + exception.InnerException?.ToString());
                 return json;
             }
         }
@@ -137,12 +137,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in deleting the card layout setting."));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", exception.InnerException?.ToString()));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardLayoutSetting/DeleteCardLayoutSettings");
                 Log.Socket.Error("There is an error in deleting the card layout setting.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + exception.InnerException?.ToString());
                 return json;
             }
         }
