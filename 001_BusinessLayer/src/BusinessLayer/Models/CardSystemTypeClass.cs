@@ -69,7 +69,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                 Log.Socket.Error("CardSystemType/AddCardSystemType");
                 Log.Socket.Error("The card system type already exists.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
@@ -95,12 +95,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in editing the card system type details."));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", Convert.ToString(exception.InnerException)));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardSystemType/EditCardSystemType");
                 Log.Socket.Error("There is an error in editing the card system type details.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
@@ -122,12 +122,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in deleting the card system type"));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", Convert.ToString(exception.InnerException)));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardSystemType/DeleteCardSystemType");
                 Log.Socket.Error("There is an error in deleting the card system type.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
