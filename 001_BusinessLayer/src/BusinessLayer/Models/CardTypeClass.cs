@@ -63,7 +63,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                 Log.Socket.Error("CardType/AddCardType");
                 Log.Socket.Error("The card type already exists.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
@@ -86,12 +86,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in editing the card type details."));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", Convert.ToString(exception.InnerException)));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardType/EditCardType");
                 Log.Socket.Error("There is an error in editing the card type details.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
@@ -113,12 +113,12 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 json.Add(new JProperty("success", "false"));
                 json.Add(new JProperty("message", "There is an error in deleting the card type"));
-                json.Add(new JProperty("exception", exception.InnerException.ToString()));
+                json.Add(new JProperty("exception", Convert.ToString(exception.InnerException)));
                 Log.Socket.Error("-----------------------------------------------");
                 Log.Socket.Error("CardType/DeleteCardType");
                 Log.Socket.Error("There is an error in deleting the card type.");
                 Log.Socket.Error("Message:" + exception.Message);
-                Log.Socket.Error("Inner Exception:" + exception.InnerException.ToString());
+                Log.Socket.Error("Inner Exception:" + Convert.ToString(exception.InnerException));
                 return json;
             }
         }
