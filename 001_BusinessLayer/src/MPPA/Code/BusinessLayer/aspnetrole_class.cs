@@ -83,13 +83,13 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 msg.Add(new JProperty("success", "false"));
                 msg.Add(new JProperty("message", "ERRRR."));
-                msg.Add(new JProperty("exception", e.InnerException.ToString()));
+                msg.Add(new JProperty("exception", Convert.ToString(e.InnerException)));
 
                 Assets.Log.Socket.Error("-----------------------------------------------");
                 Assets.Log.Socket.Error("AspNetRole/AddNewRole");
                 Assets.Log.Socket.Error("ERRRR.");
                 Assets.Log.Socket.Error("Message:" + e.Message);
-                Assets.Log.Socket.Error("Inner Exception:"+ e.InnerException.ToString());
+                Assets.Log.Socket.Error("Inner Exception:"+ e.InnerException);
                 return msg;
             }
         }
@@ -118,7 +118,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                     Assets.Log.Socket.Error("AspNetRole/UpdateRole"); 
                     Assets.Log.Socket.Error("An error occured"); 
                     Assets.Log.Socket.Error("Message:"+e.Message);
-                    Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+                    Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
                     return msg;
                 }
 			}
@@ -141,7 +141,8 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                     Assets.Log.Socket.Error("AspNetRole/AddRolePermission"); 
                     Assets.Log.Socket.Error("An error occured"); 
                     Assets.Log.Socket.Error("Message:"+e.Message);
-                    Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+                    Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
+                    throw;
                 }
 
                 return rolepermdb;
@@ -176,7 +177,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
 						 Assets.Log.Socket.Error("AspNetRole/DeleteRolePermissionByRoleId"); 
 						 Assets.Log.Socket.Error("An error occured"); 
 						 Assets.Log.Socket.Error("Message:"+e.Message);
-						 Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+						 Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
                         return msg;
                     }
                 }
@@ -215,7 +216,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                         Assets.Log.Socket.Error("AspNetRole/DeleteRolePermissionByGuid"); 
                         Assets.Log.Socket.Error("An error occured"); 
                         Assets.Log.Socket.Error("Message:"+e.Message);
-                        Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+                        Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
                         return msg;
                     }
                 }
@@ -257,7 +258,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
 	             Assets.Log.Socket.Error("AspNetRole/EditRolePermission"); 
 	             Assets.Log.Socket.Error("An error occured"); 
 	             Assets.Log.Socket.Error("Message:"+e.Message);
-	             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+	             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
 	            return msg;
 	        }
 			}
@@ -288,7 +289,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
 					             Assets.Log.Socket.Error("AspNetRole/AddRolePermission"); 
 					             Assets.Log.Socket.Error("An error occured"); 
 					             Assets.Log.Socket.Error("Message:"+e.Message);
-					             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+					             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
 					            return msg;
 					        }
 
@@ -317,7 +318,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
 					             Assets.Log.Socket.Error("AspNetRole/DeleteRole"); 
 					             Assets.Log.Socket.Error("An error occured"); 
 					             Assets.Log.Socket.Error("Message:"+e.Message);
-					             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException.ToString());
+					             Assets.Log.Socket.Error("Inner Exception:"+e.InnerException);
 					            return msg;
 					        }
 			}
