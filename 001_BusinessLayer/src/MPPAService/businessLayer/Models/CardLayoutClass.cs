@@ -84,13 +84,13 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 JSON.Add(new JProperty("success", "false"));
                 JSON.Add(new JProperty("message", "ERRRR."));
-                JSON.Add(new JProperty("exception", db_ref.InnerException.ToString()));
+                JSON.Add(new JProperty("exception", db_ref.InnerException?.ToString()));
 
                 Assets.Log.Socket.Error("-----------------------------------------------");
                 Assets.Log.Socket.Error("CardLayout/AddCardLayout");
                 Assets.Log.Socket.Error("ERRRR.");
                 Assets.Log.Socket.Error("Message:" + db_ref.Message);
-                Assets.Log.Socket.Error("Inner Exception:" + db_ref.InnerException.ToString());
+                Assets.Log.Socket.Error("Inner Exception:" + db_ref.InnerException?.ToString());
 
                 return JSON;
             }
@@ -164,13 +164,13 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 JSON.Add(new JProperty("success", "false"));
                 JSON.Add(new JProperty("message", "There is an error in editing the card layout details."));
-                JSON.Add(new JProperty("exception", edit_ref.InnerException.ToString()));
+                JSON.Add(new JProperty("exception", edit_ref.InnerException?.ToString()));
 
                 Assets.Log.Socket.Error("-----------------------------------------------");
                 Assets.Log.Socket.Error("CardLayout/EditCardLayoutDerecated");
                 Assets.Log.Socket.Error("There is an error in editing the card layout details.");
                 Assets.Log.Socket.Error("Message:" + edit_ref.Message);
-                Assets.Log.Socket.Error("Inner Exception:" + edit_ref.InnerException.ToString());
+                Assets.Log.Socket.Error("Inner Exception:" + edit_ref.InnerException?.ToString());
 
                 return JSON;
             }
@@ -195,13 +195,13 @@ namespace com.selvenex.services.mppa.businessLayer.Models
             {
                 JSON.Add(new JProperty("success", "false"));
                 JSON.Add(new JProperty("message", "There is an error in deleting the card layout."));
-                JSON.Add(new JProperty("exception", delete_ref.InnerException.ToString()));
+                JSON.Add(new JProperty("exception", delete_ref.InnerException?.ToString()));
 
                 Assets.Log.Socket.Error("-----------------------------------------------");
                 Assets.Log.Socket.Error("CardLayout/DeleteCardLayout");
                 Assets.Log.Socket.Error("There is an error in deleting the card layout.");
                 Assets.Log.Socket.Error("Message:" + delete_ref.Message);
-                Assets.Log.Socket.Error("Inner Exception:" + delete_ref.InnerException.ToString());
+                Assets.Log.Socket.Error("Inner Exception:" + delete_ref.InnerException?.ToString());
 
                 return JSON;
             }
@@ -305,7 +305,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                     Assets.Log.Socket.Error("CardLayout/CreateCardLayout");
                     Assets.Log.Socket.Error("There was a problem adding the Card Layout.");
                     Assets.Log.Socket.Error("Message:" + card_ref.Message);
-                    Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException.ToString());
+                    Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException?.ToString());
 
                     return JSON;
                 }
@@ -417,7 +417,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                     Assets.Log.Socket.Error("CardLayout/EditCardLayout");
                     Assets.Log.Socket.Error("There is an error.");
                     Assets.Log.Socket.Error("Message:" + card_ref.Message);
-                    Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException.ToString());
+                    Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException?.ToString());
 
                     return JSON;
                 }
@@ -465,7 +465,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
                 Assets.Log.Socket.Error("CardLayout/RemoveCardLayout");
                 Assets.Log.Socket.Error("There is an error.");
                 Assets.Log.Socket.Error("Message:" + card_ref.Message);
-                Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException.ToString());
+                Assets.Log.Socket.Error("Inner Exception:" + card_ref.InnerException?.ToString());
 
                 return JSON;
             }
