@@ -36,7 +36,7 @@ namespace com.selvenex.services.mppa.core.Assets
             foreach (var sma in smaList)
             {
                 var terminal = unitOfWork.TerminalRepository.GetAll().Where(t => t.WorkstationID == sma.WorkstationID && t.Station.CardAcceptorID == sma.CardAcceptorID).SingleOrDefault();
-                if (terminal.SendPingMessage == true && terminal.IsLoggedIn) // send ping only towards connected terminals
+                if (terminal != null && terminal.SendPingMessage == true && terminal.IsLoggedIn) // send ping only towards connected terminals
                 {
                     System.Net.Security.SslStream socket = sma.SSLStream;
                     DeviceRequest request = new DeviceRequest
