@@ -260,7 +260,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                         activeTransaction.ReservePumpResponseTime = DateTime.UtcNow;
                                         activeTransaction.LastMessageTime = activeTransaction.ReservePumpResponseTime;
 
-                                        if (activeTransaction.IsPostPayment != null)
+                                        if (activeTransaction.IsPostPayment == true)
                                         {
                                             if (activeTransaction.IsPostPayment.Value)
                                                 activeTransaction.Status = TransactionStatusEnum.WAITING_FOR_POST_PAYMENT_AUTH.ToString();
