@@ -57,11 +57,13 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
             var requestTypeAttribute = System.Xml.Linq.XElement.Parse(xmlMessage).Attribute("RequestType");
             var requestIDAttribute = System.Xml.Linq.XElement.Parse(xmlMessage).Attribute("RequestID");
 
-            unsolResponse.RequestType = (UnsolicitedRequestType)Enum.Parse(typeof(UnsolicitedRequestType), requestTypeAttribute.Value);
+            UnsolicitedRequestType requestType;
+            if (requestTypeAttribute != null && Enum.TryParse(requestTypeAttribute.Value, out requestType))
+                unsolResponse.RequestType = requestType;
 
             unsolResponse.OverallResult = RequestResultType.Failure;
 
-            unsolResponse.RequestID = requestIDAttribute.Value;
+            unsolResponse.RequestID = requestIDAttribute != null ? requestIDAttribute.Value : null;
             
             unsolResponse.POSData = new UnsolicitedResponsePOSData();
             unsolResponse.POSData.POSTimeStamp = DateTime.UtcNow;
