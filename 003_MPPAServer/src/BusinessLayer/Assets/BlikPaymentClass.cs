@@ -148,6 +148,8 @@ namespace com.selvenex.services.mppa.core.Assets
                         {
                             Log.Socket.Error("There was an error when updating the database: " + e);
 
+                            await BlikRefunds(amount, responseObj.id_sale, terminal);
+
                             saleResponse = null;
                         }
                        
