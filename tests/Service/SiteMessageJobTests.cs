@@ -101,11 +101,21 @@ namespace MPPA.Tests.Service
                     Assert.False(AuthorizeMileageTimeoutTimerPool._timerPool.ContainsKey(user.Id));
                     Assert.Equal("PUMP_RESERVED", ActiveTransaction().Status);
                     NothingElseSent(site);
+
+                    // a card with PIN: the server waits for the PIN as long as for a card value
+                    using (var db = new MPPAEntities())
+                    {
+                        db.Cards.Single().RequestPIN = true;
+                        db.SaveChanges();
+                    }
+                    Assert.Equal("success 000", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
+                    Assert.True(AuthorizeMileageTimeoutTimerPool._timerPool.ContainsKey(user.Id));
                 }
             }
             finally
             {
                 OPTReservePumpTimeoutTimerPool.RemoveElement(user.Id);
+                AuthorizeMileageTimeoutTimerPool.RemoveElement(user.Id);
             }
         }
 

@@ -409,7 +409,6 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         AuthorizeMileageTimeoutTimerPool.AddElement(user.Id, GeneralSettings.AuthorizeCardValueTimeoutInSeconds);
                     }
                 }
-                AuthorizeMileageTimeoutTimerPool.RemoveElement(userID);
                 CardMileageAuthorizationRequests.RemoveElement(request);
                 AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
                 return result;
