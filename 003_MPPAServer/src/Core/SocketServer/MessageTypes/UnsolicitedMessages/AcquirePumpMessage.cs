@@ -219,6 +219,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                     ReservePumpRequests.SetResult(activeTransaction.UserId, activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, activeTransaction.PumpNumber.ToString(), response);
 
                                     AspNetUser currentUser = databaseContext.AspNetUsers.Where(u => u.Id == activeTransaction.UserId).FirstOrDefault();
+                                    if (currentUser == null)
+                                    {
+                                        Log.Socket.Debug("No user is associated with the active transaction.");
+                                        return;
+                                    }
 
                                     CardClass cardClass = new CardClass(databaseContext);
                                     Card card = cardClass.GetCardForUser(currentUser.Id);
