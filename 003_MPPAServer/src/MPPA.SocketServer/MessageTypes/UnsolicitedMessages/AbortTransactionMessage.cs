@@ -259,7 +259,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         else
                         {
                             responseStatus.Status = ResponseStatusEnum.failure;
-                            responseStatus.Code = (UnsolicitedResponse.POSData.UnsolicitedActionCode != null ? UnsolicitedResponse.POSData.UnsolicitedActionCode : "1026");
+                            responseStatus.Code = (UnsolicitedResponse.POSData?.UnsolicitedActionCode != null ? UnsolicitedResponse.POSData.UnsolicitedActionCode : "1026");
 
                             //Save the result in the database
                             if (activeTransaction.UserId != null)
