@@ -125,10 +125,12 @@ namespace MPPA.Tests.Service
             var transaction = new Transaction { Guid = Guid.NewGuid(), UserId = user.Id, MobileAuthRequestID = 50, Status = "SUCCEEDED", TotalAmount = 42.37m, Currency = "CHF" };
             var waiting = UsersTransaction("WAITING_FOR_POST_PAYMENT", transaction);
             waiting.IsPostPayment = true;
-            Db.Add(transaction, waiting);
             string parameters = "<userGuid>" + user.Id + "</userGuid><PIN></PIN><mileage>12346</mileage>";
             try
             {
+                // without a transaction of the user nothing is sent
+                Assert.Equal("failure 1029", Status(SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters).Result));
+                Db.Add(transaction, waiting);
                 LoggedOffSite();
                 Assert.Equal("failure 1029", Status(SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters).Result));
                 Assert.Equal(new object[] { "WAITING_FOR_POST_PAYMENT", 50 }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID });

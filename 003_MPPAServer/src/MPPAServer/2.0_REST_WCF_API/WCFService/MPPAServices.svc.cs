@@ -159,6 +159,13 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         TransactionTimeoutTimerPool.AddElement(activeTransaction.TransactionGuid ?? new Guid(), GeneralSettings.IndoorReceiptTimeoutInSeconds, TransactionMessages.RECEIPT);
                         AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
                     }
+                    else
+                    {
+                        AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
+                        ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
+                        Log.Socket.Debug("No active transaction for post payment of user: " + userID);
+                        return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1029" };
+                    }
                 }
                 catch (Exception e)
                 {
@@ -182,6 +189,8 @@ namespace com.selvenex.services.mppa.core.WCFServices
         #region WEAT
         public async void WEATLogOffAllStations(Guid mandatorGuid)
         {
+            try
+            {
             datamodel.MPPAEntities db = new datamodel.MPPAEntities();
             var mandatorStations = db.Stations.Where(s => s.MandatorGuid == mandatorGuid);
             if (mandatorStations != null)
@@ -204,10 +213,17 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     }
                 }
             }
+            }
+            catch (Exception ex)
+            {
+                Log.Socket.Error("WEAT - Error at logging off the stations for mandator with Guid = " + mandatorGuid + " : " + ex.Message);
+            }
         }
 
         public async void WEATLogInAllStations(Guid mandatorGuid)
         {
+            try
+            {
             datamodel.MPPAEntities db = new datamodel.MPPAEntities();
             var mandatorStations = db.Stations.Where(s => s.MandatorGuid == mandatorGuid);
             if (mandatorStations != null)
@@ -235,10 +251,17 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     }
                 }
             }
+            }
+            catch (Exception ex)
+            {
+                Log.Socket.Error("WEAT - Error at logging in the stations for mandator with Guid = " + mandatorGuid + " : " + ex.Message);
+            }
         }
 
         public async void WEATReconnectStationsAfterMapping(List<string> oldSiteIds, List<string> siteIds)
         {
+            try
+            {
             datamodel.MPPAEntities db = new datamodel.MPPAEntities();
             foreach (string siteId in oldSiteIds)
             {
@@ -289,6 +312,11 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         }
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Socket.Error("WEAT - Error at reconnecting the stations after mapping : " + ex.Message);
             }
         }
 
