@@ -28,7 +28,23 @@ namespace com.selvenex.services.mppa.core.WCFServices
         {
             MPPAEntities context = new MPPAEntities();
             var station = new StationClass(context).GetStations().Where(x => x.PopId == popID).FirstOrDefault();
+            if (station == null)
+            {
+                return new ResponseStatus
+                {
+                    Status = ResponseStatusEnum.failure,
+                    Code = ((int)ServerErrorCodes.ReservePumpWCFServiceError).ToString()
+                };
+            }
             var terminals = new TerminalClass(context).GetTerminalByStationGuid(station.Guid).Where(x => x.Pumps.Any(z => z.PumpNumber == pumpID)).FirstOrDefault();
+            if (terminals == null)
+            {
+                return new ResponseStatus
+                {
+                    Status = ResponseStatusEnum.failure,
+                    Code = ((int)ServerErrorCodes.ReservePumpWCFServiceError).ToString()
+                };
+            }
             var thePump = terminals.Pumps.Where(x => x.PumpNumber == pumpID).FirstOrDefault();
 
             string pumpNumber = thePump.PumpNumber.ToString();
@@ -218,6 +234,11 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     {
                         return taskResult.Result;
                     }
+                    return new ResponseStatus
+                    {
+                        Status = ResponseStatusEnum.failure,
+                        Code = ((int)ServerErrorCodes.SMAFailure).ToString()
+                    };
                 }
                 catch (Exception ex)
                 {
@@ -234,6 +255,15 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 TransactionActiveStatu activeTransaction = new TransactionActiveStatu();
                 Terminal terminal = db.Terminals.Where(t => t.WorkstationID == TSNumber).FirstOrDefault();
+                if (terminal == null)
+                {
+                    HuthRequest.RemoveElement(request);
+                    return new ResponseStatus
+                    {
+                        Status = ResponseStatusEnum.failure,
+                        Code = ((int)ServerErrorCodes.ServiceUnavailable).ToString()
+                    };
+                }
                 Transaction transaction = db.Transactions.Where(t => t.PumpNumber == PumpNumber && t.TerminalGuid == terminal.Guid && t.Status == "STARTED").FirstOrDefault();
                 if (sma == null)
                 {
@@ -309,6 +339,11 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
                             return taskResult.Result;
                         }
+                        return new ResponseStatus
+                        {
+                            Status = ResponseStatusEnum.failure,
+                            Code = ((int)ServerErrorCodes.SMAFailure).ToString()
+                        };
                     }
                     catch (Exception ex)
                     {
