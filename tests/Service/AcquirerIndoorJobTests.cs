@@ -406,6 +406,17 @@ namespace MPPA.Tests.Service
             GeneralSettings.AuthorizeCardValueTimeoutInSeconds = 1;
             using (var site = LoggedInSite())
             {
+                // a card transaction whose match code names no sale is refused, and starts no timer for the user's reservation
+                ReserveIndoor(false).Wait();
+                site.Send(new CardServiceRequest
+                {
+                    RequestType = CardRequestType.CardTransaction, RequestID = "19", WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                    POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, TransactionMatchCode = "UNKNOWN" }
+                });
+                Refused(site.Receive<CardServiceResponse>(), "19", "194", "Transaction matching failed");
+                Thread.Sleep(2000);
+                Assert.Equal("INDOOR_RESERVED", ActiveTransaction().Status);
+
                 foreach (var thirdParty in new[] { false, true })
                 {
                     var requestId = thirdParty ? "21" : "20";

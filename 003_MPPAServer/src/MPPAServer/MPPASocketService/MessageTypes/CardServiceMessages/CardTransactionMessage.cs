@@ -208,7 +208,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
                                 result = true;
                                 Log.Socket.Debug($"The CardTransaction request was successfull.");
 
-                                var transaction = db.Transactions.Where(t => t.TransactionMatchCode == activeTransaction.TransactionMatchCode).SingleOrDefault();
+                                var transaction = db.Transactions.Where(t => t.Guid == activeTransaction.TransactionGuid && t.TransactionMatchCode == activeTransaction.TransactionMatchCode).SingleOrDefault();
                                 Station station = db.Stations.Where(s => s.Guid == terminal.StationGuid).FirstOrDefault();
 
                                 //ce ji ni najdu v Transaction tabeli, jo ustvari
@@ -319,11 +319,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
                             }
                             db.SaveChanges();
 
-                            if (activeTransaction.UserId != null)
+                            if (result && activeTransaction.UserId != null)
                             {
                                 TransactionTimers.AuthorizeIndoorTimeoutTimerPool.AddElement(activeTransaction.UserId, GeneralSettings.AuthorizeCardValueTimeoutInSeconds);
                             }
-                            else
+                            else if (result)
                             {
                                 TransactionTimers.AuthorizeIndoorThirdPartyTimeoutTimerPool.AddElement(activeTransaction.TransactionGuid.ToString(), GeneralSettings.AuthorizeCardValueTimeoutInSeconds);
                             }
