@@ -38,7 +38,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
             datamodel.TransactionActiveStatu activeTransaction = new datamodel.TransactionActiveStatu();
             var terminal = db.Terminals.Where(t => t.WorkstationID == TSNumber).FirstOrDefault();
-            var transaction = db.Transactions.Where(t => t.PumpNumber == PumpNumber && t.TerminalGuid == terminal.Guid && t.Status == "STARTED").FirstOrDefault();
+            var transaction = terminal == null ? null : db.Transactions.Where(t => t.PumpNumber == PumpNumber && t.TerminalGuid == terminal.Guid && t.Status == "STARTED").FirstOrDefault();
 
             if (sma == null)
             {
@@ -101,6 +101,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
                         return taskResult.Result;
                     }
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
                 }
                 catch (Exception)
                 {
@@ -180,7 +181,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return taskResult.Result;
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
             }
             catch (Exception ex)
             {
@@ -209,7 +210,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return taskResult.Result;
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
             }
             catch (Exception ex)
             {
