@@ -22,7 +22,8 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     var request = _acqRequestList.Where(r =>
                                                          r.ProviderId == provider_id
                                                          && r.pPOIId == ppoi_id
-                                                         && r.VehicleId == vehicle_id)
+                                                         && r.VehicleId == vehicle_id
+                                                         && r.PumpNumber == pump_nr)
                                                      .SingleOrDefault();
                     if (request != null)
                     {
