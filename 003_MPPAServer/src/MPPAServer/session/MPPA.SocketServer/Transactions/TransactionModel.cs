@@ -25,12 +25,14 @@ namespace com.selvenex.services.mppa.core.SocketServer.Transactions
         public ResponseReceivedEventArgs WaitForResponse()
         {
             ResponseReceivedEventArgs response = new ResponseReceivedEventArgs();
-            this.ResponseReceived += (obj, args) =>
+            ResponseReceivedEventHandler handler = (obj, args) =>
             {
                 response = args;
                 EventTriggered.Set();
             };
+            this.ResponseReceived += handler;
             EventTriggered.WaitOne();
+            this.ResponseReceived -= handler;
             return response;
         }
     }
