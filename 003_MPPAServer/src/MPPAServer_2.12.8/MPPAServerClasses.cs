@@ -32,6 +32,8 @@ namespace com.selvenex.services.mppa.core.Assets
 
         public static async void VerifyTimestamp()
         {
+            try
+            {
             string timeNow = DateTime.UtcNow.ToString("HH:mm");
             if(timeNow == "00:30")
             {
@@ -44,6 +46,11 @@ namespace com.selvenex.services.mppa.core.Assets
             else if(timeNow == "12:10")
             {
                 await Task.Run(() => DownloadNewTokens());
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Socket.Error(ex);
             }
 
         }
