@@ -108,6 +108,19 @@ namespace MPPA.Tests.Service
                 Assert.Equal(new[] { "10 1.79 LTR 10 Diesel", "95 1.89 LTR 95 Super95" },
                     db.Products.OrderBy(p => p.ProductCode).ToList().Select(p => string.Join(" ", p.ProductCode, p.UnitPrice, p.UnitMeasure, p.AdditionalProductCode, p.AdditionalProductInfo)));
             }
+
+            // the site drops product 95 from pump 1: Diesel moves up to its first place
+            request.RequestID = "3";
+            request.SiteInformation.PumpProducts = new[] { Product("1", "P1", "10", 1.79m, "Diesel"), Product("2", "P2", "10", 1.79m, "Diesel") };
+            Assert.True(ServiceFixture.Eventually(() => ServiceFixture.PoolEntry(CardAcceptorId, WorkstationId) == null));
+            using (var site = LoggedInSite())
+            {
+                Assert.Equal(RequestResultType.Success, site.Request(request).OverallResult);
+            }
+            using (var db = new MPPAEntities())
+            {
+                Assert.Equal(new[] { "10@1" }, db.Pumps.Single(p => p.PumpNumber == 1).ProductPumpLinks.Select(l => l.Product.ProductCode + "@" + l.Sequence));
+            }
         }
 
         // carEWallet: the app passes the reservation's Car eWallet transaction, vehicle and fuel type

@@ -181,7 +181,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.ServiceMessa
                                             index++;
                                         }
                                         //Remover todos, menos os ultimos sequenceNo produtos que acabamos de adicionar na pump
-                                        List<ProductPumpLink> existedProductsToDetete = db.ProductPumpLinks.Where(l => l.PumpGuid == existingPump.Guid && l.Product.ProductCode == products.Key && l.Sequence > sequenceNo).ToList();
+                                        List<ProductPumpLink> existedProductsToDetete = existingPump.ProductPumpLinks.Where(l => l.Sequence > sequenceNo && l.Product.ProductCode == products.Key).ToList();
                                         db.ProductPumpLinks.RemoveRange(existedProductsToDetete);
                                     }
                                 }
