@@ -80,7 +80,9 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
             var workstationIDAttribute = XElement.Parse(xmlMessage).Attribute("WorkstationID");
             var requestIDAttribute = XElement.Parse(xmlMessage).Attribute("RequestID");
 
-            response.RequestType = (CardRequestType)Enum.Parse(typeof(CardRequestType), requestTypeAttribute.Value);
+            CardRequestType requestType;
+            if (Enum.TryParse(requestTypeAttribute.Value, out requestType))
+                response.RequestType = requestType;
             response.OverallResult = RequestResultType.Failure;
             response.WorkstationID = workstationIDAttribute.Value;
             response.RequestID = requestIDAttribute.Value;
