@@ -126,7 +126,7 @@ namespace com.selvenex.services.mppa.core.Assets
 
                 try
                 {
-                    result = DirectClient.AddServiceEndpoints(providerEndpointArray, operatorEndpointArray);
+                    result = DirectClient.AddServiceEndpoints(providerEndpointArray.Where(p => p != null).ToArray(), operatorEndpointArray.Where(o => o != null).ToArray());
                 }
                 catch (Exception e)
                 {
@@ -199,7 +199,7 @@ namespace com.selvenex.services.mppa.core.Assets
 
                         var request = new GetChargePointListUpdatesRequest();
 
-                        var lastDate = new DateTimeType { DateTime = stations.OCHPTimeStamp.Value.ToString("yyyy-MM-ddTHH:mm:ssZ") };
+                        var lastDate = new DateTimeType { DateTime = stations.OCHPTimeStamp.Value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") };
 
                         request.lastUpdate = lastDate;
 
@@ -248,7 +248,7 @@ namespace com.selvenex.services.mppa.core.Assets
                                                      x.EndpointType == "Provider" && x.EndpointName == "HEC")
                                          .FirstOrDefault();
 
-                operatorEndpoint = repository.GetAll().Where(x => x.ValidTo <= validEndpointTime && x.EndpointType == "Operator")
+                operatorEndpoint = repository.GetAll().Where(x => x.ValidTo <= validEndpointTime && x.ValidTo > validEndpointTimeYesterday && x.EndpointType == "Operator")
                                         .FirstOrDefault();
 
                 if (providerEndpoint != null && operatorEndpoint != null)
@@ -731,7 +731,7 @@ namespace com.selvenex.services.mppa.core.Assets
                                 var ListChargingPoints =
                                     chargingPointsRepository.GetAll().Where(c => c.StationGuid == currentStation.station.Guid).ToList();
 
-                                if (ListChargingPoints.Count() <= 1 && (currentStation.station.GPSLat != Convert.ToDecimal(chargePoint.chargePointLocation.lat) || currentStation.station.GPSLong != Convert.ToDecimal(chargePoint.chargePointLocation.lon)))
+                                if (ListChargingPoints.Count() <= 1 && (currentStation.station.GPSLat != latitude || currentStation.station.GPSLong != longitude))
                                 {
                                     stationsRepository.Delete(currentStation.station);
                                 }
@@ -1079,7 +1079,7 @@ namespace com.selvenex.services.mppa.core.Assets
                                 }
                                 else
                                 {
-                                    chargingPoint.Guid = Guid.NewGuid();
+                                    chargingPoint.Guid = stationGuid;
                                     chargingPoint.EvseId = chargePoint.evseId;
                                     chargingPoint.Status = chargePoint.status.ChargePointStatusType1.ToString();
                                     chargingPoint.StationGuid = station.Guid;
@@ -1167,7 +1167,7 @@ namespace com.selvenex.services.mppa.core.Assets
 
             while (true)
             {
-                Thread.Sleep(TimeSpan.FromMinutes(Convert.ToInt64(GeneralSettings.OCHPTimer)));
+                await Task.Delay(TimeSpan.FromMinutes(Convert.ToInt64(GeneralSettings.OCHPTimer)));
                 await DbUpdate();
             }
         }
@@ -1176,7 +1176,7 @@ namespace com.selvenex.services.mppa.core.Assets
         {
             while (true)
             {
-                Thread.Sleep(TimeSpan.FromMinutes(Convert.ToInt64(GeneralSettings.UpdateChargePointTimer)));
+                await Task.Delay(TimeSpan.FromMinutes(Convert.ToInt64(GeneralSettings.UpdateChargePointTimer)));
                 await ChargingPointUpdate();
             }
         }
