@@ -48,7 +48,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 using (var db = new MPPAEntities())
                 {
-                    var activeTransaction = db.TransactionActiveStatus.SingleOrDefault(a => a.CardAcceptorID == cardAcceptorId && a.WorkstationID == workStationId && string.IsNullOrEmpty(a.UserId));
+                    var activeTransaction = db.TransactionActiveStatus.SingleOrDefault(a => a.CardAcceptorID == cardAcceptorId && a.WorkstationID == workStationId && a.PumpNumber == pumpNumber && string.IsNullOrEmpty(a.UserId));
 
                     if (activeTransaction == null)
                     {
