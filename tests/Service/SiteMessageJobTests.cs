@@ -171,7 +171,7 @@ namespace MPPA.Tests.Service
             }
         }
 
-        // its PIN is fixed ("1234"), made into the PIN block by the native HECMethodsPool
+        // the call carries no PIN: none is sent with the user's card
         [Fact]
         public void CreateCardServiceRequest_from_the_mobile_app_sends_the_site_a_MobileAuth_for_the_card_answers_the_sites_grant_and_refuses_a_second_call_meanwhile()
         {
@@ -185,6 +185,7 @@ namespace MPPA.Tests.Service
                 var mobileAuth = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "1", "7001230000000017", "FLEET" },
                     new object[] { mobileAuth.RequestType, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardCircuit });
+                Assert.Equal("", ActiveTransaction().EncryptedPIN);
                 Assert.Equal("failure 1029", Status(SiteSocketTests.Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>")));
 
                 Grant(site, mobileAuth, null);

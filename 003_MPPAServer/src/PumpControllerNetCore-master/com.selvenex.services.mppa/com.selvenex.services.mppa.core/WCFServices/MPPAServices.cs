@@ -15,7 +15,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
     {
         public async Task<ResponseStatus> CreateCardServiceRequest(string userID)
         {
-            string PIN = "1234";
+            string PIN = string.Empty;
             int mileage = 0;
             string productGuid = string.Empty;
             CardServiceRequest csr = new CardServiceRequest();
