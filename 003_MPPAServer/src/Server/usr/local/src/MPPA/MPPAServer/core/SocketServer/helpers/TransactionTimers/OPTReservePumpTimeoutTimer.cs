@@ -55,6 +55,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             _userId = userId;
             _timer = new Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += new ElapsedEventHandler(OnTimedOut);
         }
 
@@ -156,7 +157,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
                                 Log.Socket.Debug("CarEWallet could not deserialize the JSON " + "OPTReservePumpTimeoutTimer" + deserializeEx.Message);
                             }
 
-                            if (statusCode == "OK" && deserializedResponse.actions.confirm_start == null)
+                            if (statusCode == "OK" && deserializedResponse != null && deserializedResponse.actions != null && deserializedResponse.actions.confirm_start == null)
                             {
                                 IRestResponse Wresponse = ConfirmStartDeniedPostMethod(GeneralSettings.CeWConfirmStartURL, transaction.CeWTransactionID, "DENIED", "1050", "AbortedByTimer");
                                 string StatusCode = Wresponse.StatusCode.ToString();
