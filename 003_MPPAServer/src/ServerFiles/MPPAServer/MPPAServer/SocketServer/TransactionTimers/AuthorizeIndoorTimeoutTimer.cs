@@ -61,10 +61,13 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
                     CardTransactionMessage cardTx = new CardTransactionMessage();
                     CardServiceResponse removeResp = new CardServiceResponse();
-                    removeResp.RequestID = responseModelAuth.request.RequestID;
-                    removeResp.CardAcceptorID = responseModelAuth.request.CardAcceptorID;
-                    removeResp.WorkstationID = responseModelAuth.request.WorkstationID;
-                    removeResp.RequestType = responseModelAuth.request.RequestType;
+                    if (responseModelAuth != null)
+                    {
+                        removeResp.RequestID = responseModelAuth.request.RequestID;
+                        removeResp.CardAcceptorID = responseModelAuth.request.CardAcceptorID;
+                        removeResp.WorkstationID = responseModelAuth.request.WorkstationID;
+                        removeResp.RequestType = responseModelAuth.request.RequestType;
+                    }
                     removeResp.OverallResult = RequestResultType.Failure;
                     CardServiceResponseTender removeTender = new CardServiceResponseTender();
                     CardServiceResponseTenderAuthorization removeAuthorization = new CardServiceResponseTenderAuthorization();
@@ -74,8 +77,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
                     removeTender.Authorization = removeAuthorization;
                     removeResp.Tender = removeTender;
 
-                    SocketManager socketManager = new SocketManager();
-                    socketManager.SendMessageSSL(targetSma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(removeResp));
+                    if (responseModelAuth != null)
+                    {
+                        SocketManager socketManager = new SocketManager();
+                        socketManager.SendMessageSSL(targetSma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(removeResp));
+                    }
 
 
                     var transaction = entity.Transactions.Where(x => x.Guid == activeTransaction.TransactionGuid).FirstOrDefault();
