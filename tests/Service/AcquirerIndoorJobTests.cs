@@ -374,12 +374,16 @@ namespace MPPA.Tests.Service
         public void A_repeated_indoor_reservation_of_a_user_and_of_a_third_party_leaves_no_timer_that_aborts_the_authorised_sale()
         {
             GeneralSettings.CardTransactionTimeoutInSeconds = 3;
+            GeneralSettings.AuthorizeCardValueTimeoutInSeconds = 3;
             using (var site = LoggedInSite())
             {
                 foreach (var thirdParty in new[] { false, true })
                 {
                     ReserveIndoor(thirdParty).Wait();
-                    CardTransaction(site, "20", ReserveIndoor(thirdParty).Result);
+                    var reservation = ReserveIndoor(thirdParty).Result;
+                    // the site sends its card transaction twice
+                    CardTransaction(site, "20", reservation);
+                    CardTransaction(site, "20", reservation);
                     var transaction = StoredTransaction();
                     var authorization = thirdParty
                         ? SiteSocketTests.SoapAsync("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>" + transaction.Guid + "</TransactionGuid>")
