@@ -19,7 +19,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 Assets.Log.Socket.Debug($"There aready is an existing timer in the pool for transaction of User {userID}");
-                profilingTimer.Update(timeout);
+                UpdateTimer(userID, timeout);
             }
         }
 
