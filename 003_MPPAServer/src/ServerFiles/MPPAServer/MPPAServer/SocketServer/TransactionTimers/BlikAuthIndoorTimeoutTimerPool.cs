@@ -19,7 +19,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 businessLayer.Assets.Log.Socket.Debug($"There aready is an existing timer in the pool for transaction of WorkstationId: {WorkstationId}");
-                profilingTimer.Update(timeout);
+                UpdateTimer(WorkstationId, timeout);
             }
         }
 
