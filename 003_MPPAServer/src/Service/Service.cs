@@ -164,6 +164,8 @@ namespace com.selvenex.services.mppa.core
                 MPPAServices service = new MPPAServices();
                 service.DeleteNotFinalizedTransactions();
             }
+
+            timerForDeleteTransactions.Start();
         }
 
         private static void schedule_TimerForDeletingTWINTSessions()
