@@ -44,8 +44,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
-            CarEWalletToken jsonResponse = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content.ToString());
-            return jsonResponse.access_token;
+            if (response.ResponseStatus != ResponseStatus.Completed || response.StatusCode != HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
+            CarEWalletToken jsonResponse = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
+            return jsonResponse?.access_token;
 
         }
         public IRestResponse ConfirmStopNoDiscountPostMethod(string URL, string businessTransactionID, string fuel_type_refuelled, string fuelAmountUnit, decimal? fuelAmountValue, decimal? productUnitPrice, decimal? fuelingAmountTotal, string currency)
@@ -350,11 +352,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
                                 };
 
                                 Result.OverallResult = RequestResultType.Success;
-                                if (activeTransaction.EncryptedPIN != null)
+                                if (transaction != null && activeTransaction.EncryptedPIN != null)
                                     transaction.EncryptedPIN = activeTransaction.EncryptedPIN;
-                                if (activeTransaction.Odometer != null)
+                                if (transaction != null && activeTransaction.Odometer != null)
                                     transaction.Odometer = activeTransaction.Odometer;
-                                if (activeTransaction.CardId != null)
+                                if (transaction != null && activeTransaction.CardId != null)
                                     transaction.CardId = activeTransaction.CardId;
                                 entities.SaveChanges();
                             }
