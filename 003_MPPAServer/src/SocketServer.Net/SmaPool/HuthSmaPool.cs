@@ -33,7 +33,8 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
             var result = false;
             lock (_smaPool)
             {
-                result= _smaPool.Add(sma);
+                if (!_smaPool.Any(e => e.CardAcceptorID == cardAcceptorID))
+                    result= _smaPool.Add(sma);
             }
             return result;
         }
