@@ -29,11 +29,6 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         private static ClientWebSocket webSocket;
 
         /// <summary>
-        /// The TS number of the current session
-        /// </summary>
-        private static string _tsNumber;
-
-        /// <summary>
         /// The user, pump and third party of the current request
         /// </summary>
         private static string _user;
@@ -50,7 +45,6 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
 
         public HuthWebSocket(string TSNumber, string AuthToken)
         {
-            _tsNumber = TSNumber;
             _sessionTSNumber = TSNumber;
             _authToken = AuthToken;
         }
@@ -166,10 +160,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         /// <summary>
         /// Session response: completes the session request; pump status: kept for the payment; payment response: completes the payment request
         /// </summary>
-        private static void HandleMessage(string message)
+        private void HandleMessage(string message)
         {
             JObject json = JObject.Parse(message);
-            string requestUser = _user ?? _tsNumber;
+            string requestUser = _user ?? _sessionTSNumber;
 
             if (json["SessionResponse"] != null)
             {
