@@ -118,7 +118,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         /// <returns></returns>
         public static SiteMobileApplicationSSL Get(string cardAcceptorID, string workstationID)
         {
-            SiteMobileApplicationSSL client = _smaPool.Where(e => e.WorkstationID == workstationID && e.CardAcceptorID == cardAcceptorID).SingleOrDefault();
+            SiteMobileApplicationSSL client;
+            lock (_smaPool)
+            {
+                client = _smaPool.Where(e => e.WorkstationID == workstationID && e.CardAcceptorID == cardAcceptorID).SingleOrDefault();
+            }
 
             if (client == null)
             {
