@@ -340,7 +340,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     {
                         var pspMandatorConfig = new FunctionClass(new MPPAEntities()).GetFunctions(user.MandatorGuid).Where(x => x.Name == "ConfigurePricesForPSP").FirstOrDefault();
 
-                        if(pspMandatorConfig.IsSelected)
+                        if(pspMandatorConfig != null && pspMandatorConfig.IsSelected)
                         {
                             if (uniquePriceList != null)
                             {
@@ -858,13 +858,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     if (weatGoodsGroupRestrictions != null)
                     {
 
-                        tender.ProductRestrictions = new ProductRestrictionType[weatGoodsGroupRestrictions.allowedGoodsGroupCode.Count];
-                        int i = 0;
+                        var productRestrictions = new List<ProductRestrictionType>();
 
                         foreach (string goodGroup in weatGoodsGroupRestrictions.allowedGoodsGroupCode)
                         {
-                            var item = new ProductRestrictionType();
-
                             var pump = entities.Pumps.Where(p => p.TerminalGuid == ter.Guid && p.PumpNumber == pumpNumber)?.FirstOrDefault();
 
                             if(pump != null)
@@ -877,12 +874,15 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
 
                                     if(prod != null)
                                     {
+                                        var item = new ProductRestrictionType();
                                         item.RestrictionCodes = prod.ProductCode;
-                                        tender.ProductRestrictions[i++] = item;
+                                        productRestrictions.Add(item);
                                     }
                                 }
                             }
                         }
+
+                        tender.ProductRestrictions = productRestrictions.ToArray();
                     }
 
                     this.UnsolicitedRequest.Tender = tender;
