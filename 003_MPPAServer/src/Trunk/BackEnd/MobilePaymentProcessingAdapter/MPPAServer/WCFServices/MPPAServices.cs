@@ -50,6 +50,8 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             {
                                 var activeTransClass = new ActiveTransactionClass();
                                 var activeTrans = activeTransClass.GetActiveTransactionForUser(userID);
+                                if (activeTrans != null && activeTrans.TransactionGuid.HasValue)
+                                {
                                 var transaction = activeTransClass.GetTransactionByGuid(activeTrans.TransactionGuid.Value);
                                 var db = new MPPAEntities();
                                 var terminal = db.Terminals.Where(t => t.Guid == transaction.TerminalGuid).FirstOrDefault();
@@ -64,9 +66,12 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
                                 var handler = new FleetNetHandlerServicesClient();
                                 var response = handler.ReversallAdviceRequestToHost(userID, model, 0, false, null, "4000", terminal.FleetNetTID);
+                                }
                             }
                             var sma = SiteMobileApplicationPoolSSL.Get(cardAcceptorID, workstationID);
                             var requestActive = GlobalRequests.responseListGlobal.Where(x => x.UserId == userID).FirstOrDefault();
+                            if (requestActive != null)
+                            {
                             var ctm = new CardTransactionMessage();
                             CardServiceResponse csr = new CardServiceResponse();
                             csr.RequestID = requestActive.request.RequestID;
@@ -86,6 +91,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             csr.Tender = tender;
 
                             new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                            }
 
 
                             {
@@ -198,6 +204,8 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         {
                             var sma = SiteMobileApplicationPoolSSL.Get(cardAcceptorID, workstationID);
                             var requestActive = NoUserIndoorRequests.responseListGlobalNoUser.Where(x => x.TransactionGuid == TransactionGuid).FirstOrDefault();
+                            if (requestActive != null)
+                            {
                             var ctm = new CardTransactionMessage();
                             CardServiceResponse csr = new CardServiceResponse();
                             csr.RequestID = requestActive.request.RequestID;
@@ -217,6 +225,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                             csr.Tender = tender;
 
                             new SocketManager().SendMessageSSL(sma.SSLStream, XmlTools.SerializeToXML<CardServiceResponse>(csr));
+                            }
 
                             {
                                 abortTransactionService.AbortTransactionThirdParty(TransactionGuid);
