@@ -86,10 +86,12 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AuthorizeMileageCard_from_the_mobile_app_waits_for_the_sites_MobileAuth_and_is_refused_while_the_site_is_logged_off()
         {
-            Db.Add(UsersTransaction("PUMP_RESERVED"));
             string parameters = "<userID>" + user.Id + "</userID>";
             try
             {
+                // the user has no transaction
+                Assert.Equal("failure 1034", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
+                Db.Add(UsersTransaction("PUMP_RESERVED"));
                 Assert.Equal("failure 1011", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
 
                 using (var site = LoggedInSite())

@@ -42,6 +42,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     if (activeTransaction == null)
                     {
                         Log.Socket.Debug($"[{SmaPool.ServerErrorCodes.UserHasNoActiveTransaction.ToString()}] User with ID = {userId} does not have an active transaction. ");
+                        returnValue.Status = SmaPool.ResponseStatusEnum.failure;
                         returnValue.Code = ((int)SmaPool.ServerErrorCodes.UserHasNoActiveTransaction).ToString();
                         ClientRequestsHelpers.CardMileageAuthorizationRequests.SetResult(userId, returnValue);
                         return returnValue;
