@@ -823,10 +823,10 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
             ProcessInfo.RedirectStandardOutput = true;
 
             process = Process.Start(ProcessInfo);
-            process.WaitForExit();
-
+            Task<string> errorTask = process.StandardError.ReadToEndAsync();
             string result = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            string error = errorTask.Result;
 
             ExitCode = process.ExitCode;
 
