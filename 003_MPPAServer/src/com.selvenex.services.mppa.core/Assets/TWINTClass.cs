@@ -182,7 +182,7 @@ namespace com.selvenex.services.mppa.core.Assets
 
                     Task.Run(async () =>
                     {
-                        await this.MonitorOrderAsync(MerchantId, CashRegisterId, response.StartOrderResponseElement.OrderUuid, TransactionGuid, Amount, StationQR);
+                        await new TWINTClass().MonitorOrderAsync(MerchantId, CashRegisterId, response.StartOrderResponseElement.OrderUuid, TransactionGuid, Amount, StationQR);
                     });
                 }
 
@@ -248,7 +248,7 @@ namespace com.selvenex.services.mppa.core.Assets
                     {
                         if (taskResult.Result.Status == ResponseStatusEnum.failure)
                         {
-                            this.CancelOrder(MerchantId, CashRegisterId, TransactionGuid);
+                            new TWINTClass().CancelOrder(MerchantId, CashRegisterId, TransactionGuid);
                         }
                         break;
                     }
@@ -342,7 +342,7 @@ namespace com.selvenex.services.mppa.core.Assets
                         }
                         if (serverResponseStatus.Status == ResponseStatusEnum.failure)
                         {
-                            this.CancelOrder(MerchantId, CashRegisterId, TransactionGuid);
+                            new TWINTClass().CancelOrder(MerchantId, CashRegisterId, TransactionGuid);
                         }
                     }
                 }
@@ -451,6 +451,8 @@ namespace com.selvenex.services.mppa.core.Assets
 
         public async void ResendConfirmOrder()
         {
+            try
+            {
             context = new MPPAEntities();
             var confirmOrders = context.TWINTConfirmOrders.ToList();
             foreach(var confirmOrder in confirmOrders)
@@ -498,6 +500,11 @@ namespace com.selvenex.services.mppa.core.Assets
                         context.SaveChanges();
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Socket.Debug("TWINT - There was an exception at ResendConfirmOrder: " + ex.Message);
             }
         }
 
