@@ -71,7 +71,9 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.DeviceMessag
             XAttribute workstationID = root.Attribute("WorkstationID");
             XAttribute requestID = root.Attribute("RequestID");
 
-            response.RequestType = (DeviceRequestType)Enum.Parse(typeof(DeviceRequestType), requestType.Value);
+            DeviceRequestType parsedRequestType;
+            if (Enum.TryParse(requestType.Value, out parsedRequestType))
+                response.RequestType = parsedRequestType;
             response.OverallResult = RequestResultType.Failure;
             response.WorkstationID = workstationID.Value;
             response.RequestID = requestID.Value;
