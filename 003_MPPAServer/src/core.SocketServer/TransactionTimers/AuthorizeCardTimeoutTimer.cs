@@ -202,7 +202,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 Log.Socket.Debug(string.Format("There aready is an existing timer in the pool for transaction of User: {0}", userID));
-                timer.Update(timeout);
+                UpdateTimer(userID, timeout);
             }
 
         }
