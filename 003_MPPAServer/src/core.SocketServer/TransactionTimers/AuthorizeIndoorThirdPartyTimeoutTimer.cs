@@ -136,7 +136,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 businessLayer.Assets.Log.Socket.Debug(string.Format("There aready is an existing timer in the pool for transaction with transactionGuid: {0}", transactionGuid));
-                timer.Update(timeout);
+                UpdateTimer(transactionGuid, timeout);
             }
 
         }
