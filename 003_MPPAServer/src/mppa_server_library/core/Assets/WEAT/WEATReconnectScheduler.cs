@@ -30,9 +30,9 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
         public void schedulerTask()
         {
             MPPAEntities db = new MPPAEntities();
-            int functionId = db.Functions.FirstOrDefault(f => f.FunctionName == "WEAT").Id;
+            int? functionId = db.Functions.FirstOrDefault(f => f.FunctionName == "WEAT")?.Id;
             MandatorFunction mandatorFunction = db.MandatorFunctions.FirstOrDefault(fm => fm.FunctionId == functionId);
-            int? interval = mandatorFunction != null ? db.Mandators.FirstOrDefault(m => m.Guid == mandatorFunction.MandatorGuid).WEATInterval : null;
+            int? interval = mandatorFunction != null ? db.Mandators.FirstOrDefault(m => m.Guid == mandatorFunction.MandatorGuid)?.WEATInterval : null;
 
             if (interval != null)
             {
