@@ -64,7 +64,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
         /// <summary>
         /// The timer diagnosis
         /// </summary>
-        private static System.Timers.Timer diagnosisTimer = new System.Timers.Timer();
+        private System.Timers.Timer diagnosisTimer = new System.Timers.Timer();
         /// <summary>
         /// The pump numbers for which the stop is received
         /// </summary>
@@ -84,7 +84,12 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
         /// <summary>
         /// The timer reconciliation
         /// </summary>
-        static System.Timers.Timer reconciliationTimer = new System.Timers.Timer();
+        System.Timers.Timer reconciliationTimer = new System.Timers.Timer();
+
+        /// <summary>
+        /// Lock so that only one send runs on the websocket at a time
+        /// </summary>
+        private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// The wait time to do reconciliation again if do not get response
@@ -261,7 +266,15 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
             var bytesToSend = new ArraySegment<byte>(Encoding.UTF8.GetBytes(Json));
 
             // Send the data as one complete message.
-            await webSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, CancellationToken.None);
+            await sendLock.WaitAsync();
+            try
+            {
+                await webSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                sendLock.Release();
+            }
         }
 
         /// <summary>
@@ -356,6 +369,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                                 WEATWebSocketPool.Insert(this, _cardAcceptorID);
 
                                 // Call the elapsed function where we check the response for reconciliation
+                                reconciliationTimer.Elapsed -= WEATReconciliationNoResponse;
                                 reconciliationTimer.Elapsed += WEATReconciliationNoResponse;
 
                                 var siteInfoCall = Task.Run(() => WEATSiteInformation());
@@ -364,6 +378,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                                 //Periodic diagnosis TimeSpan next expected
                                 nextExpectedDiagnosisReq = TimeSpan.FromSeconds(int.Parse(loginCall.Result));
                                 connectionTries = 0;
+                                secondsToWaitForRelogin = 1;
 
                                 connected = true;
                             }
@@ -490,6 +505,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                                             nextExpectedDiagnosisReq = TimeSpan.FromSeconds(double.Parse(diagnosisResponseModel.Content.Diagnosis.nextExpectedDiagnosisReq));
                                             diagnosisTimer.Interval = (double.Parse(diagnosisResponseModel.Content.Diagnosis.nextExpectedDiagnosisReq) + 10) * 1000;
                                             var timer = PeriodicDiagnosis(nextExpectedDiagnosisReq, source);
+                                            diagnosisTimer.Elapsed -= OnTimedEvent;
                                             diagnosisTimer.Elapsed += OnTimedEvent;
                                         }
                                         catch (Exception diagnosisException)
@@ -817,6 +833,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                 //Retry a diagnosis messages after the timeout 
                 PeriodicDiagnosis(nextExpectedDiagnosisReq, this.source).ConfigureAwait(false);
                 diagnosisRetries++;
+                diagnosisTimer.Elapsed -= OnTimedEvent;
                 diagnosisTimer.Elapsed += OnTimedEvent;
             }
             else
@@ -1155,7 +1172,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
             var station = db.Stations.Where(s => s.WEATStationID == _cardAcceptorID).FirstOrDefault();
             var terminals = db.Terminals.Where(t => t.StationGuid == station.Guid && t.IsLoggedIn == true);
 
-            if (terminals != null)
+            if (terminals != null && terminals.Any())
             {
                 Log.Socket.Info($"WEAT - The station: {_cardAcceptorID} has some terminals logged in and the next diagnosis request is in: {interval.TotalSeconds} seconds");
 
@@ -1518,7 +1535,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
 
                             pumpStatuses.Add(weatPumpModel);
 
-                            Log.Socket.Info($"WEAT - STOP Locked {weatPumpModel.pumpNumber} session id {responseDeviceStatus.sessionId} active transaction status {activeTransaction.Status}");
+                            Log.Socket.Info($"WEAT - STOP Locked {weatPumpModel.pumpNumber} session id {responseDeviceStatus.sessionId} active transaction status {activeTransaction?.Status}");
 
                             if (!stopList.Contains(pumpNumber))
                             {
@@ -1806,10 +1823,10 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
 
                     List<WEATDeviceStatusPumpStatus> pumpStatuses = new List<WEATDeviceStatusPumpStatus>();
                     stopList.Remove(pumpNumber.ToString());
-                    if (activeTransaction.Status == TransactionStatusEnum.ABORTED.ToString())
+                    if (activeTransaction == null || activeTransaction.Status == TransactionStatusEnum.ABORTED.ToString())
                     {
                         WEATDeviceStatusPumpStatus weatPumpModel = new WEATDeviceStatusPumpStatus();
-                        weatPumpModel.pumpNumber = activeTransaction.PumpNumber.ToString();
+                        weatPumpModel.pumpNumber = pumpNumber.ToString();
                         weatPumpModel.pumpStatus = "CANCELED";
                         weatPumpModel.mode = "OUTDOOR";
 
