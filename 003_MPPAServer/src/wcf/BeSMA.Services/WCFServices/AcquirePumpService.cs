@@ -88,6 +88,8 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                     return result;
                                 }
                             }
+                            Log.Socket.Debug($"[{ServerErrorCodes.UnknownPumpServer.ToString()}] The operation failed because the pump {pumpNumberInt} does not exist at this terminal.");
+                            result.Code = ((int)ServerErrorCodes.UnknownPumpServer).ToString();
                             return result;
                         }
                         else
