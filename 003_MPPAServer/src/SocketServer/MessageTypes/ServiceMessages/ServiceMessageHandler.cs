@@ -117,7 +117,9 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.ServiceMessa
       XAttribute xRequestID = xml_doc.Attribute("RequestID");
 
 
-      response.RequestType = (ServiceRequestType) Enum.Parse( typeof(ServiceRequestType), xRequestType.Value);
+      ServiceRequestType requestType;
+      if (Enum.TryParse(xRequestType.Value, out requestType))
+        response.RequestType = requestType;
 
       response.OverallResult = RequestResultType.Failure;
       response.WorkstationID = xWorkstationID.Value;
