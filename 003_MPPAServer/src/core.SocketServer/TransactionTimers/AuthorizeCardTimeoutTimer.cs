@@ -27,6 +27,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             _userId = userId;
             _timer = new System.Timers.Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimedOut);
         }
 

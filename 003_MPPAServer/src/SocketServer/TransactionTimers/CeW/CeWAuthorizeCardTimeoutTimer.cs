@@ -24,6 +24,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
             _timer = new Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += new ElapsedEventHandler(OnTimedOut);
         }
 

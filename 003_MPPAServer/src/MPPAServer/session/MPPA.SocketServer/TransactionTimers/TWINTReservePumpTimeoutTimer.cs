@@ -24,6 +24,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             _activeTransGuid = ActiveTransactionGuid;
             _timer = new Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += OnTimedOut;
         }
 
