@@ -55,9 +55,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
 
-            CarEWalletToken result = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content.ToString());
-            var returnurl = result.access_token;
+            CarEWalletToken result = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
+            var returnurl = result?.access_token;
             return returnurl;
 
         }

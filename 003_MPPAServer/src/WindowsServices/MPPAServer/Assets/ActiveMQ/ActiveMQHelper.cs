@@ -45,8 +45,10 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
             var token = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
-            return token.access_token;
+            return token?.access_token;
         }
         public CarEWalletStartStopTransactionResponse CarEWalletStartTransaction(CarEWalletStartTransactionModel model)
         {

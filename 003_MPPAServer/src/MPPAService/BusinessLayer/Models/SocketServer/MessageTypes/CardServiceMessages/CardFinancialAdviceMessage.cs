@@ -171,10 +171,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.CardServiceM
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse responseTest = client.Execute(request);
+            if (responseTest.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(responseTest.Content))
+                return null;
 
             CarEWalletToken responseObject = JsonConvert.DeserializeObject<CarEWalletToken>(responseTest.Content);
 
-            return responseObject.access_token;
+            return responseObject?.access_token;
         }
         public IRestResponse ConfirmStopPostMethod(string URL, string businessTransactionID, string fuel_type_refuelled, string fuelAmountUnit, decimal? fuelAmountValue, decimal? productUnitPrice, decimal? fuelingAmountSubtotal, string discountName, string discountType, decimal? discountValue, decimal? fuelingAmountTotal, string currency)
         {

@@ -89,10 +89,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
 
             CarEWalletToken responseDes = Newtonsoft.Json.JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
 
-            return responseDes.access_token;
+            return responseDes?.access_token;
         }
 
         public IRestResponse ConfirmStartDeniedPostMethod(string URL, string businessTransactionID, string status, string code, string description)
