@@ -1115,11 +1115,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                             Log.Socket.Debug("Overall result of Mobile Auth response is 'Failure'.");
 
                             //PIN error scenario
-                            if (this.UnsolicitedResponse.POSData.UnsolicitedActionCode == "117")
+                            if (this.UnsolicitedResponse.POSData?.UnsolicitedActionCode == "117")
                             {
                                 Log.Socket.Debug(string.Format("Incorrect PIN for CardAcceptorID = {0} and WorkstationId = {1}.", this.UnsolicitedResponse.CardAcceptorID, this.UnsolicitedResponse.WorkstationID));
                                 responseStatus.Status = ResponseStatusEnum.failure;
-                                responseStatus.Code = this.UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                responseStatus.Code = this.UnsolicitedResponse.POSData?.UnsolicitedActionCode;
 
                                 activeTransaction.Status = TransactionStatusEnum.PUMP_RESERVED.ToString();
                                 activeTransaction.MobileAuthRequestID = null;
@@ -1149,7 +1149,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 Log.Socket.Debug(string.Format("Canceling transaction for CardAcceptorID = {0} and WorkstationId = {1}...", this.UnsolicitedResponse.CardAcceptorID, this.UnsolicitedResponse.WorkstationID));
                                 responseStatus.Status = ResponseStatusEnum.failure;
 
-                                responseStatus.Code = this.UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                responseStatus.Code = this.UnsolicitedResponse.POSData?.UnsolicitedActionCode;
 
                                 if (!string.IsNullOrEmpty(activeTransaction.UserId))
                                 {

@@ -388,7 +388,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                         AuthorizeMileageTimeoutTimerPool.RemoveElement(activeTransaction.UserId);
                                         AuthorizeIndoorTimeoutTimerPool.RemoveElement(activeTransaction.UserId);
                                         ResponseStatus.Status = ResponseStatusEnum.failure;
-                                        ResponseStatus.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                        ResponseStatus.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                         var pumpNumber = activeTransaction.PumpNumber.ToString();
                                         ReservePumpRequests.SetResult(activeTransaction.UserId, activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, pumpNumber, ResponseStatus);
 
@@ -398,7 +398,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                     else
                                     {
                                         ResponseStatus.Status = ResponseStatusEnum.failure;
-                                        ResponseStatus.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                        ResponseStatus.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                         var pumpNumber = activeTransaction.PumpNumber.ToString();
                                         AcquirePumpRequests.SetResult(activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, pumpNumber, ResponseStatus);
 

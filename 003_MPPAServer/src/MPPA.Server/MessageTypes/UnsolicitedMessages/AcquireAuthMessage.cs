@@ -218,13 +218,13 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         {
                             Log.Socket.Debug("Overall result of Mobile Auth response is 'Failure'.");
 
-                            if (UnsolicitedResponse.POSData.UnsolicitedActionCode == "117")
+                            if (UnsolicitedResponse.POSData?.UnsolicitedActionCode == "117")
                             {
                                 Log.Socket.Debug(
                                     $"Incorrect PIN for CardAcceptorID = {UnsolicitedResponse.CardAcceptorID} and WorkstationId = {UnsolicitedResponse.WorkstationID}.");
 
                                 clientResult.Status = ResponseStatusEnum.failure;
-                                clientResult.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                clientResult.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                 // resend mobile auth
                                 savedData.Status = TransactionStatusEnum.PUMP_RESERVED.ToString();
                                 savedData.MobileAuthRequestID = null;
@@ -240,7 +240,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                     $"Canceling transaction for CardAcceptorID = {UnsolicitedResponse.CardAcceptorID} and WorkstationId = {UnsolicitedResponse.WorkstationID}...");
 
                                 clientResult.Status = ResponseStatusEnum.failure;
-                                clientResult.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                clientResult.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
 
                                 CardAuthorizationRequests.SetResult(savedData.UserId,
                                     clientResult);

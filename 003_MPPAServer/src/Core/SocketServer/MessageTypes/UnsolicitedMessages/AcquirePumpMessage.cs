@@ -271,7 +271,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 AuthorizeIndoorTimeoutTimerPool.RemoveElement(activeTransaction.UserId);
 
                                 response.Status = ResponseStatusEnum.failure;
-                                response.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                response.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                 ReservePumpRequests.SetResult(activeTransaction.UserId, activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, activeTransaction.PumpNumber.ToString(), response);
 
                                 //Clear Transaction

@@ -194,7 +194,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     else
                     {
                         response.Status = ResponseStatusEnum.failure;
-                        response.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                        response.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                         WEATReservePumpRequests.SetResult(transaction.CardAcceptorID, transaction.PumpNumber.ToString(), response);
 
                         context.TransactionActiveStatus.Remove(transaction);                        
