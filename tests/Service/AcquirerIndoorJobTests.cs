@@ -374,12 +374,16 @@ namespace MPPA.Tests.Service
         public void A_repeated_indoor_reservation_of_a_user_and_of_a_third_party_leaves_no_timer_that_aborts_the_authorised_sale()
         {
             GeneralSettings.CardTransactionTimeoutInSeconds = 3;
+            GeneralSettings.AuthorizeCardValueTimeoutInSeconds = 3;
             using (var site = LoggedInSite())
             {
                 foreach (var thirdParty in new[] { false, true })
                 {
                     ReserveIndoor(thirdParty).Wait();
-                    CardTransaction(site, "20", ReserveIndoor(thirdParty).Result);
+                    var reservation = ReserveIndoor(thirdParty).Result;
+                    // the site sends its card transaction twice
+                    CardTransaction(site, "20", reservation);
+                    CardTransaction(site, "20", reservation);
                     var transaction = StoredTransaction();
                     var authorization = thirdParty
                         ? SiteSocketTests.SoapAsync("AuthorizeIndoorThirdParty", "<CardAcceptorId>" + CardAcceptorId + "</CardAcceptorId><MobileApplicationId>ACQ</MobileApplicationId><TransactionGuid>" + transaction.Guid + "</TransactionGuid>")
@@ -406,6 +410,17 @@ namespace MPPA.Tests.Service
             GeneralSettings.AuthorizeCardValueTimeoutInSeconds = 1;
             using (var site = LoggedInSite())
             {
+                // a card transaction whose match code names no sale is refused, and starts no timer for the user's reservation
+                ReserveIndoor(false).Wait();
+                site.Send(new CardServiceRequest
+                {
+                    RequestType = CardRequestType.CardTransaction, RequestID = "19", WorkstationID = WorkstationId, CardAcceptorID = CardAcceptorId,
+                    POSData = new CardServiceRequestPOSData { POSTimeStamp = DateTime.UtcNow, TransactionMatchCode = "UNKNOWN" }
+                });
+                Refused(site.Receive<CardServiceResponse>(), "19", "194", "Transaction matching failed");
+                Thread.Sleep(2000);
+                Assert.Equal("INDOOR_RESERVED", ActiveTransaction().Status);
+
                 foreach (var thirdParty in new[] { false, true })
                 {
                     var requestId = thirdParty ? "21" : "20";

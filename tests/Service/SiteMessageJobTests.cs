@@ -86,10 +86,12 @@ namespace MPPA.Tests.Service
         [Fact]
         public void AuthorizeMileageCard_from_the_mobile_app_waits_for_the_sites_MobileAuth_and_is_refused_while_the_site_is_logged_off()
         {
-            Db.Add(UsersTransaction("PUMP_RESERVED"));
             string parameters = "<userID>" + user.Id + "</userID>";
             try
             {
+                // the user has no transaction
+                Assert.Equal("failure 1034", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
+                Db.Add(UsersTransaction("PUMP_RESERVED"));
                 Assert.Equal("failure 1011", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
 
                 using (var site = LoggedInSite())
@@ -101,11 +103,21 @@ namespace MPPA.Tests.Service
                     Assert.False(AuthorizeMileageTimeoutTimerPool._timerPool.ContainsKey(user.Id));
                     Assert.Equal("PUMP_RESERVED", ActiveTransaction().Status);
                     NothingElseSent(site);
+
+                    // a card with PIN: the server waits for the PIN as long as for a card value
+                    using (var db = new MPPAEntities())
+                    {
+                        db.Cards.Single().RequestPIN = true;
+                        db.SaveChanges();
+                    }
+                    Assert.Equal("success 000", Status(SiteSocketTests.SoapAsync("AuthorizeMileageCard", parameters).Result));
+                    Assert.True(AuthorizeMileageTimeoutTimerPool._timerPool.ContainsKey(user.Id));
                 }
             }
             finally
             {
                 OPTReservePumpTimeoutTimerPool.RemoveElement(user.Id);
+                AuthorizeMileageTimeoutTimerPool.RemoveElement(user.Id);
             }
         }
 
@@ -115,10 +127,12 @@ namespace MPPA.Tests.Service
             var transaction = new Transaction { Guid = Guid.NewGuid(), UserId = user.Id, MobileAuthRequestID = 50, Status = "SUCCEEDED", TotalAmount = 42.37m, Currency = "CHF" };
             var waiting = UsersTransaction("WAITING_FOR_POST_PAYMENT", transaction);
             waiting.IsPostPayment = true;
-            Db.Add(transaction, waiting);
             string parameters = "<userGuid>" + user.Id + "</userGuid><PIN></PIN><mileage>12346</mileage>";
             try
             {
+                // without a transaction of the user nothing is sent
+                Assert.Equal("failure 1029", Status(SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters).Result));
+                Db.Add(transaction, waiting);
                 LoggedOffSite();
                 Assert.Equal("failure 1029", Status(SiteSocketTests.SoapAsync("AuthorizePostPayment", parameters).Result));
                 Assert.Equal(new object[] { "WAITING_FOR_POST_PAYMENT", 50 }, new object[] { ActiveTransaction().Status, ActiveTransaction().MobileAuthRequestID });
@@ -159,7 +173,7 @@ namespace MPPA.Tests.Service
             }
         }
 
-        // its PIN is fixed ("1234"), made into the PIN block by the native HECMethodsPool
+        // the call carries no PIN: none is sent with the user's card
         [Fact]
         public void CreateCardServiceRequest_from_the_mobile_app_sends_the_site_a_MobileAuth_for_the_card_answers_the_sites_grant_and_refuses_a_second_call_meanwhile()
         {
@@ -173,6 +187,7 @@ namespace MPPA.Tests.Service
                 var mobileAuth = site.Receive<UnsolicitedRequest>();
                 Assert.Equal(new object[] { UnsolicitedRequestType.MobileAuth, "1", "7001230000000017", "FLEET" },
                     new object[] { mobileAuth.RequestType, mobileAuth.POSData.PumpNumber, mobileAuth.CardValues[0].CardID, mobileAuth.CardValues[0].CardCircuit });
+                Assert.Equal("", ActiveTransaction().EncryptedPIN);
                 Assert.Equal("failure 1029", Status(SiteSocketTests.Soap("CreateCardServiceRequest", "<userID>" + user.Id + "</userID>")));
 
                 Grant(site, mobileAuth, null);

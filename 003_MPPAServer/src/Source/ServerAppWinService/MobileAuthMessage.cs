@@ -340,7 +340,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     {
                         var pspMandatorConfig = new FunctionClass(new MPPAEntities()).GetFunctions(user.MandatorGuid).Where(x => x.Name == "ConfigurePricesForPSP").FirstOrDefault();
 
-                        if(pspMandatorConfig.IsSelected)
+                        if(pspMandatorConfig != null && pspMandatorConfig.IsSelected)
                         {
                             if (uniquePriceList != null)
                             {
@@ -858,13 +858,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     if (weatGoodsGroupRestrictions != null)
                     {
 
-                        tender.ProductRestrictions = new ProductRestrictionType[weatGoodsGroupRestrictions.allowedGoodsGroupCode.Count];
-                        int i = 0;
+                        var productRestrictions = new List<ProductRestrictionType>();
 
                         foreach (string goodGroup in weatGoodsGroupRestrictions.allowedGoodsGroupCode)
                         {
-                            var item = new ProductRestrictionType();
-
                             var pump = entities.Pumps.Where(p => p.TerminalGuid == ter.Guid && p.PumpNumber == pumpNumber)?.FirstOrDefault();
 
                             if(pump != null)
@@ -877,12 +874,15 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
 
                                     if(prod != null)
                                     {
+                                        var item = new ProductRestrictionType();
                                         item.RestrictionCodes = prod.ProductCode;
-                                        tender.ProductRestrictions[i++] = item;
+                                        productRestrictions.Add(item);
                                     }
                                 }
                             }
                         }
+
+                        tender.ProductRestrictions = productRestrictions.ToArray();
                     }
 
                     this.UnsolicitedRequest.Tender = tender;
@@ -1115,11 +1115,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                             Log.Socket.Debug("Overall result of Mobile Auth response is 'Failure'.");
 
                             //PIN error scenario
-                            if (this.UnsolicitedResponse.POSData.UnsolicitedActionCode == "117")
+                            if (this.UnsolicitedResponse.POSData?.UnsolicitedActionCode == "117")
                             {
                                 Log.Socket.Debug(string.Format("Incorrect PIN for CardAcceptorID = {0} and WorkstationId = {1}.", this.UnsolicitedResponse.CardAcceptorID, this.UnsolicitedResponse.WorkstationID));
                                 responseStatus.Status = ResponseStatusEnum.failure;
-                                responseStatus.Code = this.UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                responseStatus.Code = this.UnsolicitedResponse.POSData?.UnsolicitedActionCode;
 
                                 activeTransaction.Status = TransactionStatusEnum.PUMP_RESERVED.ToString();
                                 activeTransaction.MobileAuthRequestID = null;
@@ -1149,7 +1149,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 Log.Socket.Debug(string.Format("Canceling transaction for CardAcceptorID = {0} and WorkstationId = {1}...", this.UnsolicitedResponse.CardAcceptorID, this.UnsolicitedResponse.WorkstationID));
                                 responseStatus.Status = ResponseStatusEnum.failure;
 
-                                responseStatus.Code = this.UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                responseStatus.Code = this.UnsolicitedResponse.POSData?.UnsolicitedActionCode;
 
                                 if (!string.IsNullOrEmpty(activeTransaction.UserId))
                                 {

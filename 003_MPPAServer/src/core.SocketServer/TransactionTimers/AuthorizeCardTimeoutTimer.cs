@@ -27,6 +27,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             _userId = userId;
             _timer = new System.Timers.Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimedOut);
         }
 
@@ -54,9 +55,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
 
-            CarEWalletToken result = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content.ToString());
-            var returnurl = result.access_token;
+            CarEWalletToken result = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
+            var returnurl = result?.access_token;
             return returnurl;
 
         }
@@ -202,7 +205,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             else
             {
                 Log.Socket.Debug(string.Format("There aready is an existing timer in the pool for transaction of User: {0}", userID));
-                timer.Update(timeout);
+                UpdateTimer(userID, timeout);
             }
 
         }

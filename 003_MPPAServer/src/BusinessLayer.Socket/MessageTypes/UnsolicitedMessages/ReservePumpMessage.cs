@@ -260,7 +260,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                         activeTransaction.ReservePumpResponseTime = DateTime.UtcNow;
                                         activeTransaction.LastMessageTime = activeTransaction.ReservePumpResponseTime;
 
-                                        if (activeTransaction.IsPostPayment != null)
+                                        if (activeTransaction.IsPostPayment == true)
                                         {
                                             if (activeTransaction.IsPostPayment.Value)
                                                 activeTransaction.Status = TransactionStatusEnum.WAITING_FOR_POST_PAYMENT_AUTH.ToString();
@@ -388,7 +388,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                         AuthorizeMileageTimeoutTimerPool.RemoveElement(activeTransaction.UserId);
                                         AuthorizeIndoorTimeoutTimerPool.RemoveElement(activeTransaction.UserId);
                                         ResponseStatus.Status = ResponseStatusEnum.failure;
-                                        ResponseStatus.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                        ResponseStatus.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                         var pumpNumber = activeTransaction.PumpNumber.ToString();
                                         ReservePumpRequests.SetResult(activeTransaction.UserId, activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, pumpNumber, ResponseStatus);
 
@@ -398,7 +398,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                     else
                                     {
                                         ResponseStatus.Status = ResponseStatusEnum.failure;
-                                        ResponseStatus.Code = UnsolicitedResponse.POSData.UnsolicitedActionCode;
+                                        ResponseStatus.Code = UnsolicitedResponse.POSData?.UnsolicitedActionCode;
                                         var pumpNumber = activeTransaction.PumpNumber.ToString();
                                         AcquirePumpRequests.SetResult(activeTransaction.CardAcceptorID, activeTransaction.WorkstationID, pumpNumber, ResponseStatus);
 

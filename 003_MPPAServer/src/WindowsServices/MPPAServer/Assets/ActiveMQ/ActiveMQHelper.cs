@@ -45,8 +45,10 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
             var token = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
-            return token.access_token;
+            return token?.access_token;
         }
         public CarEWalletStartStopTransactionResponse CarEWalletStartTransaction(CarEWalletStartTransactionModel model)
         {
@@ -823,10 +825,10 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
             ProcessInfo.RedirectStandardOutput = true;
 
             process = Process.Start(ProcessInfo);
-            process.WaitForExit();
-
+            Task<string> errorTask = process.StandardError.ReadToEndAsync();
             string result = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            string error = errorTask.Result;
 
             ExitCode = process.ExitCode;
 

@@ -55,6 +55,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             _userId = userId;
             _timer = new Timer();
             _timer.Enabled = false;
+            _timer.AutoReset = false;
             _timer.Elapsed += new ElapsedEventHandler(OnTimedOut);
         }
 
@@ -88,10 +89,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
             request.AddParameter("scope", GeneralSettings.CeWScope);
             request.AddParameter("grant_type", "client_credentials");
             IRestResponse response = client.Execute(request);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(response.Content))
+                return null;
 
             CarEWalletToken responseDes = Newtonsoft.Json.JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
 
-            return responseDes.access_token;
+            return responseDes?.access_token;
         }
 
         public IRestResponse ConfirmStartDeniedPostMethod(string URL, string businessTransactionID, string status, string code, string description)
@@ -156,7 +159,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
                                 Log.Socket.Debug("CarEWallet could not deserialize the JSON " + "OPTReservePumpTimeoutTimer" + deserializeEx.Message);
                             }
 
-                            if (statusCode == "OK" && deserializedResponse.actions.confirm_start == null)
+                            if (statusCode == "OK" && deserializedResponse != null && deserializedResponse.actions != null && deserializedResponse.actions.confirm_start == null)
                             {
                                 IRestResponse Wresponse = ConfirmStartDeniedPostMethod(GeneralSettings.CeWConfirmStartURL, transaction.CeWTransactionID, "DENIED", "1050", "AbortedByTimer");
                                 string StatusCode = Wresponse.StatusCode.ToString();
