@@ -1,4 +1,0 @@
-namespace com.selvenex.services.mppa.businessLayer.CAT.V080
-{
-
-}
