@@ -10,11 +10,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
         public static void AddElement(string userID, int timeout)
         {
 
-            AuthorizeIndoorTimeoutTimer profilingTimer = new AuthorizeIndoorTimeoutTimer(userID);
+            AuthorizeIndoorTimeoutTimer timer = new AuthorizeIndoorTimeoutTimer(userID);
 
-            if (_timerPool.TryAdd(userID, profilingTimer))
+            if (_timerPool.TryAdd(userID, timer))
             {
-                profilingTimer.Start(timeout);
+                timer.Start(timeout);
             }
             else
             {
@@ -25,10 +25,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static void UpdateTimer(string userID, int timeout)
         {
-            AuthorizeIndoorTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            AuthorizeIndoorTimeoutTimer timer;
+            if (_timerPool.TryGetValue(userID, out timer))
             {
-                profilingTimer.Update(timeout);
+                timer.Update(timeout);
             }
             else
                 Assets.Log.Socket.Debug($"No timer could be found in the pool for transaction  of User: {userID}");
@@ -36,11 +36,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static bool RemoveElement(string userID)
         {
-            AuthorizeIndoorTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            AuthorizeIndoorTimeoutTimer timer;
+            if (_timerPool.TryGetValue(userID, out timer))
             {
-                profilingTimer.Stop();
-                return _timerPool.TryRemove(userID, out profilingTimer);
+                timer.Stop();
+                return _timerPool.TryRemove(userID, out timer);
 
             }
 

@@ -10,11 +10,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
         public static void AddElement(string userID, int timeout)
         {
 
-            AuthorizeMileageTimeoutTimer profilingTimer = new AuthorizeMileageTimeoutTimer(userID);
+            AuthorizeMileageTimeoutTimer timer = new AuthorizeMileageTimeoutTimer(userID);
 
-            if (_timerPool.TryAdd(userID, profilingTimer))
+            if (_timerPool.TryAdd(userID, timer))
             {
-                profilingTimer.Start(timeout);
+                timer.Start(timeout);
             }
             else
             {
@@ -25,10 +25,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static void UpdateTimer(string userID, int timeout)
         {
-            AuthorizeMileageTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            AuthorizeMileageTimeoutTimer timer;
+            if (_timerPool.TryGetValue(userID, out timer))
             {
-                profilingTimer.Update(timeout);
+                timer.Update(timeout);
             }
             else
                 Assets.Log.Socket.Debug($"No timer could be found in the pool for transaction of User {userID}");
@@ -36,11 +36,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static bool RemoveElement(string userID)
         {
-            AuthorizeMileageTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(userID, out profilingTimer))
+            AuthorizeMileageTimeoutTimer timer;
+            if (_timerPool.TryGetValue(userID, out timer))
             {
-                profilingTimer.Stop();
-                return _timerPool.TryRemove(userID, out profilingTimer);
+                timer.Stop();
+                return _timerPool.TryRemove(userID, out timer);
 
             }
 

@@ -10,11 +10,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
         public static void AddElement(string CardAcceptorId, string WorkstationId, int timeout)
         {
 
-            BlikAuthIndoorTimeoutTimer profilingTimer = new BlikAuthIndoorTimeoutTimer(CardAcceptorId, WorkstationId);
+            BlikAuthIndoorTimeoutTimer timer = new BlikAuthIndoorTimeoutTimer(CardAcceptorId, WorkstationId);
 
-            if (_timerPool.TryAdd(WorkstationId, profilingTimer))
+            if (_timerPool.TryAdd(WorkstationId, timer))
             {
-                profilingTimer.Start(timeout);
+                timer.Start(timeout);
             }
             else
             {
@@ -25,10 +25,10 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static void UpdateTimer(string WorkstationId, int timeout)
         {
-            BlikAuthIndoorTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(WorkstationId, out profilingTimer))
+            BlikAuthIndoorTimeoutTimer timer;
+            if (_timerPool.TryGetValue(WorkstationId, out timer))
             {
-                profilingTimer.Update(timeout);
+                timer.Update(timeout);
             }
             else
                 businessLayer.Assets.Log.Socket.Debug($"No timer could be found in the pool for transaction  of WorkstationId: {WorkstationId}");
@@ -36,11 +36,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static bool RemoveElement(string WorkstationId)
         {
-            BlikAuthIndoorTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(WorkstationId, out profilingTimer))
+            BlikAuthIndoorTimeoutTimer timer;
+            if (_timerPool.TryGetValue(WorkstationId, out timer))
             {
-                profilingTimer.Stop();
-                return _timerPool.TryRemove(WorkstationId, out profilingTimer);
+                timer.Stop();
+                return _timerPool.TryRemove(WorkstationId, out timer);
 
             }
 

@@ -10,28 +10,28 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
         public static void AddElement(string cardAcceptorId, string thirdParty, int timeout)
         {
 
-            CardTransactionThirdPartyTimeoutTimer profilingTimer = new CardTransactionThirdPartyTimeoutTimer(cardAcceptorId, thirdParty);
+            CardTransactionThirdPartyTimeoutTimer timer = new CardTransactionThirdPartyTimeoutTimer(cardAcceptorId, thirdParty);
 
-            if (_timerPool.TryAdd(cardAcceptorId, profilingTimer))
+            if (_timerPool.TryAdd(cardAcceptorId, timer))
             {
-                profilingTimer.Start(timeout);
+                timer.Start(timeout);
             }
             else
             {
                 businessLayer.Assets.Log.Socket.Debug($"There aready is an existing timer in the pool for transaction with CardAcceptorId: {cardAcceptorId}");
-                if (_timerPool.TryGetValue(cardAcceptorId, out profilingTimer))
+                if (_timerPool.TryGetValue(cardAcceptorId, out timer))
                 {
-                    profilingTimer.Update(timeout);
+                    timer.Update(timeout);
                 }
             }
         }
 
         public static void UpdateTimer(string cardAcceptorId, string thirdParty, int timeout)
         {
-            CardTransactionThirdPartyTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(cardAcceptorId, out profilingTimer))
+            CardTransactionThirdPartyTimeoutTimer timer;
+            if (_timerPool.TryGetValue(cardAcceptorId, out timer))
             {
-                profilingTimer.Update(timeout);
+                timer.Update(timeout);
             }
             else
                 businessLayer.Assets.Log.Socket.Debug($"No timer could be found in the pool for transaction with CardAcceptorId: {cardAcceptorId}");
@@ -39,11 +39,11 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
 
         public static bool RemoveElement(string cardAcceptorId, string thirdParty)
         {
-            CardTransactionThirdPartyTimeoutTimer profilingTimer;
-            if (_timerPool.TryGetValue(cardAcceptorId, out profilingTimer))
+            CardTransactionThirdPartyTimeoutTimer timer;
+            if (_timerPool.TryGetValue(cardAcceptorId, out timer))
             {
-                profilingTimer.Stop();
-                return _timerPool.TryRemove(cardAcceptorId, out profilingTimer);
+                timer.Stop();
+                return _timerPool.TryRemove(cardAcceptorId, out timer);
 
             }
 
