@@ -29,7 +29,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!ReservePumpRequests.AddElement(request))
                 {
                     ReservePumpRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1021.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
                 ReservePumpService reservePumpService = new ReservePumpService();
@@ -74,7 +74,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     Log.Socket.Debug(string.Format("ReservePump timeout expired for station with cardAcceptorID = {0} and workstationID = {1} and pump {2} ",
                                                 cardAcceptorID, workstationID, pumpID));
                     reservePumpService.AbortTransaction(userID);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1020.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
 
 
@@ -83,7 +83,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 ReservePumpRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.ReservePumpWCFServiceError.ToString()) + ex);
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1016.ToString() };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.ReservePumpWCFServiceError).ToString() };
             }
         }
         public async Task<ResponseStatus> ReservePumpAcq(string cardAcceptorID, string workstationID, int pumpID, string Correlation_ID, string ThirdParty)
@@ -98,7 +98,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!AcquirePumpRequests.AddElement(request))
                 {
                     AcquirePumpRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1021.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
                 ReservePumpService reservePumpService = new ReservePumpService();
                 reservePumpService.InitiateSMARequest(cardAcceptorID, workstationID, pumpID.ToString(), Correlation_ID, true, ThirdParty);
@@ -118,7 +118,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     Log.Socket.Debug(string.Format("ReservePump timeout expired for station with cardAcceptorID = {0} and workstationID = {1} and pump {2} ", 
                                                 cardAcceptorID, workstationID, pumpID));
                     reservePumpService.AbortTransaction(cardAcceptorID, workstationID, pumpID);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1020.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
 
             }
@@ -126,7 +126,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 AcquirePumpRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.ReservePumpWCFServiceError.ToString()) + ex);
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1016.ToString() };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.ReservePumpWCFServiceError).ToString() };
             }
         }
 
@@ -197,7 +197,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!CardAuthorizationRequests.AddElement(request))
                 {
                     CardAuthorizationRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1021.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
                 MobileAuthService mobileAuthService = new MobileAuthService();
@@ -280,7 +280,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     {
                         Log.Socket.Debug(string.Format("MobileAuth timeout expired for userid = {0}", userID));
                         mobileAuthService.AbortTransaction(userID);
-                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1020.ToString() };
+                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                     }
                 }
                 catch (Exception ex)
@@ -295,7 +295,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 CardAuthorizationRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()) + ex);
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1017.ToString() };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString() };
             }
         }
 
@@ -312,7 +312,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!AcquirePumpRequests.AddElement(request))
                 {
                     AcquirePumpRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1021.ToString() };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
                 MobileAuthService mobileAuthService = new MobileAuthService();
@@ -361,7 +361,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     else
                     {
                         mobileAuthService.AbortTransaction(CardAcceptorID, WorkstationID, PumpNumber);
-                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1020.ToString() };
+                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                     }
                 }
                 catch (Exception ex)
@@ -376,7 +376,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             {
                 AcquirePumpRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()) + ex);
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = 1017.ToString() };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString() };
             }
         }
 

@@ -101,7 +101,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
 
                         return taskResult.Result;
                     }
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
                 catch (Exception)
                 {
@@ -181,7 +181,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
             }
             catch (Exception ex)
             {
@@ -210,7 +210,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
             }
             catch (Exception ex)
             {
@@ -391,7 +391,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
             }
             catch (Exception ex)
             {
@@ -414,7 +414,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!StartTransactionCeWRequest.AddElement(request))
                 {
                     StartTransactionCeWRequest.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
 
@@ -450,7 +450,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     ActiveMQHelper.carEWalletSimulator = true;
                     Log.Socket.Debug(string.Format("StartCarEWalletTransaction timeout expired for station with pPOIID = {0} and workstationID = {1} and pump number{2} ", ppoi_id, workStationId, pump_nr));
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
             }
             catch (Exception ex)
@@ -473,7 +473,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!CarEWalletAuthCardRequest.AddElement(request))
                 {
                     CarEWalletAuthCardRequest.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
                 ResponseStatus response = new ResponseStatus();
@@ -488,7 +488,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     return taskResult.Result;
                 }
-                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
             }
             catch (Exception ex)
             {

@@ -1080,7 +1080,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 ExceptionHelper.LogDbEntityValidationException(dbEx);
 
                                 responseStatus.Status = ResponseStatusEnum.failure;
-                                responseStatus.Code = 1009.ToString();
+                                responseStatus.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
 
                                 if (!string.IsNullOrEmpty(activeTransaction.UserId))
                                 {
@@ -1097,7 +1097,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                             {
                                 Log.Socket.Error(string.Format("[{0}] Error saving transaction details in db: ", ServerErrorCodes.ErrorSavingResponseFromSMA.ToString()) + ex);
                                 responseStatus.Status = ResponseStatusEnum.failure;
-                                responseStatus.Code = 1009.ToString();
+                                responseStatus.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
 
                                 if (!string.IsNullOrEmpty(activeTransaction.UserId))
                                 {
@@ -1211,7 +1211,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         Log.Socket.Debug(string.Format("[{0}] The operation failed because the SMA was not found in the SMA Pool.", ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
 
                         responseStatus.Status = ResponseStatusEnum.failure;
-                        responseStatus.Code = 1013.ToString();
+                        responseStatus.Code = ((int)ServerErrorCodes.SMANotFoundInSMAPool).ToString();
 
                         if (!string.IsNullOrEmpty(activeTransaction.UserId))
                         {

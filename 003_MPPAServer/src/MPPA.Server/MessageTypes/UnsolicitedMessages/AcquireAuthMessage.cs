@@ -196,7 +196,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 ExceptionHelper.LogDbEntityValidationException(ex);
 
                                 clientResult.Status = ResponseStatusEnum.failure;
-                                clientResult.Code = "1009";
+                                clientResult.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
 
                                 CardAuthorizationRequests.SetResult(savedData.UserId, clientResult);
                                 CarEWalletAuthCardRequest.SetResult(savedData.UserId, clientResult);
@@ -208,7 +208,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                     ex);
 
                                 clientResult.Status = ResponseStatusEnum.failure;
-                                clientResult.Code = "1009";
+                                clientResult.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
 
                                 CardAuthorizationRequests.SetResult(savedData.UserId, clientResult);
                                 CarEWalletAuthCardRequest.SetResult(savedData.UserId, clientResult);
@@ -266,7 +266,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                             $"[{ServerErrorCodes.SMANotFoundInSMAPool.ToString()}] The operation failed because the SMA was not found in the SMA Pool.");
 
                         clientResult.Status = ResponseStatusEnum.failure;
-                        clientResult.Code = "1013";
+                        clientResult.Code = ((int)ServerErrorCodes.SMANotFoundInSMAPool).ToString();
 
                         CardAuthorizationRequests.SetResult(savedData.UserId, clientResult);
                         CarEWalletAuthCardRequest.SetResult(savedData.UserId, clientResult);

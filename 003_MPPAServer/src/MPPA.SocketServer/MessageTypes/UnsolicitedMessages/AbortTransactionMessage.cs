@@ -188,7 +188,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         {
                             Log.Socket.Debug($"[{ServerErrorCodes.SMANotFoundInSMAPool.ToString()}] The operation failed because the SMA was not found in SMA pool");
                             responseStatus.Status = ResponseStatusEnum.failure;
-                            responseStatus.Code = "1013";
+                            responseStatus.Code = ((int)ServerErrorCodes.SMANotFoundInSMAPool).ToString();
 
                             //Save the result in the database
                             if (activeTransaction.UserId != null)
@@ -245,7 +245,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                                 Log.Socket.Error($"[{ServerErrorCodes.ErrorSavingResponseFromSMA.ToString()}] Could not save AbortTransaction Response: " + ex);
 
                                 responseStatus.Status = ResponseStatusEnum.failure;
-                                responseStatus.Code = "1009";
+                                responseStatus.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
                                 if (activeTransaction.UserId != null)
                                 {
                                     AbortTransactionRequests.SetResult(activeTransaction.UserId, responseStatus);

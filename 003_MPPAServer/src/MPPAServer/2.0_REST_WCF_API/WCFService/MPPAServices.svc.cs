@@ -31,7 +31,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!ClientRequestsHelpers.CardAuthorizationRequests.AddElement(request))
                 {
                     ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
-                    return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
                 MobileAuthService mobileAuthService = new MobileAuthService();
                 PINConverter pinConverter = new PINConverter();
@@ -47,7 +47,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
                     bool resultRemove = ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
-                    return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1024" };
+                    return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.ErrorEncryptingPIN).ToString() };
                 }
                 try
                 {
@@ -180,7 +180,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
                 ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
                 Log.Socket.Error(String.Format("[{0}] - ", ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()) + ex);
-                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1017" };
+                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString() };
             }
             AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
             return new ResponseStatus() { Status = ResponseStatusEnum.success, Code = "000" };

@@ -156,7 +156,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     // stop waiting to start authorization
                     CeWWaitingForAuthorizationRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
 
                 ResponseStatus response = new ResponseStatus();
@@ -173,7 +173,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 }
                 else
                 {
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
             }
             catch (Exception ex)
@@ -181,7 +181,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 // log error
                 Log.Socket.Error($"[{ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()}] - " + ex);
 
-                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1017" };
+                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString() };
             }
         }
 
@@ -201,7 +201,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 if (!CeWCardAuthorizationRequests.AddElement(request))
                 {
                     CeWCardAuthorizationRequests.RemoveElement(request);
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
                 
                 ResponseStatus response2 = new ResponseStatus();
@@ -225,14 +225,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 }
                 else
                 {
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                 }
             }
             catch (Exception ex)
             {
                 // log error
                 Log.Socket.Error($"[{ServerErrorCodes.AuthorizeCardPumpWCFServiceError.ToString()}] - " + ex);
-                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = "1017" };
+                return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString() };
             }
         }
 
@@ -253,7 +253,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     CeWAbortTransactionMobileRequests.RemoveElement(request);
 
-                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1021" };
+                    return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.RequestAlreadyExists).ToString() };
                 }
                 else
                 {
@@ -273,7 +273,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                     }
                     else
                     {
-                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = "1020" };
+                        return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.Timeout).ToString() };
                     }
 
                 }

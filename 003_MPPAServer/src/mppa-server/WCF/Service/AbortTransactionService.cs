@@ -138,7 +138,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                         if(card == null && !sessionClass.IsPSPSession(userId))
                         {
                             Log.Socket.Debug(string.Format("[{0}] User with Id {1} has no card assigned.", SocketServer.SmaPool.ServerErrorCodes.UserHasNoCard.ToString(), userId));
-                            responseStatus.Code = 1001.ToString();
+                            responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.UserHasNoCard).ToString();
                             AbortTransactionRequests.SetResult(userId, responseStatus);
                             return;
                         }
@@ -155,7 +155,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 if (!terminal.IsLoggedIn)
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal is not logged in.", SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer.ToString()));
-                                    responseStatus.Code = 1011.ToString();
+                                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer).ToString();
                                     AbortTransactionRequests.SetResult(userId, responseStatus);
                                     return;
                                 }
@@ -180,7 +180,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                         DisconnectTerminal disconnectTerminal = new DisconnectTerminal(cardAcceptorID, workstationID);
                                         disconnectTerminal.LogoffTerminal();
                                         Log.Socket.Debug(string.Format("[{0}] There was an error when sending the AbortTransaction message to client: ", SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA.ToString()) + ex);
-                                        responseStatus.Code = 1005.ToString();
+                                        responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA).ToString();
                                         AbortTransactionRequests.SetResult(userId, responseStatus);
                                     }
                                 }
@@ -188,21 +188,21 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 else
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the SMA was not found in SMA pool", SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
-                                    responseStatus.Code = 1013.ToString();
+                                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool).ToString();
                                     AbortTransactionRequests.SetResult(userId, responseStatus);
                                 }
                             }
                             else
                             {
                                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the pump {1} does not exist at this terminal.", SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer.ToString(), pumpNumberInt));
-                                responseStatus.Code = 1010.ToString();
+                                responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer).ToString();
                                 AbortTransactionRequests.SetResult(userId, responseStatus);
                             }
                         }
                         else //Terminal not found
                         {
                             Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal does not exist in database.", SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound.ToString()));
-                            responseStatus.Code = 1003.ToString();
+                            responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound).ToString();
                             AbortTransactionRequests.SetResult(userId, responseStatus);
                         }
                     }
@@ -210,14 +210,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug(string.Format("[{0}] An error has ocurred and the action could not be finalized: ", SocketServer.SmaPool.ServerErrorCodes.ReservePumpError.ToString()) + ex);
-                    responseStatus.Code = 1006.ToString();
+                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.ReservePumpError).ToString();
                     AbortTransactionRequests.SetResult(userId, responseStatus);
                 }
             }
             else
             {
                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the parameter pump number ({1}) could not be parsed to Int32.", SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError.ToString(), pumpNumber));
-                responseStatus.Code = 1007.ToString();
+                responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError).ToString();
                 AbortTransactionRequests.SetResult(userId, responseStatus);
             }
         }
@@ -254,7 +254,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 if (!terminal.IsLoggedIn)
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal is not logged in.", SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer.ToString()));
-                                    responseStatus.Code = 1011.ToString();
+                                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.LoggedOutServer).ToString();
                                     AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                     return;
                                 }
@@ -279,7 +279,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                         DisconnectTerminal disconnectTerminal = new DisconnectTerminal(cardAcceptorID, workstationID);
                                         disconnectTerminal.LogoffTerminal();
                                         Log.Socket.Debug(string.Format("[{0}] There was an error when sending the AbortTransaction message to client: ", SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA.ToString()) + ex);
-                                        responseStatus.Code = 1005.ToString();
+                                        responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.ErrorSendingRequestToSMA).ToString();
                                         AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                     }
                                 }
@@ -287,21 +287,21 @@ namespace com.selvenex.services.mppa.core.WCFServices
                                 else
                                 {
                                     Log.Socket.Debug(string.Format("[{0}] The operation failed because the SMA was not found in SMA pool", SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
-                                    responseStatus.Code = 1013.ToString();
+                                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.SMANotFoundInSMAPool).ToString();
                                     AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                                 }
                             }
                             else
                             {
                                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the pump {1} does not exist at this terminal.", SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer.ToString(), pumpNumberInt));
-                                responseStatus.Code = 1010.ToString();
+                                responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.UnknownPumpServer).ToString();
                                 AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                             }
                         }
                         else //Terminal not found
                         {
                             Log.Socket.Debug(string.Format("[{0}] The operation failed because the terminal does not exist in database.", SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound.ToString()));
-                            responseStatus.Code = 1003.ToString();
+                            responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.TerminalNotFound).ToString();
                             AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                         }
                     }
@@ -309,14 +309,14 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug(string.Format("[{0}] An error has ocurred and the action could not be finalized: ", SocketServer.SmaPool.ServerErrorCodes.ReservePumpError.ToString()) + ex);
-                    responseStatus.Code = 1006.ToString();
+                    responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.ReservePumpError).ToString();
                     AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
                 }
             }
             else
             {
                 Log.Socket.Debug(string.Format("[{0}] The operation failed because the parameter pump number ({1}) could not be parsed to Int32.", SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError.ToString(), pumpNumber));
-                responseStatus.Code = 1007.ToString();
+                responseStatus.Code = ((int)SocketServer.SmaPool.ServerErrorCodes.PumpNumberParsingError).ToString();
                 AbortTransactionRequests.SetResult(cardAcceptorID, workstationID, pumpNumber, responseStatus);
             }
         }

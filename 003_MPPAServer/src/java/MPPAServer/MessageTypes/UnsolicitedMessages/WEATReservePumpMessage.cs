@@ -160,7 +160,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                     {
                         Log.Socket.Debug(String.Format("[{0}] The operation failed because the SMA was not found in SMA pool", ServerErrorCodes.SMANotFoundInSMAPool.ToString()));
                         response.Status = ResponseStatusEnum.failure;
-                        response.Code = 1013.ToString();
+                        response.Code = ((int)ServerErrorCodes.SMANotFoundInSMAPool).ToString();
                         WEATReservePumpRequests.SetResult(transaction.CardAcceptorID, transaction.PumpNumber.ToString(), response);
                         return;
                     }
@@ -187,7 +187,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.MessageTypes.UnsolicitedM
                         {
                             Log.Socket.Error(string.Format("[{0}] Could not save ReservePump Response: ", ServerErrorCodes.ErrorSavingResponseFromSMA.ToString()) + e);
                             response.Status = ResponseStatusEnum.failure;
-                            response.Code = 1009.ToString();
+                            response.Code = ((int)ServerErrorCodes.ErrorSavingResponseFromSMA).ToString();
                             WEATReservePumpRequests.SetResult(transaction.CardAcceptorID, transaction.PumpNumber.ToString(), response);
                         }
                     }
