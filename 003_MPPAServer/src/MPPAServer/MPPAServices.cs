@@ -50,7 +50,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception e)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + e.ToString());
-                    var result = CardAuthorizationRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
                     return new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.ClientPublicKeyInvalid).ToString() };
                 }
 

@@ -59,8 +59,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.TransactionTimers
                 return null;
 
             CarEWalletToken result = JsonConvert.DeserializeObject<CarEWalletToken>(response.Content);
-            var returnurl = result?.access_token;
-            return returnurl;
+            return result?.access_token;
 
         }
         

@@ -394,8 +394,7 @@ namespace com.selvenex.services.mppa.businessLayer.Models
 
         returnData.IsGlobalAdmin=_unitOfWork.AspNetRoleRepository.GetAll().Where(x=>x.Id==roleId).SingleOrDefault().IsGlobalAdmin;
         returnData.PermissionsModelList=allDataGroupped;
-        PermissionsWithGlobalAdmin returnList = returnData;
-        return returnList;
+        return returnData;
       }
 		#endregion
 	}

@@ -54,7 +54,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
-                    var tempUserRequestRemoved = CardAuthorizationRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
                     return new ResponseStatus()
                     {
                         Status = ResponseStatusEnum.failure,
@@ -205,7 +205,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     GlobalRequests.responseListGlobal.Remove(requestActive);
                     AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
-                    var tempUserRequestRemoved = CardAuthorizationRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
 
                     Log.Socket.Debug("Error on online payment: " + ex.Message);
                     return new ResponseStatus()
@@ -218,7 +218,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             catch (Exception ex)
             {
                 AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
-                var tempUserRequestRemoved = CardAuthorizationRequests.RemoveElement(request);
+                CardAuthorizationRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", (ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString()) + ex);
                 return new ResponseStatus()
                 {
@@ -268,7 +268,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
-                    var tempUserRequestRemoved = CardAuthorizationRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
                     return new ResponseStatus()
                     {
                         Status = ResponseStatusEnum.failure,
@@ -356,7 +356,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             }
             catch (Exception ex)
             {
-                var tempUserRequestRemoved = CardAuthorizationRequests.RemoveElement(request);
+                CardAuthorizationRequests.RemoveElement(request);
                 CarEWalletAuthCardRequest.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", (ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString()) + ex);
                 return new ResponseStatus()
@@ -418,7 +418,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 AuthorizeMileageTimeoutTimerPool.RemoveElement(userID);
                 AuthorizeIndoorTimeoutTimerPool.RemoveElement(userID);
 
-                var tempUserRequestRemoved = CardMileageAuthorizationRequests.RemoveElement(request);
+                CardMileageAuthorizationRequests.RemoveElement(request);
                 Log.Socket.Error(string.Format("[{0}] - ", (ServerErrorCodes.AuthorizeCardPumpWCFServiceError).ToString()) + ex);
                 return new ResponseStatus()
                 {

@@ -46,7 +46,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
-                    bool resultRemove = ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
+                    ClientRequestsHelpers.CardAuthorizationRequests.RemoveElement(request);
                     return new ResponseStatus() { Status = ResponseStatusEnum.failure, Code = ((int)ClientErrorCodes.ErrorEncryptingPIN).ToString() };
                 }
                 try

@@ -72,7 +72,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 catch (Exception ex)
                 {
                     Log.Socket.Debug("There was an error while trying to encrypt the pin: " + ex.ToString());
-                    var res = CardAuthorizationRequests.RemoveElement(request);
+                    CardAuthorizationRequests.RemoveElement(request);
 
                     return new ResponseStatus()
                     {
