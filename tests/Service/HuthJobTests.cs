@@ -86,6 +86,29 @@ namespace MPPA.Tests.Service
         }
 
         [Fact]
+        public void Sessions_started_at_once_at_two_stations_each_get_their_answer_and_the_users_payment_pays_the_fueling_of_the_users_station()
+        {
+            var user = new AspNetUser { Id = Guid.NewGuid().ToString(), UserName = "driver" };
+            var card = new Card { Guid = Guid.NewGuid(), PAN = "7077000012345678" };
+            Db.Add(new Terminal { Guid = Guid.NewGuid(), WorkstationID = "TS4" }, new Terminal { Guid = Guid.NewGuid(), WorkstationID = "TS5" }, user, card,
+                new AspNetUsers_Cards { Guid = Guid.NewGuid(), UserId = user.Id, CardGuid = card.Guid, IsDefault = true },
+                new Session { Guid = Guid.NewGuid(), UserGuid = user.Id, DeviceIMEI = "IMEI1", AID = "A0000001", IsPSP = false, CreationTime = DateTime.UtcNow, ExpirationTime = DateTime.UtcNow.AddHours(1) });
+            controller.AddStation("TS4", "token-4", 1);
+            controller.AddStation("TS5", "token-5", 1);
+            var indexNo = controller.Fuel("TS4", 1, "Diesel", 20.5m, 1.85m);
+            controller.Fuel("TS5", 1, "Super 95", 10m, 1.99m);
+
+            var session = SoapAsync("StartHuthSession", "<TSNumber>TS4</TSNumber><AuthToken>token-4</AuthToken><userId>" + user.Id + "</userId><pumpNumber>1</pumpNumber><preAuthAmount>50</preAuthAmount>");
+            var thirdParty = SoapAsync("StartHuthSessionForThirdParty", "<TSNumber>TS5</TSNumber><AuthToken>token-5</AuthToken><PumpNumber>1</PumpNumber><ThirdParty>ACME</ThirdParty>");
+            Assert.Equal(new[] { "success 000", "success 000" }, new[] { Status(session.Result), Status(thirdParty.Result) });
+
+            Assert.Equal("success 000", Status(Soap("SendHuthPayment", "<PumpNo>1</PumpNo><userId>" + user.Id + "</userId><PIN></PIN>")));
+            JToken answer;
+            var payment = Payment(out answer);
+            Assert.Equal(new[] { indexNo, card.PAN, "TS4" }, new[] { (string)payment["IndexNo"], (string)payment["PAN"], (string)answer["AuthData"]["TerminalID"] });
+        }
+
+        [Fact]
         public void The_controller_refuses_a_session_with_another_token_and_the_payment_without_session()
         {
             Db.Add(new Terminal { Guid = Guid.NewGuid(), WorkstationID = "TS3" });

@@ -7,6 +7,7 @@ using com.selvenex.services.mppa.datamodel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
@@ -19,29 +20,36 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
     /// <summary>
     /// Web socket client of the HUTH forecourt controller (GeneralSettings.HuthWebSocketUri).
     /// The session is opened with the TS number and the authentication token; the answers of the controller
-    /// complete the waiting HuthRequest of the current user (or TS number for a third party) and pump
+    /// complete the waiting HuthRequest of the user (or TS number for a third party) and pump that opened the session or paid
     /// </summary>
     public class HuthWebSocket
     {
         /// <summary>
-        /// The web socket to the forecourt controller
+        /// The session of each TS number
         /// </summary>
-        private static ClientWebSocket webSocket;
+        private static ConcurrentDictionary<string, HuthWebSocket> _sessions = new ConcurrentDictionary<string, HuthWebSocket>();
 
         /// <summary>
-        /// The user, pump and third party of the current request
+        /// The web socket of the session to the forecourt controller
         /// </summary>
-        private static string _user;
-        private static int _pump;
-        private static string _thirdParty;
+        private ClientWebSocket webSocket;
 
         /// <summary>
-        /// The last pump status sent by the forecourt controller
+        /// The user, pump and third party of the current request (each call its own; the session's messages see those of the call that opened it)
         /// </summary>
-        private static PumpStatus _pumpStatus;
+        private static AsyncLocal<string> _user = new AsyncLocal<string>();
+        private static AsyncLocal<int> _pump = new AsyncLocal<int>();
+        private static AsyncLocal<string> _thirdParty = new AsyncLocal<string>();
+
+        /// <summary>
+        /// The last pump status of the session's station, and the user (or TS number for a third party) whose payment waits at each pump
+        /// </summary>
+        private PumpStatus _pumpStatus;
+        private ConcurrentDictionary<int, string> _payers = new ConcurrentDictionary<int, string>();
 
         private string _sessionTSNumber;
         private string _authToken;
+        private string _sessionUser = _user.Value;
 
         public HuthWebSocket(string TSNumber, string AuthToken)
         {
@@ -51,17 +59,17 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
 
         public static void setUser(string user)
         {
-            _user = user;
+            _user.Value = user;
         }
 
         public static void setPump(int pump)
         {
-            _pump = pump;
+            _pump.Value = pump;
         }
 
         public static void setThirdParty(string thirdParty)
         {
-            _thirdParty = thirdParty;
+            _thirdParty.Value = thirdParty;
         }
 
         /// <summary>
@@ -71,6 +79,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         {
             ClientWebSocket currentWebSocket = new ClientWebSocket();
             webSocket = currentWebSocket;
+            _sessions[_sessionTSNumber] = this;
 
             await currentWebSocket.ConnectAsync(new Uri(GeneralSettings.HuthWebSocketUri), CancellationToken.None);
             Log.Socket.Info("HUTH - Connected to the WebSocket for TSNumber: " + _sessionTSNumber);
@@ -119,14 +128,16 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         }
 
         /// <summary>
-        /// Sends the payment of the last fueling of the pump with the card of the user
+        /// Sends the payment of the last fueling of the pump with the card of the user, in the session of the user's transaction (or the session the user opened)
         /// </summary>
         public static void SendPaymentIndoor(int pump, string userId, string encPIN)
         {
             MPPAEntities db = new MPPAEntities();
             var card = new CardClass(db).GetCardForUser(userId);
+            var TSNumber = db.TransactionActiveStatus.Where(t => t.UserId == userId).Select(t => t.WorkstationID).FirstOrDefault()
+                ?? _sessions.Values.Where(s => s._sessionUser == userId).Select(s => s._sessionTSNumber).FirstOrDefault();
 
-            SendPayment(pump, card.PAN);
+            _sessions[TSNumber].SendPayment(pump, card.PAN, userId);
         }
 
         /// <summary>
@@ -136,11 +147,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         {
             Log.Socket.Info("HUTH - Payment for the third party " + thirdParty + " at TSNumber " + TSNumber + " and pump " + pump);
 
-            SendPayment(pump, thirdParty);
+            _sessions[TSNumber].SendPayment(pump, thirdParty, TSNumber);
         }
 
-        private static void SendPayment(int pump, string pan)
+        private void SendPayment(int pump, string pan, string payer)
         {
+            _payers[pump] = payer;
             var fueling = _pumpStatus?.Pumps?.FirstOrDefault(p => p.PumpNo == pump)?.Fuelings?.OrderByDescending(f => f.Timestamp).FirstOrDefault();
 
             PaymentRequestModel request = new PaymentRequestModel
@@ -163,7 +175,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
         private void HandleMessage(string message)
         {
             JObject json = JObject.Parse(message);
-            string requestUser = _user ?? _sessionTSNumber;
+            string requestUser = _user.Value ?? _sessionTSNumber;
 
             if (json["SessionResponse"] != null)
             {
@@ -171,12 +183,12 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
 
                 if (sessionResponse.State == "OK")
                 {
-                    HuthRequest.SetResult(requestUser, _pump, new ResponseStatus { Status = ResponseStatusEnum.success });
+                    HuthRequest.SetResult(requestUser, _pump.Value, new ResponseStatus { Status = ResponseStatusEnum.success });
                 }
                 else
                 {
                     Log.Socket.Info("HUTH - Session failed: " + sessionResponse.Message);
-                    HuthRequest.SetResult(requestUser, _pump, new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.ServiceUnavailable).ToString() });
+                    HuthRequest.SetResult(requestUser, _pump.Value, new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ((int)ServerErrorCodes.ServiceUnavailable).ToString() });
                 }
             }
             else if (json["PumpStatus"] != null)
@@ -186,6 +198,7 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
             else if (json["PaymentResponse"] != null)
             {
                 PaymentResponse paymentResponse = json.ToObject<PaymentResponseModel>().PaymentResponse;
+                _payers.TryGetValue(paymentResponse.PumpNo, out requestUser);
 
                 if (paymentResponse.State == "OK")
                 {
@@ -193,13 +206,13 @@ namespace com.selvenex.services.mppa.core.SocketServer.SmaPool
                 }
                 else
                 {
-                    Log.Socket.Info("HUTH - Payment failed for " + _thirdParty + " pump " + paymentResponse.PumpNo + ": " + paymentResponse.Message);
+                    Log.Socket.Info("HUTH - Payment failed for " + _thirdParty.Value + " pump " + paymentResponse.PumpNo + ": " + paymentResponse.Message);
                     HuthRequest.SetResult(requestUser, paymentResponse.PumpNo, new ResponseStatus { Status = ResponseStatusEnum.failure, Code = ServerResponseCodesEnum.StartPaymentWSFailed.GetHashCode().ToString() });
                 }
             }
         }
 
-        private static async Task Send(string json)
+        private async Task Send(string json)
         {
             Log.Socket.Info("HUTH - Send: " + json);
             await webSocket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(json)), WebSocketMessageType.Text, true, CancellationToken.None);
