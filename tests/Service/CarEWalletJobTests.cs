@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using com.selvenex.services.mppa.core.Assets;
+using com.selvenex.services.mppa.core.Assets.ActiveMQ;
 using com.selvenex.services.mppa.core.Sockets.MessageTypes.CommonMessages;
 using com.selvenex.services.mppa.core.SocketServer.TransactionTimers;
 using com.selvenex.services.mppa.core.WCFServices.ClientRequestsHelpers;
@@ -126,6 +127,27 @@ namespace MPPA.Tests.Service
                     // the server now waits for the site's card financial advice (stopped here, it would time out)
                     Assert.True(TransactionTimeoutTimerPool.RemoveElement(transaction.Guid));
                 }
+            }
+        }
+
+        [Fact]
+        public void A_fuelling_started_at_the_car_while_the_app_starts_another_at_CarEWallet_is_authorised_at_the_site_as_one_the_car_started()
+        {
+            using (var site = SiteJobTests.LoggedInSite())
+            {
+                var id = carEWallet.StartFuelling("P1", CardAcceptorId, "V1", "1");
+                var reserve = site.Receive<UnsolicitedRequest>();
+                // the app's start at pump 2 (which the station lacks) has been answered by CarEWallet while the car's waits for the site's reservation
+                // (or is refused already, where an earlier test class's queue consumer took its message)
+                var start = SiteSocketTests.SoapAsync("StartCarEWalletTransaction", "<provider_id>P1</provider_id><ppoi_id>" + CardAcceptorId + "</ppoi_id><vehicle_id>V1</vehicle_id><pump_nr>2</pump_nr>");
+                Assert.True(ServiceFixture.Eventually(() => carEWallet.Transactions.Count == 2 && (!ActiveMQHelper.carEWalletSimulator || start.IsCompleted)));
+                SiteJobTests.Grant(site, reserve, "000");
+
+                var mobileAuth = site.Receive<UnsolicitedRequest>();
+                Assert.Equal(UnsolicitedRequestType.MobileAuth, mobileAuth.RequestType);
+                SiteJobTests.Grant(site, mobileAuth, null);
+                Assert.True(ServiceFixture.Eventually(() => (string)Details(id, "status") == "ACCEPTED"));
+                Assert.Equal("failure 1003", SiteJobTests.Status(start.Result));
             }
         }
 

@@ -68,7 +68,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
             }
         }
 
-        public static void SetResult(string provider_id, string ppoi_id, string vehicle_id, string pump_nr, ResponseStatus result)
+        public static bool SetResult(string provider_id, string ppoi_id, string vehicle_id, string pump_nr, ResponseStatus result)
         {
             lock (_objectLock)
             {
@@ -82,6 +82,7 @@ namespace com.selvenex.services.mppa.core.WCFServices
                 {
                     request.TaskCompletitionSource.SetResult(result);
                 }
+                return request != null;
             }
         }
     }

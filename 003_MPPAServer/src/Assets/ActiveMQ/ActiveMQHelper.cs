@@ -338,12 +338,13 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
                                             pushReservation.Code = reservePumpResponse.Result.Code;
                                             pushReservation.Status = reservePumpResponse.Result.Status;
 
-                                            StartTransactionCeWRequest.SetResult(JsonFile.provider_id, transactionDetails.site.ppoi_id, JsonFile.vehicle_id, JsonFile.pump_nr, pushReservation);
+                                            // a start that no StartCarEWalletTransaction of the app waits for was made at the car
+                                            bool startedAtTheCar = !StartTransactionCeWRequest.SetResult(JsonFile.provider_id, transactionDetails.site.ppoi_id, JsonFile.vehicle_id, JsonFile.pump_nr, pushReservation);
 
 
 
                                             if (reservePumpResponse.Result.Status == ResponseStatusEnum.success &&
-                                                carEWalletSimulator == true)
+                                                startedAtTheCar)
                                             {
                                                 Log.Socket.Debug($"CarEWallet: reserveRequest was {reservePumpResponse.Result.Status.ToString()}" + "CASE 1");
                                                 Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status}carEWalletSimulator = {carEWalletSimulator}");
@@ -472,7 +473,7 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
 
 
                                             else if (reservePumpResponse.Result.Status == ResponseStatusEnum.success &&
-                                              carEWalletSimulator == false)
+                                              !startedAtTheCar)
                                             {
                                                 Log.Socket.Debug("CarEwallet : CASE 8");
                                                 Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status} isSimulator = {carEWalletSimulator}");
