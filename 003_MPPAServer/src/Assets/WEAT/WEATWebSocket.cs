@@ -1942,7 +1942,7 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                     Log.Socket.Error($"WEAT - The transaction with Guid {transactionGuid} was not found");
                 }
 
-                //Verify the transaction at every 2 seconds
+                //Verify the transaction at every 2 seconds, until it succeeded or ended without payment
                 else if (transaction != null)
                 {
                     while (transaction.Status != "SUCCEEDED")
@@ -1951,6 +1951,11 @@ namespace com.selvenex.services.mppa.core.Assets.WEAT
                         
                         db = new MPPAEntities();
                         transaction = db.Transactions.Where(t => t.Guid == transactionGuid).FirstOrDefault();
+                        if (transaction == null || transaction.Status == TransactionStatusEnum.ABORTED.ToString())
+                        {
+                            Log.Socket.Error($"WEAT - The transaction with Guid {transactionGuid} was aborted or removed: no payment settlement is sent");
+                            return;
+                        }
                     }
 
                     WEATPaymentSettlementRequestModel paymentSettlement = new WEATPaymentSettlementRequestModel();
