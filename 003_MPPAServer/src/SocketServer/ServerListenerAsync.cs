@@ -29,6 +29,10 @@ namespace com.selvenex.services.mppa.core.SocketServer
 
     public class ServerListenerAsync : ServerAsync
     {
+        /// <summary>
+        /// The longest message (in bytes) that a header may announce
+        /// </summary>
+        private const int MaxMessageLength = 16 * 1024 * 1024;
 
         protected override async Task ListeningForMessagesSSL(TcpClient client, SslStream ssl)
         {
@@ -372,6 +376,11 @@ namespace com.selvenex.services.mppa.core.SocketServer
             XmlTools.ConvertToHostOrder(header);
 
             int contentLength = BitConverter.ToInt32(header, 0);
+            if (contentLength < 0 || contentLength > MaxMessageLength)
+            {
+                Logoff(socket);
+                throw new ReadingAsyncException("The header announces a message of " + contentLength + " bytes.");
+            }
 
             var message = new byte[contentLength];
             try
@@ -450,6 +459,11 @@ namespace com.selvenex.services.mppa.core.SocketServer
             XmlTools.ConvertToHostOrder(header);
 
             int contentLength = BitConverter.ToInt32(header, 0);
+            if (contentLength < 0 || contentLength > MaxMessageLength)
+            {
+                Logoff(socket);
+                throw new ReadingAsyncException("The header announces a message of " + contentLength + " bytes.");
+            }
 
             var message = new byte[contentLength];
             try
@@ -577,6 +591,8 @@ namespace com.selvenex.services.mppa.core.SocketServer
                             Array.Reverse(operationObject.Buffer);
 
                         operationObject.MessageLength = BitConverter.ToInt32(operationObject.Buffer, 0);
+                        if (operationObject.MessageLength < 0 || operationObject.MessageLength > MaxMessageLength)
+                            throw new ReadingAsyncException("The header announces a message of " + operationObject.MessageLength + " bytes.");
                         operationObject.Buffer = new byte[operationObject.MessageLength];
                     }
                     // read message
@@ -629,6 +645,8 @@ namespace com.selvenex.services.mppa.core.SocketServer
             operationObject.Buffer = ReadBytes(4, operationObject);
             XmlTools.ConvertToHostOrder(operationObject.Buffer);
             operationObject.MessageLength = BitConverter.ToInt32(operationObject.Buffer, 0);
+            if (operationObject.MessageLength < 0 || operationObject.MessageLength > MaxMessageLength)
+                throw new ReadingAsyncException("The header announces a message of " + operationObject.MessageLength + " bytes.");
 
             // read message
             operationObject.Buffer = ReadBytes(operationObject.MessageLength, operationObject);
