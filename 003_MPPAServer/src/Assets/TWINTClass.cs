@@ -525,7 +525,7 @@ namespace com.selvenex.services.mppa.core.Assets
             cancel.MerchantInformation.ItemElementName = ItemChoiceType.MerchantUuid;
             cancel.MerchantInformation.Item = MerchantId;
             cancel.ItemElementName = ItemChoiceType10.OrderUuid;
-            cancel.Item = transaction.TWINTOrderId;
+            cancel.Item = transaction?.TWINTOrderId;
             Log.Socket.Debug("TWINT - Cancel Order Request:");
             Log.Socket.Debug("MerchantId: " + MerchantId);
             Log.Socket.Debug("TransactionGuid: " + TransactionGuid);
