@@ -100,6 +100,7 @@ namespace com.selvenex.services.mppa.core.Assets
                     };
 
                     newEndPointProvider.whitelist = new[] { "YYHECC%" };
+                    newEndPointProvider.validUntil = validTo;
 
                     providerEndpointArray[0] = newEndPointProvider;
                 }
@@ -119,6 +120,7 @@ namespace com.selvenex.services.mppa.core.Assets
                     };
 
                     newEndPointProvider.whitelist = new[] { "YYHECC%" };
+                    newEndPointProvider.validUntil = validTo;
 
                     providerEndpointArray[1] = newEndPointProvider;
                 }
