@@ -347,7 +347,7 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
                                                 startedAtTheCar)
                                             {
                                                 Log.Socket.Debug($"CarEWallet: reserveRequest was {reservePumpResponse.Result.Status.ToString()}" + "CASE 1");
-                                                Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status}carEWalletSimulator = {carEWalletSimulator}");
+                                                Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status}carEWalletSimulator = {startedAtTheCar}");
 
                                                 Station station = context.Stations.Where(s => s.CardAcceptorID == cardAcceptorId).FirstOrDefault();
                                                 CardClass cardclass = new CardClass(context);
@@ -476,7 +476,7 @@ namespace com.selvenex.services.mppa.core.Assets.ActiveMQ
                                               !startedAtTheCar)
                                             {
                                                 Log.Socket.Debug("CarEwallet : CASE 8");
-                                                Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status} isSimulator = {carEWalletSimulator}");
+                                                Log.Socket.Debug($"CarEWallet : reserveRequest was {reservePumpResponse.Result.Status} isSimulator = {startedAtTheCar}");
                                                 #region mobileflow
 
                                                 Task<ResponseStatus> waitingToStartMobileAuthResponse = mppaServices.CeWWaitingToStartAuthorization(user.Id);
